@@ -5,7 +5,6 @@ using System.Linq;
 
 using Grasshopper;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Geometry;
 using Rhino.Geometry;
 using GH_IO.Serialization;
 using Grasshopper.Kernel.Types;

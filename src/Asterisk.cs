@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Parameters;
 using Rhino.Geometry;
 
 namespace ID_Tools

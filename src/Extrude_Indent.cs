@@ -11,7 +11,6 @@ using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 
-using Grasshopper.GUI.Canvas;
 using ID_Tools_Library;
 
 namespace ID_Tools

@@ -6,7 +6,6 @@ using Grasshopper.Kernel;
 using Rhino.Display;
 using Rhino.Geometry;
 using ID_Tools_Library;
-using Grasshopper.Kernel.Parameters;
 using System.Windows.Forms;
 
 namespace ID_Tools

@@ -4,7 +4,6 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 using Rhino.Input;
 
-using Rhino.Input.Custom;
 using System.Drawing;
 using System.Windows.Forms;
 using ID_Tools_Library;

@@ -4,16 +4,12 @@ using System.Collections.Generic;
 using System.Drawing;
 using ID_Tools_Library;
 using System.Windows.Forms;
-using Grasshopper.GUI.Base;
-using Grasshopper.GUI.Canvas;
-using Grasshopper.GUI;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using ID_Tools.Properties;
 using System.Drawing.Drawing2D;
 using System.Xml.Linq;
 using System.Linq;
-using Grasshopper.Kernel.Special;
 
 namespace ID_Tools
 {

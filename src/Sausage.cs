@@ -4,7 +4,6 @@ using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection.Metadata;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace ID_Tools

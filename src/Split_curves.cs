@@ -10,9 +10,6 @@ using GH_IO.Serialization;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
-using Grasshopper.Kernel.Parameters;
-using Grasshopper.Kernel.Special;
-using Grasshopper.GUI.Canvas;
 
 using Rhino.Geometry;
 using Rhino.Geometry.Collections;

@@ -5,19 +5,9 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 using Grasshopper;
-using Grasshopper.GUI;
-using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
-using Grasshopper.Kernel.Expressions;
-using Grasshopper.Kernel.Geometry;
-using Grasshopper.Kernel.Geometry.SpatialTrees;
-using Grasshopper.Kernel.Parameters;
-using Grasshopper.Kernel.Parameters.Hints;
-using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
-using Grasshopper.Utility;
 
 using ID_Tools.Properties;
 using Rhino.Geometry;
