@@ -111,9 +111,9 @@ namespace ID_Tools
             if (!DA.GetDataList(0, geos)) return;
             // Nulls are dropped before unwrapping so empty list items cannot reach the bounding
             // box.
-            geos.remove_nulls();
+            ID_Tools_Class.remove_nulls(geos);
 
-            var g = geos.unwrap_geometry();
+            var g = ID_Tools_Class.unwrap_geometry(geos);
 
             double inflate = 0;
             int auto = 3;
@@ -127,7 +127,7 @@ namespace ID_Tools
             // stays negative and falls through to the ZY branch.
             auto %= 4;
 
-            var v = g.bb_union(inflate);
+            var v = ID_Tools_Class.bb_union(g, inflate);
             double width = v.Max.X - v.Min.X;
             double depth = v.Max.Y - v.Min.Y;
             double height = v.Max.Z - v.Min.Z;
@@ -228,11 +228,11 @@ namespace ID_Tools
 
             // Rotation is done about the world origin before the plane transform, while the curves
             // are still centred there.
-            if (flipped && shape == 2) curves.TransformGeos(Transform.Rotation(Math.PI / 2, Point3d.Origin));
+            if (flipped && shape == 2) ID_Tools_Class.TransformGeos(curves, Transform.Rotation(Math.PI / 2, Point3d.Origin));
 
             //adjust to plane
             Transform xform = Transform.PlaneToPlane(Plane.WorldXY, plane);
-            curves.TransformGeos(xform);
+            ID_Tools_Class.TransformGeos(curves, xform);
 
             DA.SetDataList(0, curves);
             DA.SetData(1, plane);

@@ -78,7 +78,7 @@ namespace ID_Tools {
 
       // Maps Extend 0..1 onto 0..2; at 2 each tooth fills its whole slot and the boundary arc
       // between teeth is dropped (see groupAmount).
-      width = Math.Clamp(width, 0, 1) * 2;
+      width = Math.Max(0, Math.Min(width, 1)) * 2;
 
       /* ----- internal variables ---- */
       num = Math.Max(num, 2);

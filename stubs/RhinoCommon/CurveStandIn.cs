@@ -35,5 +35,25 @@ public static class CurveStandIn
             }
             return length;
         }
+
+        public bool LengthParameter(double segmentLength, out double t) => throw new NotImplementedException();
+        public bool NormalizedLengthParameter(double s, out double t) => throw new NotImplementedException();
+        public bool NormalizedLengthParameter(double s, out double t, double fractionalTolerance) => throw new NotImplementedException();
+        public Point3d PointAtMid => throw new NotImplementedException();
+        public Point3d PointAtNormalizedLength(double length) => throw new NotImplementedException();
+        public bool ClosestPoint(Point3d testPoint, out double t) => throw new NotImplementedException();
+        public double[] DivideByCount(int segmentCount, bool includeEnds, out Point3d[] points) => throw new NotImplementedException();
+        public Curve[] DuplicateSegments() => throw new NotImplementedException();
+        public Curve Extend(CurveEnd side, double length, CurveExtensionStyle style) => throw new NotImplementedException();
+        public Curve Smooth(double smoothFactor, bool bXSmooth, bool bYSmooth, bool bZSmooth, bool bFixBoundaries, SmoothingCoordinateSystem coordinateSystem, Plane plane) => throw new NotImplementedException();
+        public NurbsCurve Rebuild(int pointCount, int degree, bool preserveTangents) => throw new NotImplementedException();
+        public bool MakeClosed(double tolerance) => throw new NotImplementedException();
+    }
+
+    extension(Curve)
+    {
+        public static Curve CreateBlendCurve(Curve curveA, Curve curveB, BlendContinuity continuity, double bulgeA, double bulgeB) => throw new NotImplementedException();
+        public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree) => throw new NotImplementedException();
+        public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree, CurveKnotStyle knots, Vector3d startTangent, Vector3d endTangent) => throw new NotImplementedException();
     }
 }
