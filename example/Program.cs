@@ -58,16 +58,19 @@ static class Program
             m = Regex.Match(line, @"^set (\w+)\.([^ ]+) (.+)$");
             if (m.Success)
             {
-                var input = Find(placed[m.Groups[1].Value].Params.Input, m.Groups[2].Value);
+                var c = placed[m.Groups[1].Value];
+                var input = Find(c.Params.Input, m.Groups[2].Value);
                 input.PersistentData.Clear();
                 input.PersistentData.AddRange(m.Groups[3].Value.Split('|').Select(v => Parse(v.Trim())));
+                c.ExpireSolution(false);
                 continue;
             }
             m = Regex.Match(line, @"^wire (\w+)\.([^ ]+) (\w+)\.([^ ]+)$");
             if (m.Success)
             {
-                Find(placed[m.Groups[3].Value].Params.Input, m.Groups[4].Value)
-                    .AddSource(Find(placed[m.Groups[1].Value].Params.Output, m.Groups[2].Value));
+                var c = placed[m.Groups[3].Value];
+                Find(c.Params.Input, m.Groups[4].Value).AddSource(Find(placed[m.Groups[1].Value].Params.Output, m.Groups[2].Value));
+                c.ExpireSolution(false);
                 continue;
             }
             m = Regex.Match(line, @"^menu (\w+) (.+)$");
