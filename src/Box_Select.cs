@@ -134,9 +134,8 @@ namespace ID_Tools
             GeometryBase[] id_geo = ID_Tools_Library.ID_Tools_Class.unwrap_geometry(ts);
             BoundingBox[] bbs = union ? new BoundingBox[] { ID_Tools_Library.ID_Tools_Class.bb_union(id_geo, inflate) } :
                                         ID_Tools_Library.ID_Tools_Class.bb_each(id_geo, inflate);
-            // fs is the number of unwrapped box sources; the loops below index bbs with it, so in
-            // union mode bbs must hold at least as many boxes as the loops reach.
-            int fs = id_geo.Length;          
+            // fs is the number of selection boxes: one per source, or the single union box.
+            int fs = bbs.Length;          
             int eu = sel;
             // Face and edge modes need a Brep, so any other geometry falls back to whole-geometry
             // selection whatever the menu says.

@@ -121,6 +121,7 @@ public class Pill : GH_Component
             joined.AppendSegment(crvs[0]);
             joined.AppendSegment(crvs[1]);
 
+            DA.SetDataList(0, crvs);
             DA.SetData(1, joined);
 
             return;
