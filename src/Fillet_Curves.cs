@@ -252,7 +252,7 @@ namespace ID_Tools
                     }
 
                     if (start > 0)
-                        ID_Tools_Class.shorten_curve(ref current_curves[i], start);
+                        ID_Tools_Class.shorten_curve(ref current_curves[i], start, false);
                     
                     if (end > 0)
                         ID_Tools_Class.shorten_curve(ref current_curves[i], end, true);
@@ -262,7 +262,7 @@ namespace ID_Tools
                 {
                     // On an open curve the last segment has no following corner, so it is emitted
                     // without a bridge.
-                    if (closed && i == crv_cnt - 1)
+                    if (closed && i == crv_cnt - 1 && current_curves[i] != null)
                     {
                         whole_curve[output_count++] = current_curves[i];
                     }
@@ -284,7 +284,9 @@ namespace ID_Tools
                         // If the neighbour was removed, the bridge reaches one segment further.
                         Curve b = current_curves[(i + 1) % crv_cnt];
 
-                        // Skip one
+                        // Skip one; on an open curve nothing follows a dropped last segment
+                        if (b == null && closed && i + 2 >= crv_cnt)
+                            continue;
                         if (b == null)
                             b = current_curves[(i + 2) % crv_cnt];
 
