@@ -133,7 +133,7 @@ namespace ID_Tools
             remainder_curves = new Curve[output_cache_size];
             for (int i = 0; i < output_cache_size; i++)
             {
-                remainder_curves[i] = curves_in[i];
+                remainder_curves[i] = curves_in[i].DuplicateCurve();
             }
 
 
@@ -198,8 +198,6 @@ namespace ID_Tools
                         curve_intersections[i] = Intersection.CurvePlane(remainder_curves[i], low_cutting_plane, 0.01);
                         num_intersections += curve_intersections[i].Count;
                     }
-                    else
-                        remainder_curves[i] = null;
                 }
 
                 int[] idxs = new int[num_intersections];
