@@ -143,14 +143,15 @@ namespace ID_Tools
                 blends = new List<double> { 0.72, 0.72, 0.72, 0.72 };
             }
 
+            pt_list = new Point3d[4];
+            // Cleared each run so labels from an earlier solve are not drawn.
+            radii_text = new string[] { "", "", "", "" };
+
             // Returns with the note set but no geometry when either side is zero.
             if (x == 0 || y == 0)
                 return;
 
             int points_per_curve = 6;
-            pt_list = new Point3d[4];
-            // Cleared each run so labels from an earlier solve are not drawn.
-            radii_text = new string[] { "", "", "", "" };
 
             PolyCurve pcurve = new PolyCurve();
 
@@ -407,6 +408,8 @@ namespace ID_Tools
                     // Moves the seam to the first point so the closed curve starts at a fixed
                     // place.
                     cpcurve.ChangeClosedCurveSeam(t);
+                    if (shape == 3)
+                        radii_vals = Array.ConvertAll(radii_vals, n => n / 1.5);
                     radii_text = new string[] { radii_vals[0].ToString("0.###"), radii_vals[1].ToString("0.###"), radii_vals[2].ToString("0.###"), radii_vals[3].ToString("0.###") };
                     for (int i = 0; i < 4; ++i)
                     {
