@@ -97,6 +97,7 @@ namespace ID_Tools
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             var inputs = new List<object>();
+            pt_list.Clear();
 
             if (!DA.GetDataList(0, inputs)) { return; }
 
@@ -118,8 +119,6 @@ namespace ID_Tools
             bool no_match = !DA.GetData(5, ref test);
 
             if (no_blends) blends = new List<double>() { 0.72 };
-
-            pt_list.Clear();
 
 
 
