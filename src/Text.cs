@@ -85,11 +85,9 @@ namespace ID_Tools
             //separate lines
             if (text.Contains("\n"))
             {
-                // Lines are reversed because the outline builders set the first line at the top,
-                // while the layout here expects the last written line at the bottom. Splitting on
-                // both "\r\n" and "\n" keeps stray carriage returns out of the glyphs.
+                // The outline builders already set the first line at the top. Splitting on both
+                // "\r\n" and "\n" keeps stray carriage returns out of the glyphs.
                 string[] texts = text.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
-                Array.Reverse(texts);
                 text = string.Join("\n", texts);
             }
 
@@ -132,7 +130,7 @@ namespace ID_Tools
             Transform xPlane = Transform.PlaneToPlane(Plane.WorldXY, plane);
             // The text is aligned in world XY first and then mapped onto the target plane, so the
             // bounds rectangle below gets the same combined transform as the curves.
-            Transform xform = xAlign * xPlane;
+            Transform xform = xPlane * xAlign;
             ID_Tools_Class.TransformGeos(text_curves, xform);
 
             // The text height sets how far each glyph box is inflated when grouping outer outlines
