@@ -212,7 +212,7 @@ namespace ID_Tools
                 if (v_int == cc_int)
                 {
                     Curve[] offset = Curve.CreateOffsetCurve(morph[j], width, Plane.WorldXY, 0.01);
-                    morph[j] = ID_Tools_Library.ID_Tools_Class.deviate_curves(offset, morph[j], out _, 0.001, 0.1);
+                    morph[j] = ID_Tools_Library.ID_Tools_Class.deviate_curves(offset, morph[j], out _, 0.001, 0.1)[0];
                 }
 
                 if (v_int >= 1)

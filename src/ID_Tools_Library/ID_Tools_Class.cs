@@ -2703,5 +2703,180 @@ namespace ID_Tools_Library
 			// Indexing the array changes each stored point in place, not a copy.
 			for (int i = 0; i < len; i++) pts[i].Transform(transform);
 		}
+
+
+		//
+		// SAUSAGE HELPERS
+		//
+
+
+		// rotation about the origin taking the X axis onto vec's direction (inverse: back onto X)
+		public static Transform x_vec_aligned_xform(Vector3d vec, bool inverse = false)
+		{
+			if (vec.IsZero) return Transform.Identity;
+
+			// A vector along -X has no cross product with X, so it turns about Z and stays in the
+			// XY plane.
+			Vector3d axis = Vector3d.CrossProduct(Vector3d.XAxis, vec);
+			if (!axis.Unitize()) axis = Vector3d.ZAxis;
+
+			double angle = Vector3d.VectorAngle(Vector3d.XAxis, vec);
+			return Transform.Rotation(inverse ? -angle : angle, axis, Point3d.Origin);
+		}
+
+
+		// circle around the origin, starting at (0, -radius) and running clockwise like square()
+		public static Curve create_circle(double radius)
+		{
+			return new ArcCurve(new Circle(new Plane(Point3d.Origin, -Vector3d.YAxis, -Vector3d.XAxis), radius));
+		}
+
+
+		// curves grouped by the region of Curve.CreateBooleanUnion(curves) that holds them, in the
+		// union's order (a hole's outline gets an empty group)
+		public static List<Curve>[] nested_list(IEnumerable<Curve> curves)
+		{
+			Curve[] crvs = curves.ToArray();
+			Curve[] regions = Curve.CreateBooleanUnion(crvs);
+			int len = regions.Length;
+
+			List<Curve>[] groups = new List<Curve>[len];
+			Plane[] planes = new Plane[len];
+			Point3d[][] outlines = new Point3d[len][];
+			double[] sizes = new double[len];
+
+			for (int j = 0; j < len; j++)
+			{
+				groups[j] = new List<Curve>();
+				if (!regions[j].TryGetPlane(out planes[j])) planes[j] = Plane.WorldXY;
+				outlines[j] = plane_points(regions[j], planes[j], 64);
+				sizes[j] = regions[j].GetBoundingBox(true).Diagonal.Length;
+			}
+
+			for (int i = 0; i < crvs.Length; i++)
+			{
+				// A curve joins the region that holds most of its points, the smaller one on a tie
+				// (an island inside a hole); a hole's outline only touches the curves around it.
+				int best = -1, best_count = 0;
+				for (int j = 0; j < len; j++)
+				{
+					Point3d[] pts = plane_points(crvs[i], planes[j], 16);
+					// Points within 0.1% of the region's size from its outline count as inside.
+					int count = pts.Count(p => inside_outline(outlines[j], p, sizes[j] * 0.001));
+					if (count > best_count || (count == best_count && count > 0 && sizes[j] < sizes[best])) { best = j; best_count = count; }
+				}
+				if (best >= 0) groups[best].Add(crvs[i]);
+			}
+
+			return groups;
+		}
+
+
+		// points along each span of a curve, in the coordinates of a plane (z dropped)
+		static Point3d[] plane_points(Curve crv, Plane pln, int per_span)
+		{
+			int spans = crv.SpanCount;
+			Point3d[] pts = new Point3d[spans * per_span + 1];
+
+			for (int s = 0; s < spans; s++)
+				for (int k = 0; k <= per_span; k++)
+				{
+					pln.RemapToPlaneSpace(crv.PointAt(crv.SpanDomain(s).ParameterAt((double)k / per_span)), out Point3d p);
+					pts[s * per_span + k] = new Point3d(p.X, p.Y, 0);
+				}
+
+			return pts;
+		}
+
+
+		// point inside a closed outline (crossing count), or within tol of it
+		static bool inside_outline(Point3d[] outline, Point3d pt, double tol)
+		{
+			bool inside = false;
+
+			for (int i = 0; i + 1 < outline.Length; i++)
+			{
+				Point3d a = outline[i], b = outline[i + 1];
+				if (new Line(a, b).DistanceTo(pt, true) <= tol) return true;
+				if ((a.Y > pt.Y) != (b.Y > pt.Y) && pt.X < a.X + (pt.Y - a.Y) * (b.X - a.X) / (b.Y - a.Y)) inside = !inside;
+			}
+
+			return inside;
+		}
+
+
+		// for each item, its indices 0 to item - 1 when the item passes the comparison with value
+		// ('>', '<', '=' or '!' for not equal): [0] holds them for the passing items, [1] for the others
+		public static List<int>[][] get_values(int[] items, int value, char comparison)
+		{
+			int len = items.Length;
+			List<int>[][] res = { new List<int>[len], new List<int>[len] };
+
+			for (int i = 0; i < len; i++)
+			{
+				bool pass;
+				switch (comparison)
+				{
+					case '>': pass = items[i] > value; break;
+					case '<': pass = items[i] < value; break;
+					case '=': pass = items[i] == value; break;
+					case '!': pass = items[i] != value; break;
+					default: throw new ArgumentException("comparison must be '>', '<', '=' or '!'", nameof(comparison));
+				}
+
+				List<int> indices = Enumerable.Range(0, Math.Max(0, items[i])).ToList();
+				res[0][i] = pass ? indices : new List<int>();
+				res[1][i] = pass ? new List<int>() : indices;
+			}
+
+			return res;
+		}
+
+
+		// indices of values by closeness to value: slot k holds the indices at the k-th smallest
+		// distance, so [0][0] is the nearest
+		public static List<int>[] get_values(double[] values, double value)
+		{
+			return Enumerable.Range(0, values.Length)
+				.GroupBy(i => Math.Abs(values[i] - value))
+				.OrderBy(g => g.Key)
+				.Select(g => g.ToList())
+				.ToArray();
+		}
+
+
+		// curves ordered by how far they stray from target (the largest distance of points taken
+		// every step of their domain), nearest first; deviations within tol of each other count as
+		// equal and keep their order
+		public static Curve[] deviate_curves(Curve[] curves, Curve target, out double[] deviations, double tol = 0.001, double step = 0.1)
+		{
+			int len = curves.Length;
+			int count = Math.Max(1, (int)Math.Round(1 / step));
+			double[] dev = new double[len];
+
+			for (int i = 0; i < len; i++)
+			{
+				for (int k = 0; k <= count; k++)
+				{
+					Point3d pt = curves[i].PointAt(curves[i].Domain.ParameterAt((double)k / count));
+					target.ClosestPoint(pt, out double t);
+					dev[i] = Math.Max(dev[i], pt.DistanceTo(target.PointAt(t)));
+				}
+			}
+
+			int[] order = Enumerable.Range(0, len).OrderBy(i => Math.Round(dev[i] / tol)).ToArray();
+			deviations = order.Select(i => dev[i]).ToArray();
+			return order.Select(i => curves[i]).ToArray();
+		}
+	}
+}
+
+
+namespace ID_Tools
+{
+	// hatch pattern that Adobe Illustrator takes as a solid fill: pattern 0, Rhino's Solid
+	public static class IllustratorSolid
+	{
+		public const int PlotHatchPattern = 0;
 	}
 }
