@@ -177,6 +177,7 @@ internal static class Trace
             if (j < 0) continue;
             used[j] = true;
             pts[pts.Count - 1] = hits[j].uv;
+            if (pts.Count > 2 && pts[pts.Count - 2].DistanceTo(hits[j].uv) < 0.3 * pts[pts.Count - 2].DistanceTo(pts[pts.Count - 3])) pts.RemoveAt(pts.Count - 2);
             var uv = pts.Select(p => new Point3d(p.X, p.Y, 0)).ToList();
             chains.Add(new Chain
             {

@@ -5,7 +5,8 @@
 // Trims.Add ...), which work at run time (its CreateTrimmedPlane with several loops does not).
 // - JoinBreps: the faces of all the breps put into one: trims whose 3D curves coincide within the
 //   tolerance (edges first cut at vertices of others lying on them) share an edge; faces are flipped to
-//   agree and closed pieces turned outward; one brep per connected group.
+//   agree and closed pieces turned outward; one brep per connected group. Rhino3dm cannot set an edge's
+//   tolerance (Edges.Add ignores it, the setter does nothing), so it is written into the brep's archive.
 // - CreatePlanarBreps: the curves joined, the closed ones grouped by plane and nested by containment
 //   (holes at odd depth), each outer loop with its holes a face on a PlaneSurface.
 // - Split: faces are cut in their (u,v) space along chains: the cutter's plane (the unbounded plane of
@@ -60,10 +61,7 @@ public static class BrepStandIn
         {
             var faces = brepsToJoin.Where(b => b != null).SelectMany(b => b.Faces.Select(BrepKernel.Describe)).ToList();
             if (faces.Count == 0) return new Brep[0];
-            var parts = BrepKernel.Assemble(faces, tolerance);
-            foreach (var p in parts)
-                if (p.IsSolid && BrepKernel.Integral(p, true) < 0) p.Flip();
-            return parts;
+            return BrepKernel.Assemble(faces, tolerance);
         }
     }
 
@@ -575,7 +573,7 @@ internal static class BrepKernel
         return pieces;
     }
 
-    // ---- building a brep from face descriptions
+    // ---- building breps from face descriptions: one for each group joined by shared edges, closed ones outward
     internal static Brep[] Assemble(IList<FaceDesc> faces, double tol)
     {
         tol = Math.Max(tol, 1e-7);
@@ -643,7 +641,7 @@ internal static class BrepKernel
             var bv = new Dictionary<int, BrepVertex>();
             var be = new Dictionary<int, BrepEdge>();
             BrepVertex Vert(int i) => bv.TryGetValue(i, out var v) ? v : bv[i] = brep.Vertices.Add(V[i], tol);
-            BrepEdge Edge(int i) => be.TryGetValue(i, out var e) ? e : be[i] = brep.Edges.Add(Vert(E[i].a), Vert(E[i].b), brep.AddEdgeCurve(E[i].c.DuplicateCurve()), tol);
+            BrepEdge Edge(int i) => be.TryGetValue(i, out var e) ? e : be[i] = brep.Edges.Add(Vert(E[i].a), Vert(E[i].b), brep.AddEdgeCurve(Plain(E[i].c)), tol);
             foreach (int fi in group)
             {
                 // the surface cut down to the loops' (u,v) box, so the face's box follows its trims
@@ -661,7 +659,7 @@ internal static class BrepKernel
                     var bl = brep.Loops.Add(li == 0 ? BrepLoopType.Outer : BrepLoopType.Inner, bf);
                     for (int ti = 0; ti < f.Loops[li].Count; ti++)
                     {
-                        var c2 = f.Loops[li][ti].C2.DuplicateCurve();
+                        var c2 = Plain(f.Loops[li][ti].C2);
                         c2.ChangeDimension(2);
                         int c2i = brep.AddTrimCurve(c2);
                         var (ei, rev) = plan[(fi, li, ti)];
@@ -674,13 +672,47 @@ internal static class BrepKernel
             }
             brep.SetTrimIsoFlags();
             brep.SetTolerancesBoxesAndFlags();
-            return brep;
+            if (brep.IsSolid && Integral(brep, true) < 0) brep.Flip();
+            return WithEdgeTolerances(brep, tol);
         }).ToArray();
+    }
+
+    /// <summary>A polycurve as a NURBS curve (a polycurve's domain read back from the archive can differ in the last digit).</summary>
+    private static Curve Plain(Curve c) => c is PolyCurve ? c.ToNurbsCurve() : c.DuplicateCurve();
+
+    /// <summary>Rhino3dm leaves a new edge's tolerance unset (Edges.Add ignores it, BrepEdge.Tolerance's
+    /// setter does nothing), which makes the brep invalid; the unset values are written into its archive.</summary>
+    private static Brep WithEdgeTolerances(Brep brep, double tol)
+    {
+        if (brep.IsValid) return brep;
+        var json = brep.ToJSON(new Rhino.FileIO.SerializationOptions());
+        var m = System.Text.RegularExpressions.Regex.Match(json, "\"data\":\"([^\"]+)\"");
+        if (!m.Success) return brep;
+        var bytes = Convert.FromBase64String(m.Groups[1].Value);
+        byte[] unset = BitConverter.GetBytes(Rhino.RhinoMath.UnsetValue), value = BitConverter.GetBytes(tol);
+        for (int i = 0; i + 8 <= bytes.Length; i++)
+            if (Enumerable.Range(0, 8).All(k => bytes[i + k] == unset[k])) Array.Copy(value, 0, bytes, i, 8);
+        var fixedBrep = Rhino.Runtime.CommonObject.FromJSON(json.Replace(m.Groups[1].Value, Convert.ToBase64String(bytes))) as Brep;
+        return fixedBrep != null && fixedBrep.IsValid ? fixedBrep : brep;
     }
 
     /// <summary>Cuts each shareable trim where a vertex of another trim lies inside its 3D curve.</summary>
     private static void CutAtVertices(IList<FaceDesc> faces, double tol)
     {
+        // a closed trim lying on another closed one first takes that one's seam, when its 2D curve is closed too
+        var closed = faces.SelectMany(f => f.Loops.SelectMany(l => l).Where(t => t.Share && t.C3 != null && t.C3.IsClosed).Select(t => (f, t))).ToList();
+        foreach (var (f, t) in closed.Where(x => x.t.C2.IsClosed))
+            foreach (var (_, o) in closed)
+            {
+                Point3d p = o.C3.PointAtStart, m = o.C3.PointAt(o.C3.Domain.Mid);
+                if (o == t || p.DistanceTo(t.C3.PointAtStart) <= tol) continue;
+                double s3 = Fit.ClosestParam(t.C3.PointAt, t.C3.Domain, p, 64);
+                if (t.C3.PointAt(s3).DistanceTo(p) > tol || t.C3.PointAt(Fit.ClosestParam(t.C3.PointAt, t.C3.Domain, m, 64)).DistanceTo(m) > tol) continue;
+                double s2 = Fit.ClosestParam(x => At(f.S, t.C2, x), t.C2.Domain, p, 64);
+                Curve c3 = t.C3.DuplicateCurve(), c2 = t.C2.DuplicateCurve();
+                if (c3.ChangeClosedCurveSeam(s3) && c2.ChangeClosedCurveSeam(s2)) { t.C3 = c3; t.C2 = c2; }
+                break;
+            }
         var pts = new List<Point3d>();
         foreach (var t in faces.SelectMany(f => f.Loops.SelectMany(l => l)).Where(t => t.C3 != null))
             foreach (var p in new[] { t.C3.PointAtStart, t.C3.PointAtEnd })
