@@ -164,6 +164,9 @@ internal static class Trace
                     a = b; fa = fb;
                 }
             }
+        // two crossings at one point are a touch (F back to the same side), not a cut
+        double near = 1e-9 * (1 + S.Domain(0).Length + S.Domain(1).Length);
+        hits = hits.Where((h, i) => !hits.Where((o, j) => j != i).Any(o => o.uv.DistanceTo(h.uv) < near)).ToList();
         var box = new BoundingBox(polys.SelectMany(p => p).Select(p => S.PointAt(p.X, p.Y)));
         double step = Math.Max(box.Diagonal.Length / 60, 10 * tol);
         var chains = new List<Chain>();

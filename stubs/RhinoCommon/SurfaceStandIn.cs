@@ -5,8 +5,9 @@
 // - CreateNetworkSurface: a plain network surface: the family with more curves (the u curves on a tie)
 //   is lofted through its curves in order, turned to run the same way, so its edges meet the other
 //   family's ends.
-// Loft (also Brep.CreateFromLoft): the sections made compatible exactly (degree raised, knots merged)
-// and the control points interpolated across them (degree 1 for a straight loft).
+// Loft (also Brep.CreateFromLoft): the sections made compatible exactly (degree raised, knots merged;
+// else resampled to cubics through the same parameters) and the control points interpolated across
+// them (degree 1 for a straight loft).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -252,7 +253,22 @@ internal static class Fit
                 if (have < m) n.Knots.InsertKnot(k, m - have);
             }
         int count = ncs[0].Points.Count;
-        if (ncs.Any(n => n.Points.Count != count)) return null;
+        if (ncs.Any(n => n.Points.Count != count))
+        {
+            // not made compatible: each section resampled to a cubic through the same parameters
+            count = Math.Max(8, 2 * ncs.Max(n => n.Points.Count));
+            var t = Enumerable.Range(0, count).Select(i => i / (count - 1.0)).ToArray();
+            rational = false;
+            deg = 3;
+            ncs = ncs.Select(n =>
+            {
+                var cps = Interpolate(t, t.Select(x => { var q = n.PointAt(x); return new[] { q.X, q.Y, q.Z }; }).ToArray(), 3, out double[] knots);
+                var r = new NurbsCurve(3, false, 4, count);
+                for (int i = 0; i < knots.Length; i++) r.Knots[i] = knots[i];
+                for (int i = 0; i < count; i++) r.Points.SetPoint(i, cps[i][0], cps[i][1], cps[i][2]);
+                return r;
+            }).ToList();
+        }
         int rows = ncs.Count;
         // v parameters: chord lengths between the sections' control polygons
         var tv = new double[rows];
