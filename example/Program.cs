@@ -100,7 +100,8 @@ static class Program
                         Console.WriteLine("    " + (data.Paths.Count > 1 ? data.Paths[b] + " " : "") + Describe(goo));
             }
             var preview = new GH_PreviewArgs();
-            c.DrawViewportWires(preview);
+            try { c.DrawViewportWires(preview); }
+            catch (Exception e) { Console.WriteLine("  preview error: " + e.GetType().Name + ": " + e.Message); }
             var drawn = preview.Display.Drawn;
             if (drawn.Count > 0)
                 Console.WriteLine("  preview: " + string.Join(", ", drawn.GroupBy(d => d.Kind).Select(g => $"{g.Count()} {g.Key}"))
