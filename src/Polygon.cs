@@ -153,9 +153,9 @@ namespace ID_Tools
         return; 
       }
 
-      // If the trim is as long as a side or longer, no straight part is left, so the circle is
-      // returned in place of the polygon.
-      if (fillet >= seg) 
+      // Each side is trimmed at both ends, so from half a side on no straight part is left, and
+      // the circle is returned in place of the polygon.
+      if (fillet >= seg * 0.5) 
       { 
         DA.SetDataList(0, new Circle[] { cir });
         DA.SetData(1, cir);
@@ -200,7 +200,7 @@ namespace ID_Tools
         rvec = pts[1] - pts[0];
         rvec.Unitize();
         tan = new Point3d(pts[0].X + rvec.X * fillet, pts[0].Y + rvec.Y * fillet, pts[0].Z + rvec.Z * fillet);
-        xtan = new Point3d(-tan.X, tan.Y, tan.Z);
+        var xvec = pts[pts.Length - 1] - pts[0]; xvec.Unitize(); xtan = pts[0] + xvec * fillet;
         ltan = new Point3d(pts[1].X - rvec.X * fillet, pts[1].Y - rvec.Y * fillet, pts[1].Z - rvec.Z * fillet);
 
         lnxt = new LineCurve(xtan, pts[pts.Length - 1]);
@@ -214,9 +214,9 @@ namespace ID_Tools
       }
 
 
-      // The Y value at the middle of the corner curve is taken as its distance from the centre.
-      // Match scales by rad divided by this value so the corner reaches the construction circle.
-      double cir_rad = flt.PointAt(flt.Domain.Mid).Y;
+      // The distance of the middle of the corner curve from the centre. Match scales by rad
+      // divided by this value so the corner reaches the construction circle.
+      double cir_rad = flt.PointAt(flt.Domain.Mid).DistanceTo(Point3d.Origin);
 
       if(shape == 2) { cir_rad = tan.DistanceTo(Point3d.Origin); }
       double scale_factor = rad / cir_rad;
