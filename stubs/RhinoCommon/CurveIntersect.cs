@@ -152,7 +152,8 @@ public static class IntersectionCurveStandIn
 
     /// <summary>Hits in order of ParameterA, merged where they coincide or where the curve between them
     /// lies on the other object (onOther at a quarter, half and three quarters): a merged run narrower
-    /// than the tolerance is one event, a wider one (an overlap) is an event at each end.</summary>
+    /// than the tolerance is one event (its hit with the smallest gap, as a held foot may lie off the
+    /// crossing by up to the tolerance), a wider one (an overlap) is an event at each end.</summary>
     private static CurveIntersections Events(List<(double a, double b)> hits, Curve curve, double tolerance, Func<double, bool> onOther, Func<(double a, double b), IntersectionEvent> make)
     {
         hits.Sort((x, y) => x.a.CompareTo(y.a));
@@ -162,8 +163,8 @@ public static class IntersectionCurveStandIn
             int j = i;
             while (j + 1 < hits.Count && (curve.PointAt(hits[j].a).DistanceTo(curve.PointAt(hits[j + 1].a)) <= tolerance
                 || onOther != null && Enumerable.Range(1, 3).All(k => onOther(hits[j].a + (hits[j + 1].a - hits[j].a) * k / 4)))) j++;
-            result.Add(make(hits[i]));
-            if (curve.PointAt(hits[i].a).DistanceTo(curve.PointAt(hits[j].a)) > tolerance) result.Add(make(hits[j]));
+            if (curve.PointAt(hits[i].a).DistanceTo(curve.PointAt(hits[j].a)) > tolerance) { result.Add(make(hits[i])); result.Add(make(hits[j])); }
+            else result.Add(Enumerable.Range(i, j - i + 1).Select(k => make(hits[k])).OrderBy(e => e.PointA.DistanceTo(e.PointB)).First());
             i = j + 1;
         }
         // On a closed curve the seam's hit comes at both ends of the domain.
