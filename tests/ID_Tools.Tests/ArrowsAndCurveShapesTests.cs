@@ -23,7 +23,9 @@ namespace ID_Tools.Tests
             Near(5, 0, pts[0]);
             Near(-5, -1.25, pts[3]);
             var hatch = Assert.IsType<Hatch>(c.Out(2).Single());
-            Assert.Equal(new BoundingBox(-5, -2, 0, 5, 2, 0), hatch.GetBoundingBox(true));
+            var box = hatch.GetBoundingBox(true);
+            Near(-5, -2, box.Min);
+            Near(5, 2, box.Max);
         }
 
         [Fact]
@@ -55,7 +57,8 @@ namespace ID_Tools.Tests
             Near(2.38, 10, pts[2]);
             Near(0, 9, pts[4]);
             Near(-11, 0, pts[5]);
-            Assert.IsType<Hatch>(c.Out(2).Single());
+            var hatch = Assert.IsType<Hatch>(c.Out(2).Single());
+            Assert.Equal(joined.GetLength(), Assert.Single(hatch.Get3dCurves(true)).GetLength(), 6);
         }
 
         [Fact]
