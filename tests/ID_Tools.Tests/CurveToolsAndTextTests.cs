@@ -265,4 +265,28 @@ namespace ID_Tools.Tests
             Assert.Equal(4, centre.Y, 6);
         }
     }
+    public class SausageTests
+    {
+        [Fact]
+        public void SausageOutlinesALineAsOneClosedShapeWithAHatch()
+        {
+            var c = new Sausage().Set(0, new Line(0, 0, 0, 10, 0, 0)).Set(1, 2.0).Solved();
+            var outline = Assert.Single(c.Outs<Curve>(0));
+            Assert.True(outline.IsClosed);
+            // The round cap is the square cap with its corners filleted by the half width.
+            Assert.Equal(2 * Math.PI, outline.GetLength(), 3);
+            Assert.True(c.Out<Curve>(1).IsClosed);
+            Assert.Single(c.Outs<Hatch>(2));
+        }
+
+        [Fact]
+        public void SausageCircleCapsAndBarEnds()
+        {
+            var circle = new Sausage().Set(0, new Line(0, 0, 0, 10, 0, 0)).Set(1, 2.0).Set(4, 3).Set(5, 3).Solved();
+            Assert.Equal(2 * Math.PI, Assert.Single(circle.Outs<Curve>(0)).GetLength(), 3);
+            // Bar ends build no cap, so nothing closed is left to outline and the solve fails.
+            var bars = new Sausage().Set(0, new Line(0, 0, 0, 10, 0, 0)).Set(4, 5).Set(5, 5).Solved();
+            Assert.NotEmpty(bars.RuntimeMessages);
+        }
+    }
 }
