@@ -241,8 +241,8 @@ namespace ID_Tools
                 }
                 else if (shape == 1)
                 {
-                    // Arcs start tangent to -X, so they lie in the profile plane.
-                    A[n++] = new ArcCurve(new Arc(MidCurve.PointAtEnd, new Vector3d(-1, 0, 0), secondSmol.PointAtStart));
+                    // Arcs start along the piece they leave, so they lie in the profile plane.
+                    A[n++] = new ArcCurve(new Arc(MidCurve.PointAtEnd, MidCurve.TangentAtEnd, secondSmol.PointAtStart));
                 }
                 else
                 {
@@ -261,7 +261,7 @@ namespace ID_Tools
                 }
                 else if (shape == 1)
                 {
-                    A[n++] = new ArcCurve(new Arc(firstSmol.PointAtEnd, new Vector3d(-1, 0, 0), BotCurve.PointAtStart));
+                    A[n++] = new ArcCurve(new Arc(firstSmol.PointAtEnd, firstSmol.TangentAtEnd, BotCurve.PointAtStart));
                 }
                 else
                 {
