@@ -144,7 +144,7 @@ namespace ID_Tools
             // include the filled openings. A single open face is left alone because capping it
             // would add faces the user did not pick.
             if (!box && !main_brep.IsSolid && main_brep.Faces.Count > 1)
-                main_brep.CapPlanarHoles(cap_tol);
+                main_brep = main_brep.CapPlanarHoles(cap_tol);
 
             int count = main_brep.Faces.Count;
             // The face index wraps in both directions. With 6 faces, 7 becomes 1 and -1 becomes 5,

@@ -16,7 +16,8 @@
 // - GetArea/GetVolume: Green's theorem over each face's trim loops with Gauss quadrature, so trimmed
 //   faces are exact up to the quadrature; GetVolume gives 0 for a brep that is not closed.
 // - MergeCoplanarFaces, MergeAllEdges: the brep rebuilt with the merged faces or edges, in place.
-// - CapPlanarHoles: the naked edges joined into loops, the planar ones capped and joined on.
+// - CapPlanarHoles: the naked edges joined into loops, the planar ones capped and joined on (a copy
+//   of the brep when there is nothing to cap).
 // - ClosestPoint: each face's surface closest point, or the nearest point of its trims when that lies
 //   outside the face; the component index is always the face's.
 using System;
@@ -71,7 +72,7 @@ public static class BrepStandIn
         {
             var naked = brep.DuplicateNakedEdgeCurves(true, true);
             var caps = naked.Length == 0 ? new Brep[0] : Brep.CreatePlanarBreps(Curve.JoinCurves(naked, tolerance), tolerance);
-            if (caps.Length == 0) return null;
+            if (caps.Length == 0) return brep.DuplicateBrep();
             var parts = Brep.JoinBreps(caps.Concat(new[] { brep }), tolerance, 0.01);
             if (parts.Length == 1) return parts[0];
             var all = new Brep();
