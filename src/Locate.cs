@@ -121,13 +121,11 @@ namespace ID_Tools
             double cap_tol = 0.01;
 
             Brep main_brep = geos[0] as Brep;
-            // Several inputs, or a first item that is not a Brep, force box mode. This assigns the
-            // field itself, so the Box menu setting stays switched on for later solutions and is
-            // saved by Write.
-            if (!box) box = geos.Length > 1 || main_brep == null;
+            // Several inputs, or a first item that is not a Brep, force box mode for this solution.
+            bool use_box = box || geos.Length > 1 || main_brep == null;
 
             BoundingBox total_bbox;
-            if (box)
+            if (use_box)
             {
                 total_bbox = bb_union(geos);
                 main_brep = box_to_brep(total_bbox); // Uses our custom fallback method
@@ -143,7 +141,7 @@ namespace ID_Tools
             // Open breps with more than one face are capped so the face count and face indices
             // include the filled openings. A single open face is left alone because capping it
             // would add faces the user did not pick.
-            if (!box && !main_brep.IsSolid && main_brep.Faces.Count > 1)
+            if (!use_box && !main_brep.IsSolid && main_brep.Faces.Count > 1)
                 main_brep = main_brep.CapPlanarHoles(cap_tol);
 
             int count = main_brep.Faces.Count;
@@ -169,7 +167,7 @@ namespace ID_Tools
 
             Brep visible = main_brep.DuplicateSubBrep(new int[] { idx });
             Curve[] visible_edges = visible.DuplicateEdgeCurves();
-            Brep body = box ? originBody : (count > 1 ? main_brep.DuplicateSubBrep(remainingFaces) : null);
+            Brep body = use_box ? originBody : (count > 1 ? main_brep.DuplicateSubBrep(remainingFaces) : null);
 
             Point3d[] all_centers = new Point3d[count];
             Plane[] all_planes = new Plane[count];
