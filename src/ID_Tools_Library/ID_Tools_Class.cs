@@ -2119,7 +2119,7 @@ namespace ID_Tools_Library
 			if (Math.Abs(newX.Z) < 0.5)
 			{
 				finalX = newX;
-				finalY = Vector3d.CrossProduct(finalX, plz);
+				finalY = Vector3d.CrossProduct(plz, finalX);
 				finalY.Unitize();
 			}
 			else
