@@ -80,6 +80,7 @@ public class Optimize : GH_Component
     {
         Rhino.Geometry.Brep? brep = null;
         if (!DA.GetData(0, ref brep)) return;
+        brep = brep.DuplicateBrep();
 
         // Fixed tolerance in model units, independent of the document tolerance.
         double tolerance = 0.001;

@@ -110,6 +110,7 @@ namespace ID_Tools
             bool flip = false;
 
             if (!DA.GetData(0, ref brep)) { return; }
+            brep = brep.DuplicateBrep();
             DA.GetData(1, ref pln);
             DA.GetData(2, ref fillet);
             DA.GetData(3, ref blend);
