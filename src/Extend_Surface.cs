@@ -219,7 +219,7 @@ namespace ID_Tools
                     }
                 }
                 DA.SetData(0, surface);
-                String notes = "The numbers on the edges correspond to: 0 = Start of U, 1 = End of U, 2 = Start of V, 3 = End of V";
+                String notes = "The numbers on the edges correspond to: 0 = Start of U, 1 = Start of V, 2 = End of U, 3 = End of V";
                 DA.SetData(1, notes);
             }
             else
