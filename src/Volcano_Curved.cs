@@ -78,6 +78,7 @@ namespace ID_Tools {
         }
 
         protected override void SolveInstance(IGH_DataAccess DA) {
+            Message = "";
             const double TOL = 0.0001;
             const int SIDE_LOFT_TYPE = 7;
             const int NO_FILLET_SIDE_LOFT_TYPE = 2;
