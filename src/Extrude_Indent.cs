@@ -265,7 +265,7 @@ namespace ID_Tools
                         ID_Tools_Class.clean_lines(ref items, 0.01);
                         ID_Tools_Class.match_crv_ends(items);
                     }
-                    for (int i = 0; i < nx; i++)
+                    for (int i = 0; i < items.Length; i++)
                     {
                         curve_array[expand] = items[i];
                         keys[expand] = j;
@@ -300,6 +300,7 @@ namespace ID_Tools
             List<Plane> pln = new List<Plane>();
             for (int g = 0; g < crvs_num; g++)
             {
+                if (!valids[g]) continue;
                 Curve[] items = ID_Tools_Class.items_by_key(curve_array, keys, g);
                 int n = items.Length;
                 Plane pl = Plane.Unset;
@@ -1116,6 +1117,7 @@ namespace ID_Tools
         /// </summary>
         private static Brep full_extrude(Curve[] crvs, double extrude, List<double> rads, List<double> bulges, int sectors, bool centre, double tol, out Curve[] crv_listA, out Curve[] crv_listB)
         {
+            bulges = new List<double>(bulges);
             Plane pl = ID_Tools_Class.curves_plane(crvs, 0.01);
             Transform xx = Transform.PlaneToPlane(pl, Plane.WorldXY);
             Transform yy = Transform.PlaneToPlane(Plane.WorldXY, pl);
@@ -1146,13 +1148,13 @@ namespace ID_Tools
             // A bulge of -1 or less asks for a radius 1.5 times larger with bulge 0.72, but only
             // where the larger radius still fits beside the other one.
             bool ok0 = bulges[0] <= -1 && ((rad[0] * 1.5) <= extrude - rad[1]);
-            bool ok1 = bulges[1] <= -1 && ((rad[1] * 1.5) <= extrude - rad[0]);
 
             if (ok0)
             {
                 rad[0] *= 1.5;
                 bulges[0] = 0.72;
             }
+            bool ok1 = bulges[1] <= -1 && ((rad[1] * 1.5) <= extrude - rad[0]);
             if (ok1)
             {
                 rad[1] *= 1.5;

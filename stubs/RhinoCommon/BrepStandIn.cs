@@ -730,7 +730,10 @@ internal static class BrepKernel
                     {
                         if (!box.Contains(p) || p.DistanceTo(t.C3.PointAtStart) <= tol || p.DistanceTo(t.C3.PointAtEnd) <= tol) continue;
                         double s = Fit.ClosestParam(t.C3.PointAt, t.C3.Domain, p, 64);
-                        if (t.C3.PointAt(s).DistanceTo(p) <= tol) cuts.Add(Fit.ClosestParam(x => At(f.S, t.C2, x), t.C2.Domain, p, 64));
+                        if (t.C3.PointAt(s).DistanceTo(p) > tol) continue;
+                        // a point within tol of the curve near its end gives no cut (no piece of no length)
+                        double c = Fit.ClosestParam(x => At(f.S, t.C2, x), t.C2.Domain, p, 64), eps = 1e-9 * (1 + t.C2.Domain.Length);
+                        if (c > t.C2.Domain.Min + eps && c < t.C2.Domain.Max - eps && !cuts.Any(x => Math.Abs(x - c) <= eps)) cuts.Add(c);
                     }
                     if (cuts.Count == 0) continue;
                     var pieces = SplitTr(f.S, t, cuts.OrderBy(x => x).ToList());
