@@ -123,10 +123,6 @@ namespace ID_Tools
 
             Plane XY_Plane = Plane.WorldXY;
 
-            // World XY with its Y axis flipped, used below as the source frame when the offset
-            // points to the other side of the start tangent.
-            Plane cuttingPlane = new Plane(Point3d.Origin, Vector3d.XAxis, -Vector3d.YAxis);
-
             Vector3d Zvec = Vector3d.ZAxis;
 
             // Evenly spaced normalized length parameters from 0 to 1 inclusive, one per sector.
@@ -335,13 +331,6 @@ namespace ID_Tools
                     }
                 }
 
-                Vector3d vec_check = (Sweep_curvesA_offset[0].PointAtStart - Sweep_curvesA[0].PointAtStart);
-                Vector3d startDir = Sweep_curvesA[0].TangentAtStart;
-                Vector3d plane_vec = Vector3d.CrossProduct(Zvec, startDir);
-                // Picks the source frame by which side of the start tangent the offset lies on, so
-                // the rail is not mirrored when mapped onto each section.
-                Plane plane_rail_aligned = ((((vec_check) * plane_vec) > 0) ? cuttingPlane : XY_Plane);    // which direction will our new X axis be pointing, base on calculated start tangent
-
                 Brep[] Brep_list_temp = new Brep[2];                                                // cache brep profiles
 
                 Curve[][] start_caps = new Curve[groupCountB][];
@@ -410,7 +399,7 @@ namespace ID_Tools
 
                             Vector3d axisVec = (ptA - ptB);
 
-                            transforms[p][j] = Transform.PlaneToPlane(plane_rail_aligned, new Plane(ptA, axisVec, Zvec));
+                            transforms[p][j] = Transform.PlaneToPlane(XY_Plane, new Plane(ptA, axisVec, Zvec));
                             double dist = ptA.DistanceTo(ptB);
                             if (Math.Abs((dist / vertical_step) - 1) > 1e-3)
                             {
