@@ -778,8 +778,8 @@ namespace ID_Tools
             {
                 pl = wp;
                 crv_listA = curves;
-                crv_listB = curves;
-                return brep;
+                crv_listB = Array.ConvertAll(curves, c => c.DuplicateCurve());
+                return brep.DuplicateBrep();
             }
             if (easy_mode)
             {
@@ -998,7 +998,7 @@ namespace ID_Tools
             {
                 pl = wp;
                 crv_listA = curves;
-                crv_listB = curves;
+                crv_listB = Array.ConvertAll(curves, c => c.DuplicateCurve());
                 return brep;
             }
             if (easy_mode)

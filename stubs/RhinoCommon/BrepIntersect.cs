@@ -6,7 +6,7 @@
 // - RayShoot: each face's surface met by Newton's method from the nearest samples of a grid, kept
 //   when inside the trims; the nearest hit ahead, then reflected about the face normal.
 // - ProjectToBrep: the curve sampled, each sample shot along the direction (first hit ahead), runs of
-//   hits refitted to curves.
+//   hits (broken at the curve's kinks) refitted to curves.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,12 +76,16 @@ public static class IntersectionBrepStandIn
         public static Curve[] ProjectToBrep(Curve curve, Brep brep, Vector3d direction, double tolerance)
         {
             int n = Math.Max(64, curve.SpanCount * 16);
+            var kinks = new List<double>();
+            for (double t0 = curve.Domain.Min; curve.GetNextDiscontinuity(Continuity.G1_continuous, t0, curve.Domain.Max, out double k) && k < curve.Domain.Max; t0 = k) kinks.Add(k);
             var runs = new List<List<Point3d>> { new List<Point3d>() };
-            for (int i = 0; i <= n; i++)
+            foreach (double t in Enumerable.Range(0, n + 1).Select(i => curve.Domain.ParameterAt(i / (double)n)).Concat(kinks).Distinct().OrderBy(x => x))
             {
-                var hit = Trace.Hits(brep, new Ray3d(curve.PointAt(curve.Domain.ParameterAt(i / (double)n)), direction)).OrderBy(h => h.t).FirstOrDefault();
+                var hit = Trace.Hits(brep, new Ray3d(curve.PointAt(t), direction)).OrderBy(h => h.t).FirstOrDefault();
                 if (hit.face != null) runs[runs.Count - 1].Add(hit.p);
                 else if (runs[runs.Count - 1].Count > 0) runs.Add(new List<Point3d>());
+                // the pieces meet at the curve's kinks, so corners stay corners
+                if (hit.face != null && kinks.Contains(t)) runs.Add(new List<Point3d> { hit.p });
             }
             return runs.Where(r => r.Count > 1).Select(r => Fit.Through(r, Math.Max(tolerance, 1e-9))).Where(c => c != null).ToArray();
         }

@@ -603,7 +603,10 @@ internal static class BrepKernel
                         if (!e.share || e.uses.Count != 1 || !((e.a == a && e.b == b) || (e.a == b && e.b == a))) continue;
                         if (e.c.PointAt(Fit.ClosestParam(e.c.PointAt, e.c.Domain, mid)).DistanceTo(mid) > tol) continue;
                         ei = k;
-                        rev = a != b ? e.a != a : e.c.TangentAtStart * t.C3.TangentAtStart < 0;
+                        // a closed edge runs the other way when two points along the trim come on it in the other order
+                        // (the start tangents of a loop starting at a corner need not be opposite)
+                        rev = a != b ? e.a != a : Fit.ClosestParam(e.c.PointAt, e.c.Domain, t.C3.PointAt(t.C3.Domain.ParameterAt(0.3)))
+                            > Fit.ClosestParam(e.c.PointAt, e.c.Domain, t.C3.PointAt(t.C3.Domain.ParameterAt(0.35)));
                     }
                     if (ei < 0) { E.Add((a, b, t.C3, t.Share, new List<(int, bool)>())); ei = E.Count - 1; }
                     E[ei].uses.Add((fi, rev));
