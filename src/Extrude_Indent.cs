@@ -121,6 +121,7 @@ namespace ID_Tools
 
             bool miss_crvs = !DA.GetDataList(0, crvs);
             bool miss_brep = !DA.GetData(1, ref brep);
+            if (!miss_brep) { brep = brep.DuplicateBrep(); }
             bool miss_rads = !DA.GetDataList(2, rads);
             // With no blends input, both bulges default to 0.68.
             if (!DA.GetDataList(3, bulges)) { bulges = new List<double> { 0.68 }; }

@@ -96,6 +96,7 @@ namespace ID_Tools {
             var blend = 0.68;
 
             if (!DA.GetData(0, ref brep) || !DA.GetDataList(1, rails)) return;
+            brep = brep.DuplicateBrep();
             var bool_no_sides = !DA.GetDataList(2, sides);
             DA.GetData(3, ref offset);
             DA.GetData(4, ref angle);
