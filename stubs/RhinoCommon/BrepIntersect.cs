@@ -5,8 +5,8 @@
 //   points refitted to a curve (a line when straight). Closed contours touching no trim are not found.
 // - RayShoot: each face's surface met by Newton's method from the nearest samples of a grid, kept
 //   when inside the trims; the nearest hit ahead, then reflected about the face normal.
-// - ProjectToBrep: the curve sampled, each sample shot along the direction (first hit ahead), runs of
-//   hits (broken at the curve's kinks) refitted to curves.
+// - ProjectToBrep: the curve sampled (65 points and its kinks; more would only slow what follows), each
+//   sample shot along the direction (first hit ahead), runs of hits (broken at the kinks) refitted to curves.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -75,7 +75,7 @@ public static class IntersectionBrepStandIn
     {
         public static Curve[] ProjectToBrep(Curve curve, Brep brep, Vector3d direction, double tolerance)
         {
-            int n = Math.Max(64, curve.SpanCount * 16);
+            const int n = 64;
             var kinks = new List<double>();
             for (double t0 = curve.Domain.Min; curve.GetNextDiscontinuity(Continuity.G1_continuous, t0, curve.Domain.Max, out double k) && k < curve.Domain.Max; t0 = k) kinks.Add(k);
             var runs = new List<List<Point3d>> { new List<Point3d>() };

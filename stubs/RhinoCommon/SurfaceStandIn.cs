@@ -2,9 +2,10 @@
 // - ClosestPoint: the nearest of a grid of samples, refined by Newton steps on Evaluate.
 // - Extend: Rhino3dm's Extend(direction, Interval) on a copy, the parameter step fitted so the
 //   extension measures the length along the middle isocurve (smooth or not, it continues the surface).
-// - CreateNetworkSurface: a plain network surface: the family with more curves (on a tie the closed
-//   family, else the u curves) is lofted through its curves in order, turned to run the same way, so its
-//   edges meet the other family's ends; across closed curves the loft closes back to its first curve.
+// - CreateNetworkSurface: a plain network surface: one family is lofted through its curves in order,
+//   turned to run the same way, so its edges meet the other family's ends: the family crossing a family
+//   of lines, else the one with more curves (on a tie the closed one, else the u curves); across closed
+//   curves the loft closes back to its first curve.
 // Loft (also Brep.CreateFromLoft): the sections made compatible exactly (degree raised, knots merged;
 // else resampled to cubics through the same parameters) and the control points interpolated across
 // them (degree 1 for a straight loft).
@@ -71,12 +72,14 @@ public static class SurfaceStandIn
         {
             var us = uCurves?.Where(c => c != null).ToList() ?? new List<Curve>();
             var vs = vCurves?.Where(c => c != null).ToList() ?? new List<Curve>();
-            bool vFirst = vs.Count > us.Count || (vs.Count == us.Count && vs.All(c => c.IsClosed) && !us.All(c => c.IsClosed));
+            // a family of lines runs straight across the other, so the other is lofted (its lines come out exact)
+            double near = Math.Max(edgeTolerance, 1e-6);
+            bool uLines = us.Count > 0 && us.All(c => c.IsLinear(near)), vLines = vs.Count > 0 && vs.All(c => c.IsLinear(near));
+            bool vFirst = uLines != vLines ? uLines : vs.Count > us.Count || (vs.Count == us.Count && vs.All(c => c.IsClosed) && !us.All(c => c.IsClosed));
             var family = vFirst ? vs : us;
             var other = vFirst ? us : vs;
             var list = family.Count < 2 ? null : Fit.Aligned(family);
             // across closed curves the loft goes round to its first curve, unless the last already lies on it
-            double near = Math.Max(edgeTolerance, 1e-6);
             if (list != null && other.Count > 0 && other.All(c => c.IsClosed)
                 && (list[0].PointAtStart.DistanceTo(list[list.Count - 1].PointAtStart) > near || list[0].PointAtEnd.DistanceTo(list[list.Count - 1].PointAtEnd) > near))
                 list.Add(list[0]);

@@ -281,6 +281,16 @@ namespace ID_Tools.Tests
         }
 
         [Fact]
+        public void ArcsOfAProfileStayRoundAlongStraightRails()
+        {
+            // A circle of radius 1 in four arcs; its centre runs 1 inside the rail, round a square of side 8.
+            var arcs = new SCir().Set(0, 1.0).Set(1, 4).Solved();
+            var b = new Sweep().Set(0, Square).Wire(1, arcs, 0).Solved().Out<Brep>(0);
+            Assert.True(b.IsSolid);
+            Assert.Equal(2 * Math.PI * 32, b.GetArea(1e-6, 1e-6), 3);
+        }
+
+        [Fact]
         public void TheProfileStandsUpOnCurvedRailsAsOnStraightOnes()
         {
             var ring = new Sweep().Set(0, new Circle(10).ToNurbsCurve()).Set(1, Slope).Solved().Out<Brep>(0);
