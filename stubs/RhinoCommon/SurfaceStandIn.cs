@@ -76,6 +76,7 @@ public static class SurfaceStandIn
             double near = Math.Max(edgeTolerance, 1e-6);
             bool uLines = us.Count > 0 && us.All(c => c.IsLinear(near)), vLines = vs.Count > 0 && vs.All(c => c.IsLinear(near));
             bool vFirst = uLines != vLines ? uLines : vs.Count > us.Count || (vs.Count == us.Count && vs.All(c => c.IsClosed) && !us.All(c => c.IsClosed));
+            if ((vFirst ? vs : us).Count < 2) vFirst = !vFirst;
             var family = vFirst ? vs : us;
             var other = vFirst ? us : vs;
             var list = family.Count < 2 ? null : Fit.Aligned(family);
