@@ -78,6 +78,7 @@ namespace ID_Tools {
         }
 
         protected override void SolveInstance(IGH_DataAccess DA) {
+            Message = "";
             const double TOL = 0.0001;
             const int SIDE_LOFT_TYPE = 7;
             const int NO_FILLET_SIDE_LOFT_TYPE = 2;
@@ -95,6 +96,7 @@ namespace ID_Tools {
             var blend = 0.68;
 
             if (!DA.GetData(0, ref brep) || !DA.GetDataList(1, rails)) return;
+            brep = brep.DuplicateBrep();
             var bool_no_sides = !DA.GetDataList(2, sides);
             DA.GetData(3, ref offset);
             DA.GetData(4, ref angle);

@@ -604,7 +604,10 @@ internal static class BrepKernel
                         if (!e.share || e.uses.Count != 1 || !((e.a == a && e.b == b) || (e.a == b && e.b == a))) continue;
                         if (e.c.PointAt(Fit.ClosestParam(e.c.PointAt, e.c.Domain, mid)).DistanceTo(mid) > tol) continue;
                         ei = k;
-                        rev = a != b ? e.a != a : e.c.TangentAtStart * t.C3.TangentAtStart < 0;
+                        // a closed edge runs the other way when two points along the trim come on it in the other order
+                        // (the start tangents of a loop starting at a corner need not be opposite)
+                        rev = a != b ? e.a != a : Fit.ClosestParam(e.c.PointAt, e.c.Domain, t.C3.PointAt(t.C3.Domain.ParameterAt(0.3)))
+                            > Fit.ClosestParam(e.c.PointAt, e.c.Domain, t.C3.PointAt(t.C3.Domain.ParameterAt(0.35)));
                     }
                     if (ei < 0) { E.Add((a, b, t.C3, t.Share, new List<(int, bool)>())); ei = E.Count - 1; }
                     E[ei].uses.Add((fi, rev));
@@ -731,7 +734,10 @@ internal static class BrepKernel
                     {
                         if (!box.Contains(p) || p.DistanceTo(t.C3.PointAtStart) <= tol || p.DistanceTo(t.C3.PointAtEnd) <= tol) continue;
                         double s = Fit.ClosestParam(t.C3.PointAt, t.C3.Domain, p, 64);
-                        if (t.C3.PointAt(s).DistanceTo(p) <= tol) cuts.Add(Fit.ClosestParam(x => At(f.S, t.C2, x), t.C2.Domain, p, 64));
+                        if (t.C3.PointAt(s).DistanceTo(p) > tol) continue;
+                        // a point within tol of the curve near its end gives no cut (no piece of no length)
+                        double c = Fit.ClosestParam(x => At(f.S, t.C2, x), t.C2.Domain, p, 64), eps = 1e-9 * (1 + t.C2.Domain.Length);
+                        if (c > t.C2.Domain.Min + eps && c < t.C2.Domain.Max - eps && !cuts.Any(x => Math.Abs(x - c) <= eps)) cuts.Add(c);
                     }
                     if (cuts.Count == 0) continue;
                     var pieces = SplitTr(f.S, t, cuts.OrderBy(x => x).ToList());
