@@ -63,13 +63,16 @@ public static class CurveStandIn
         {
             points = null;
             if (segmentCount < 1) return null;
-            double length = curve.GetLength();
+            double length = curve.GetLength(), from = curve.Domain.T0, at = 0;
             int last = curve.IsClosed ? segmentCount - 1 : segmentCount;
             var ts = new List<double>();
+            // Each parameter is searched for onward from the one before, so the curve is measured once.
             for (int k = includeEnds ? 0 : 1; k <= (includeEnds ? last : segmentCount - 1); k++)
             {
-                LengthParam(curve, length * k / segmentCount, 1e-8, out double t);
+                LengthParam(curve, length * k / segmentCount, 1e-8, length, from, at, out double t);
                 ts.Add(t);
+                from = t;
+                at = length * k / segmentCount;
             }
             points = ts.Select(curve.PointAt).ToArray();
             return ts.ToArray();
@@ -224,15 +227,19 @@ public static class CurveStandIn
 
     /// <summary>The parameter at arc length s (clamped to the curve), by safeguarded Newton steps that
     /// measure only the length added since the last bracket end.</summary>
-    private static bool LengthParam(Curve curve, double s, double fractionalTolerance, out double t)
+    private static bool LengthParam(Curve curve, double s, double fractionalTolerance, out double t) =>
+        LengthParam(curve, s, fractionalTolerance, curve.GetLength(), curve.Domain.T0, 0, out t);
+
+    /// <summary>The search from parameter lo, where the arc length is lengthLo (s is not before it).</summary>
+    private static bool LengthParam(Curve curve, double s, double fractionalTolerance, double total, double lo, double lengthLo, out double t)
     {
         Interval d = curve.Domain;
-        double total = curve.GetLength(), tol = Math.Max(fractionalTolerance, 1e-12) * Math.Max(total, 1e-12);
+        double tol = Math.Max(fractionalTolerance, 1e-12) * Math.Max(total, 1e-12);
         bool inside = s >= -tol && s <= total + tol;
         s = Math.Max(0, Math.Min(total, s));
-        double lo = d.T0, hi = d.T1, lengthLo = 0;
-        t = total > 0 ? d.ParameterAt(s / total) : d.T0;
-        double length = curve.GetLength(new Interval(lo, t));
+        double hi = d.T1;
+        t = Math.Max(lo, total > 0 ? d.ParameterAt(s / total) : d.T0);
+        double length = lengthLo + curve.GetLength(new Interval(lo, t));
         for (int i = 0; i < 60 && Math.Abs(length - s) > tol; i++)
         {
             if (length < s) { lo = t; lengthLo = length; } else hi = t;
