@@ -61,6 +61,25 @@ namespace ID_Tools.Tests
         }
 
         [Fact]
+        public void FilletTrimsEachCornerByItsOwnRadiusOnBothSidesTheSeamAndAnOpenFirstCornerIncluded()
+        {
+            var triangle = new Curve[]
+            {
+                new LineCurve(new Point3d(0, 0, 0), new Point3d(8, 0, 0)), new LineCurve(new Point3d(8, 0, 0), new Point3d(8, 6, 0)),
+                new LineCurve(new Point3d(8, 6, 0), new Point3d(0, 0, 0)),
+            };
+            var pieces = new Fillet_Curves().Set(0, triangle).Set(1, 1.0, 2.0).Set(2, 0.0).Solved().Outs<Curve>(0);
+            var ends = new[] { new Point3d(2, 0, 0), new Point3d(7, 0, 0), new Point3d(8, 1, 0), new Point3d(8, 4, 0), new Point3d(6.4, 4.8, 0), new Point3d(1.6, 1.2, 0) };
+            Assert.Equal(6, pieces.Count);
+            for (int i = 0; i < 6; i++)
+                Near(ends[i], pieces[i].PointAtStart);
+
+            var open = new Fillet_Curves().Set(0, Open(10)).Set(1, 1.0, 3.0).Set(2, 0.0).Solved().Outs<Curve>(0);
+            Near(new Point3d(9, 0, 0), open[0].PointAtEnd);
+            Near(new Point3d(10, 1, 0), open[2].PointAtStart);
+        }
+
+        [Fact]
         public void FilletBullyDropsASegmentTooShortForItsTrimsAndIsSaved()
         {
             var clamped = new Fillet_Curves().Set(0, Open(3)).Set(1, 5.0).Solved();
