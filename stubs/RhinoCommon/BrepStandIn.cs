@@ -11,8 +11,9 @@
 //   (holes at odd depth), each outer loop with its holes a face on a PlaneSurface.
 // - Split: faces are cut in their (u,v) space along chains: the cutter's plane (the unbounded plane of
 //   its first face) traced over each face crossing it, or the splitters (joined curves lying wholly on
-//   one face: closed, or running from edge to edge) pulled onto the face. The pieces are the connected
-//   groups, cut edges left apart; no cut gives an empty array.
+//   one face: closed, or running from edge to edge) pulled onto the face, each piece between their kinks
+//   refitted on its own, so their corners stay corners. The pieces are the connected groups, cut edges
+//   left apart; no cut gives an empty array.
 // - GetArea/GetVolume: Green's theorem over each face's trim loops with Gauss quadrature, so trimmed
 //   faces are exact up to the quadrature; GetVolume gives 0 for a brep that is not closed.
 // - MergeCoplanarFaces, MergeAllEdges: the brep rebuilt with the merged faces or edges, in place.
@@ -179,9 +180,8 @@ public static class BrepStandIn
                 foreach (var c in curves)
                 {
                     if (!BoundingBox.Intersection(box, c.GetBoundingBox(false)).IsValid) continue;
-                    var uv = BrepKernel.OnFace(face, c, near, polys);
-                    if (uv == null) continue;
-                    var c2 = Fit.Through(uv);
+                    var c2 = BrepKernel.OnFace(face, c, near, polys);
+                    if (c2 == null) continue;
                     if (c.IsClosed) { closed.Add(new Tr(c2, c.DuplicateCurve(), false)); continue; }
                     var a = BrepKernel.NearestOnLoops(d, c.PointAtStart);
                     var b = BrepKernel.NearestOnLoops(d, c.PointAtEnd);
@@ -414,19 +414,27 @@ internal static class BrepKernel
         return (vals.Min(), vals.Max());
     }
 
-    /// <summary>The curve's (u,v) samples on the face, or null when it does not lie on it.</summary>
-    internal static List<Point3d> OnFace(BrepFace face, Curve c, double near, List<List<Point2d>> polys)
+    /// <summary>The curve pulled onto the face as a (u,v) curve, each piece between its kinks fitted through its
+    /// samples, or null when it does not lie on the face.</summary>
+    internal static Curve OnFace(BrepFace face, Curve c, double near, List<List<Point2d>> polys)
     {
         int n = Math.Max(32, c.SpanCount * 8);
-        var uv = new List<Point3d>();
-        for (int i = 0; i <= n; i++)
+        var kinks = new List<double>();
+        for (double t0 = c.Domain.Min; c.GetNextDiscontinuity(Continuity.G1_continuous, t0, c.Domain.Max, out double k) && k < c.Domain.Max; t0 = k) kinks.Add(k);
+        var runs = new List<List<Point3d>> { new List<Point3d>() };
+        foreach (double t in Enumerable.Range(0, n + 1).Select(i => c.Domain.ParameterAt(i / (double)n)).Concat(kinks).Distinct().OrderBy(x => x))
         {
-            var p = c.PointAt(c.Domain.ParameterAt(i / (double)n));
+            var p = c.PointAt(t);
             var q = Fit.ClosestUV(face, p, face.Domain(0), face.Domain(1));
             if (face.PointAt(q.X, q.Y).DistanceTo(p) > near) return null;
-            uv.Add(new Point3d(q.X, q.Y, 0));
+            runs[runs.Count - 1].Add(new Point3d(q.X, q.Y, 0));
+            // the pieces meet at the curve's kinks, so corners stay corners
+            if (kinks.Contains(t)) runs.Add(new List<Point3d> { new Point3d(q.X, q.Y, 0) });
         }
-        return Inside(polys, new Point2d(uv[n / 2])) ? uv : null;
+        var pulled = new PolyCurve();
+        foreach (var run in runs) pulled.Append(Fit.Through(run));
+        Curve c2 = runs.Count == 1 ? Fit.Through(runs[0]) : pulled;
+        return Inside(polys, new Point2d(c2.PointAt(c2.Domain.Mid))) ? c2 : null;
     }
 
     internal static (int l, int t, double p, double dist) NearestOnLoops(FaceDesc f, Point3d p)

@@ -219,6 +219,20 @@ namespace ID_Tools.Tests
         }
 
         [Fact]
+        public void VolcanoOnAPolylineOutlineJoinsIntoOneSolid()
+        {
+            var cube = new Cube().Set(0, 16.0).Set(1, 12.0).Set(2, 6.0).Solved();
+            var corners = new[] { new Point3d(-2, -1, 6), new Point3d(2, -1, 6), new Point3d(2, 1, 6), new Point3d(-2, 1, 6) };
+            var lines = Enumerable.Range(0, 4).Select(i => (object)new LineCurve(corners[i], corners[(i + 1) % 4])).ToArray();
+            var b = new Volcano_Curved().Wire(0, cube, 0).Set(1, lines).Set(3, 2.0).Set(7, 0.5).Solved().Out<Brep>(0);
+            Assert.True(b.IsSolid);
+            Assert.Equal(15, b.Faces.Count);
+            Assert.Equal(32, b.Edges.Count);
+            var box = b.GetBoundingBox(true);
+            Assert.True(box.Min.DistanceTo(new Point3d(-8, -6, -3)) < 1e-6 && box.Max.DistanceTo(new Point3d(8, 6, 6)) < 1e-6, box.ToString());
+        }
+
+        [Fact]
         public void VolcanoLeavesTheUpstreamBrepInPlace()
         {
             var cube = new Cube().Set(0, 20.0).Set(2, 4.0).Solved();
