@@ -76,10 +76,8 @@ public static class IntersectionBrepStandIn
         public static Curve[] ProjectToBrep(Curve curve, Brep brep, Vector3d direction, double tolerance)
         {
             const int n = 64;
-            var kinks = new List<double>();
-            for (double t0 = curve.Domain.Min; curve.GetNextDiscontinuity(Continuity.G1_continuous, t0, curve.Domain.Max, out double k) && k < curve.Domain.Max; t0 = k) kinks.Add(k);
             var runs = new List<List<Point3d>> { new List<Point3d>() };
-            foreach (double t in Enumerable.Range(0, n + 1).Select(i => curve.Domain.ParameterAt(i / (double)n)).Concat(kinks).Distinct().OrderBy(x => x))
+            foreach (double t in Fit.Samples(curve, n, out var kinks))
             {
                 var hit = Trace.Hits(brep, new Ray3d(curve.PointAt(t), direction)).OrderBy(h => h.t).FirstOrDefault();
                 if (hit.face != null) runs[runs.Count - 1].Add(hit.p);

@@ -419,10 +419,8 @@ internal static class BrepKernel
     internal static Curve OnFace(BrepFace face, Curve c, double near, List<List<Point2d>> polys)
     {
         int n = Math.Max(32, c.SpanCount * 8);
-        var kinks = new List<double>();
-        for (double t0 = c.Domain.Min; c.GetNextDiscontinuity(Continuity.G1_continuous, t0, c.Domain.Max, out double k) && k < c.Domain.Max; t0 = k) kinks.Add(k);
         var runs = new List<List<Point3d>> { new List<Point3d>() };
-        foreach (double t in Enumerable.Range(0, n + 1).Select(i => c.Domain.ParameterAt(i / (double)n)).Concat(kinks).Distinct().OrderBy(x => x))
+        foreach (double t in Fit.Samples(c, n, out var kinks))
         {
             var p = c.PointAt(t);
             var q = Fit.ClosestUV(face, p, face.Domain(0), face.Domain(1));
@@ -431,9 +429,14 @@ internal static class BrepKernel
             // the pieces meet at the curve's kinks, so corners stay corners
             if (kinks.Contains(t)) runs.Add(new List<Point3d> { new Point3d(q.X, q.Y, 0) });
         }
-        var pulled = new PolyCurve();
-        foreach (var run in runs) pulled.Append(Fit.Through(run));
-        Curve c2 = runs.Count == 1 ? Fit.Through(runs[0]) : pulled;
+        Curve c2 = Fit.Through(runs[0]);
+        if (runs.Count > 1)
+        {
+            var pulled = new PolyCurve();
+            pulled.Append(c2);
+            foreach (var run in runs.Skip(1)) pulled.Append(Fit.Through(run));
+            c2 = pulled;
+        }
         return Inside(polys, new Point2d(c2.PointAt(c2.Domain.Mid))) ? c2 : null;
     }
 

@@ -216,6 +216,15 @@ internal static class Fit
         return nc;
     }
 
+    /// <summary>The curve's parameters at n + 1 even steps and at its kinks (G1 breaks inside it), in order; the kinks
+    /// also on their own.</summary>
+    internal static List<double> Samples(Curve c, int n, out List<double> kinks)
+    {
+        kinks = new List<double>();
+        for (double t0 = c.Domain.Min; c.GetNextDiscontinuity(Continuity.G1_continuous, t0, c.Domain.Max, out double k) && k < c.Domain.Max; t0 = k) kinks.Add(k);
+        return Enumerable.Range(0, n + 1).Select(i => c.Domain.ParameterAt(i / (double)n)).Concat(kinks).Distinct().OrderBy(x => x).ToList();
+    }
+
     /// <summary>The curves turned to run the same way as the first.</summary>
     internal static List<Curve> Aligned(IList<Curve> curves)
     {
