@@ -150,11 +150,10 @@ namespace ID_Tools
                         keeps.Add(false);
                     }
                 }
-                // Short radii lists are padded with their last value. An empty radii list here,
-                // when keeps was supplied, throws on radii[^1].
+                // Short radii lists are padded with their last value; an empty one with zeros.
                 if (radii.Count < 4)
                 {
-                    double val = radii[^1];
+                    double val = radii.Count > 0 ? radii[^1] : 0;
                     int cnt = 4 - radii.Count;
                     for (int i = 0; i < cnt; i++)
                     {
@@ -189,9 +188,8 @@ namespace ID_Tools
             // indices are the offset copies.
             offsets.Insert(0, 0);
             text_size = 2;
-            // Match picks one of the four corners. A negative input stays negative after the
-            // remainder and would index outside lengths.
-            test %= 4;
+            // Match picks one of the four corners; a negative input counts back from corner 3.
+            test = (test % 4 + 4) % 4;
 
             //display values
             var values_arr = new string[6];
