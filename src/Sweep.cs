@@ -15,7 +15,7 @@ namespace ID_Tools
     /// <summary>
     /// Sweeps profile curves along rail curves, both flattened into world XY for the work, then
     /// moved back onto the profile's plane. Each rail group times each profile group yields one
-    /// joined brep, optionally capped.
+    /// joined brep (its pieces, if they do not join into one), optionally capped.
     /// </summary>
     public class Sweep : GH_Component
     {
@@ -295,8 +295,7 @@ namespace ID_Tools
             Curve[] temp_rail_cached = new Curve[2];                                                    // cache temp rails
             Curve[] temp_rail = new Curve[_sectors];
 
-            Brep[] profiles = new Brep[groupCountB * groupCountA];
-            int counter = 0;
+            List<Brep> profiles = new List<Brep>();
             for (int i = 0; i < groupCountA; i++)
             {
                 Curve[] Sweep_curvesA = Crv_groupsA[i];                                                 // Each curve within the in input curve array
@@ -587,10 +586,14 @@ namespace ID_Tools
                     }
 
 
-                    // Takes the first result of the join; a single piece skips joining.
-                    Brep united = (final_cur_surface.Length == 1) ? final_cur_surface[0] : Brep.JoinBreps(final_cur_surface, smallnum, tol)[0];
-                    united.Transform(xformA_inv);
-                    profiles[counter++] = united;
+                    // Keeps every piece of the join and skips a surface that failed (null); a
+                    // single piece skips joining.
+                    foreach (Brep united in (final_cur_surface.Length == 1) ? final_cur_surface : Brep.JoinBreps(final_cur_surface, smallnum, tol) ?? new Brep[0])
+                    {
+                        if (united == null) continue;
+                        united.Transform(xformA_inv);
+                        profiles.Add(united);
+                    }
 
                     ID_Tools_Library.ID_Tools_Class.TransformGeos(ds_profiles[j], xformA_inv);
                     profile_curves.AddRange(ds_profiles[j]);
