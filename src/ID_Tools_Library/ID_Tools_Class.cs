@@ -366,10 +366,7 @@ namespace ID_Tools_Library
 			if (joined[0].TryGetPlane(out Plane plane, 0.001))
 			{
 				plane.Origin = origin;
-				// The oriented plane returned here is discarded, so the fitted plane is returned
-				// unoriented.
-				orient_plane(plane);
-				return plane;
+				return orient_plane(plane);
 			}
 			else
 			{
@@ -887,14 +884,14 @@ namespace ID_Tools_Library
 				if (next == len) next = 0;
 
 				// Tangents must point the same way, with a one-way test, before the endpoint cases
-				// below are tried.
-				if (isLines[i] && isLines[next] && IsCloseVec(tangents[i], tangents[next]))
+				// below are tried. A single line has no neighbour.
+				if (next != i && isLines[i] && isLines[next] && IsCloseVec(tangents[i], tangents[next]))
 				{
 					if (IsClose(endPts[i], startPts[next]))
 					{
 						// Merged lines replace slot i, and the absorbed neighbour is marked
-						// processed so it is dropped below. The cached endpoints are not updated,
-						// so a third collinear line is not chained in this pass.
+						// processed so it is dropped below. The cached ends follow the merged
+						// line, so the last curve wrapping onto the first takes all of it.
 						curves[i] = new LineCurve(startPts[i], endPts[next]);
 						processed[next] = true;
 					}
@@ -913,6 +910,8 @@ namespace ID_Tools_Library
 						curves[i] = new LineCurve(endPts[i], endPts[next]);
 						processed[next] = true;
 					}
+					startPts[i] = curves[i].PointAtStart;
+					endPts[i] = curves[i].PointAtEnd;
 				}
 			}
 
@@ -1663,7 +1662,7 @@ namespace ID_Tools_Library
 				buffer_pts[count - 2] = nc.Points[count - 2].Location + vec_next * buffer_pts[count - 2].DistanceTo(buffer_pts[count - 1]);
 
 				// The rebuild is always cubic and non-periodic, whatever the source degree was.
-				crvs[i] = NurbsCurve.Create(false, 3, buffer_pts);
+				crvs[i] = NurbsCurve.Create(false, 3, buffer_pts.Take(count));
 			}
 
 			return crvs;
@@ -2657,9 +2656,7 @@ namespace ID_Tools_Library
 		public static void CircularShift<T>(T[] arr, int shift)
 		{
 			int len = arr.Length;
-			// The unsigned cast makes len 0 wrap to a huge value, so only lengths of two or more
-			// pass.
-			if ((uint)(len - 1) >= 1u) // Check len > 1
+			if (len > 1)
 			{
 				shift %= len;
 				if (shift < 0) shift += len;

@@ -142,6 +142,11 @@ namespace ID_Tools.Tests
             Assert.True(box.IsSolid);
             Assert.Equal(500, Volume(box), 6);
 
+            // The bottom side in three pieces, the first and last of the list meeting across the seam.
+            var seam = new[] { (4, 0, 7, 0), (7, 0, 10, 0), (10, 0, 10, 10), (10, 10, 0, 10), (0, 10, 0, 0), (0, 0, 4, 0) }
+                .Select(l => (object)new LineCurve(new Point3d(l.Item1, l.Item2, 0), new Point3d(l.Item3, l.Item4, 0))).ToArray();
+            Assert.Equal(500, Volume(Single(new Extrude_Indent().Set(0, seam).Set(4, 5.0).Solved())), 6);
+
             var open = new LineCurve(new Point3d(10, 0, 0), new Point3d(15, 0, 0));
             var c = new Extrude_Indent().Set(0, Circle(0, 0, 0, 3), open).Set(4, 5.0).Solved();
             Assert.Empty(c.RuntimeMessages);
