@@ -147,7 +147,7 @@ namespace ID_Tools
             // and the flat line at the tip.
             if (rounder <= 0)
             {
-                Curve[] final_cs = new Curve[4] { acrSize, sqrPt, sqrPt.DuplicateCurve(), acrSize.DuplicateCurve() };
+                Curve[] final_cs = new Curve[4] { acrSize.DuplicateCurve(), sqrPt.DuplicateCurve(), sqrPt.DuplicateCurve(), acrSize.DuplicateCurve() };
 
                 // Mirror curves thenreverse orders
                 final_cs[0].Transform(mirroranator);
@@ -189,7 +189,7 @@ namespace ID_Tools
                     final2nd.Reverse();
 
                     Curve connect_sqr = new ArcCurve(new Arc(sqrPt.PointAtEnd, sqrPt.TangentAtEnd, final2nd.PointAtStart));
-                    Curve[] final_cs = new Curve[5] { acrSize, sqrPt, connect_sqr, final2nd, acrSize.DuplicateCurve() };
+                    Curve[] final_cs = new Curve[5] { acrSize.DuplicateCurve(), sqrPt.DuplicateCurve(), connect_sqr, final2nd, acrSize.DuplicateCurve() };
                     final_cs[4].Transform(mirroranator);
                     final_cs[4].Reverse();
 
@@ -236,6 +236,8 @@ namespace ID_Tools
                         {
                             final_cs[i].Transform(c_move);
                         }
+
+                        circHolder.Transform(c_move);
                     }
 
                     DA.SetDataList(0, final_cs);
