@@ -201,6 +201,7 @@ namespace ID_Tools
         rvec.Unitize();
         tan = new Point3d(pts[0].X + rvec.X * fillet, pts[0].Y + rvec.Y * fillet, pts[0].Z + rvec.Z * fillet);
         var xvec = pts[pts.Length - 1] - pts[0]; xvec.Unitize(); xtan = pts[0] + xvec * fillet;
+        fcen = new Arc(xtan, xtan - pts[pts.Length - 1], tan).Center;
         ltan = new Point3d(pts[1].X - rvec.X * fillet, pts[1].Y - rvec.Y * fillet, pts[1].Z - rvec.Z * fillet);
 
         lnxt = new LineCurve(xtan, pts[pts.Length - 1]);
