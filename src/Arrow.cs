@@ -1,6 +1,7 @@
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace ID_Tools
@@ -133,9 +134,10 @@ namespace ID_Tools
 
             double tol = 0.01;
 
-            // Takes the first planar brep built from the closed segment loop.
-            var pln_brep = Brep.CreatePlanarBreps(poly_line, tol)[0];
-            var pln_hatch = Hatch.CreateFromBrep(
+            // Takes the first planar brep built from the closed segment loop. None is built when the
+            // outline crosses itself or has no area, and then there is no hatch.
+            var pln_brep = Brep.CreatePlanarBreps(poly_line, tol)?.FirstOrDefault();
+            var pln_hatch = pln_brep == null ? null : Hatch.CreateFromBrep(
                 pln_brep, 0, 0,
                 0, 0, Point3d.Origin
             );
