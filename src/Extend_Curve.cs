@@ -89,8 +89,9 @@ namespace ID_Tools
                 double t;
                 // Proportional trimming maps the fraction onto the parameter domain rather than
                 // onto arc length, so on curves with uneven parameterization the trim can differ
-                // from the same fraction of the length.
-                if (proportional) t = curve.Domain.ParameterAt(Math.Abs(startAmount));
+                // from the same fraction of the length. A fraction of 1 or more trims the whole
+                // curve away, as a length beyond the curve's does.
+                if (proportional) t = curve.Domain.ParameterAt(Math.Min(1.0, Math.Abs(startAmount)));
                 else curve.LengthParameter(Math.Abs(startAmount), out t);
 
                 curve = curve.Trim(t, curve.Domain.Max);
@@ -99,15 +100,15 @@ namespace ID_Tools
             // The end is handled after the start, so in proportional mode its fraction applies to
             // the length already changed at the start. A curve of 10 with start +0.5 reaches 15,
             // and end +0.5 then adds 7.5.
-            if (endAmount > 0)
+            if (curve != null && endAmount > 0)
             {
                 double value = proportional ? endAmount * curve.GetLength() : endAmount;
                 curve = curve.Extend(CurveEnd.End, value, CurveExtensionStyle.Smooth);
             }
-            else if (endAmount < 0)
+            else if (curve != null && endAmount < 0)
             {
                 double t;
-                if (proportional) t = curve.Domain.ParameterAt(1.0 - Math.Abs(endAmount));
+                if (proportional) t = curve.Domain.ParameterAt(Math.Max(0.0, 1.0 - Math.Abs(endAmount)));
                 else curve.LengthParameter(curve.GetLength() - Math.Abs(endAmount), out t);
                 curve = curve.Trim(curve.Domain.Min, t);
             }
