@@ -43,6 +43,15 @@ namespace ID_Tools.Tests
         }
 
         [Fact]
+        public void ArrowWithNoWidthOrBarbsKeepsItsLinesWithoutAHatch()
+        {
+            var c = new Arrow().Set(1, 0.0).Set(3, 0.0).Solved();
+            Assert.Empty(c.RuntimeMessages);
+            Assert.Equal(7, c.Out(0).Count);
+            Assert.Null(c.Out(2).SingleOrDefault());
+        }
+
+        [Fact]
         public void ArcArrowBendsAlongTheArcWithAHeadAtEachEnd()
         {
             var c = new Arrow_arc().Solved();
@@ -127,10 +136,14 @@ namespace ID_Tools.Tests
         [Fact]
         public void PolygonC2ArcCornersJoinTheSidesOfASquare()
         {
-            var crvs = new Polygon().Set(1, 4).Set(2, 1.0).Click("C2 Arc Corners").Outs<Curve>(0);
+            var c = new Polygon().Set(1, 4).Set(2, 1.0).Click("C2 Arc Corners");
+            var crvs = c.Outs<Curve>(0);
             Assert.Equal(8, crvs.Count);
             AssertChained(crvs);
             Assert.Equal(crvs[1].PointAtStart.X, crvs[1].PointAtEnd.X, 9);
+            // The centre of the corner's arc is the scaled fillet in from both sides of the square.
+            double inset = 5 * Math.Sqrt(0.5) - Polygon.Logistic(4);
+            Near(-inset, inset, c.Outs<Point3d>(3)[0]);
         }
 
         [Fact]
@@ -234,6 +247,9 @@ namespace ID_Tools.Tests
             AssertChained(sharp);
             Near(5, 0, sharp[0].PointAtEnd);
             Near(0, -7.5, sharp[1].PointAtEnd);
+            // The smoother outline starts on the right, as it does with a rounded tip.
+            var smooth = new Heart().Set(4, 0.0).Solved().Outs<Curve>(1)[0];
+            Assert.True(smooth.PointAt(smooth.Domain.Mid).X > 0);
 
             var capped = new Heart().Set(4, 20.0).Solved().Outs<Curve>(0);
             Assert.Equal(3, capped.Count);
@@ -303,6 +319,9 @@ namespace ID_Tools.Tests
             var trimmed = new Extend_Curve().Set(0, line).Set(1, -2.0).Set(2, -3.0).Solved().Out<Curve>(0);
             Near(2, 0, trimmed.PointAtStart);
             Near(7, 0, trimmed.PointAtEnd);
+            var gone = new Extend_Curve().Set(0, line).Set(1, -15.0).Set(2, 2.0).Solved();
+            Assert.Empty(gone.RuntimeMessages);
+            Assert.Null(gone.Out(0).SingleOrDefault());
 
             var bent = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(4, 3, 0) });
             var smooth = new Extend_Curve().Set(0, bent).Set(1, 1.0).Set(2, -1.0).Solved().Out<Curve>(0);
@@ -326,6 +345,7 @@ namespace ID_Tools.Tests
             Assert.Equal("Proportional", c.Message);
             var copy = c.RoundTrip().Set(0, line).Set(1, -0.2).Solved();
             Near(2, 0, copy.Out<Curve>(0).PointAtStart);
+            Assert.Null(copy.Set(1, -1.5).Solved().Out(0).SingleOrDefault());
         }
     }
 }
