@@ -125,7 +125,7 @@ namespace ID_Tools
             if (output)
             {                
                 DA.SetDataList(1, new List<GeometryBase> { geometry });
-                DA.SetDataList(2, new List<bool> { false });
+                DA.SetDataList(2, new List<int>());
                 return;
             }
             // Nulls are dropped before unwrapping, so bbs has one box per remaining item, or
@@ -160,7 +160,7 @@ namespace ID_Tools
                     DA.SetDataList(0, new List<GeometryBase> { geometry });
                 else
                     DA.SetDataList(1, new List<GeometryBase> { geometry });
-                DA.SetDataList(2, new List<bool> { t });
+                DA.SetDataList(2, t ? new List<int> { 0 } : new List<int>());
             }
             else if (eu == 1)
             {

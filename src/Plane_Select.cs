@@ -125,10 +125,11 @@ namespace ID_Tools
       if (!DA.GetData(0, ref geo) || !DA.GetData(1, ref pl)) { return; }
 
       GeometryBase geo_c = ID_Tools_Library.ID_Tools_Class.unwrap_geometry(new List<object>() { geo })[0];
-      // Faces and edges only exist on breps and surfaces. For any other type the stored mode is
-      // set back to Geometry, and it stays that way.
-      if((geo_c as Brep == null) && (geo_c as Surface == null) ) { mode = 0; }
-      string mode_message = mode == 0 ? "Geometry Select" : mode == 1 ? "Faces Select" : "Edges Select";
+      // Faces and edges only exist on breps and surfaces. For any other type this solve uses
+      // Geometry; the stored mode is kept for when a brep returns.
+      int md = mode;
+      if((geo_c as Brep == null) && (geo_c as Surface == null) ) { md = 0; }
+      string mode_message = md == 0 ? "Geometry Select" : md == 1 ? "Faces Select" : "Edges Select";
       string message = strictly_inside ? "Strictly Inside" : "Overlapping";
       Message = message + "\n" + mode_message;
 
@@ -140,7 +141,7 @@ namespace ID_Tools
       geo_c.Transform(tp0);
 
 
-      if (mode == 0)
+      if (md == 0)
       {
         // The box is read while the geometry is still in the plane frame, and then the geometry is
         // moved back.
@@ -155,8 +156,8 @@ namespace ID_Tools
         if (is_in) { DA.SetDataList(0, new List<GeometryBase> { geo_c }); }
         else { DA.SetDataList(1, new List<GeometryBase> { geo_c }); }
 
-        DA.SetDataList(2, new List<bool> { is_in });
-      }else if(mode == 1)
+        DA.SetDataList(2, is_in ? new List<int> { 0 } : new List<int>());
+      }else if(md == 1)
       {
         // A surface is turned into a one-face brep so faces and edges can be handled the same way.
         Brep brp = geo_c as Brep ?? ((Surface)geo_c).ToBrep();

@@ -71,7 +71,7 @@ namespace ID_Tools.Tests
                 var c = new Box_Select().Set(0, Box(1, 1, 1, 2, 2, 2)).Set(1, Box(0, 0, 0, 3, 3, 3), Box(10, 10, 10, 11, 11, 11)).Solved();
                 Assert.Equal(new BoundingBox(1, 1, 1, 2, 2, 2), Bounds(Assert.Single(c.Out(0))));
                 Assert.Empty(c.Out(1));
-                Assert.True(c.Out<bool>(2));
+                Assert.Equal(new[] { 0 }, c.Outs<int>(2));
                 Assert.Equal("Overlapping\nGeometry Select", c.Message);
             }
 
@@ -81,7 +81,7 @@ namespace ID_Tools.Tests
                 var c = new Box_Select().Set(0, Box(0, 0, 0, 1, 1, 1)).Solved();
                 Assert.Empty(c.Out(0));
                 Assert.Single(c.Out(1));
-                Assert.False(c.Out<bool>(2));
+                Assert.Empty(c.Out(2));
                 Assert.Equal("Box Select", c.Message);
             }
 
@@ -107,7 +107,7 @@ namespace ID_Tools.Tests
                 // A point has no faces: the selection falls back to whole geometry.
                 var point = new Box_Select().Set(0, new Point3d(1, 1, 1)).Set(1, Box(0, 0, 0, 3, 3, 3)).Click("Faces");
                 Assert.Equal("Overlapping\nGeometry Select", point.Message);
-                Assert.True(point.Out<bool>(2));
+                Assert.Equal(new[] { 0 }, point.Outs<int>(2));
             }
 
             [Fact]
@@ -115,15 +115,15 @@ namespace ID_Tools.Tests
             {
                 var far = new object[] { Box(0, 0, 0, 1, 1, 1), Box(9, 9, 0, 10, 10, 1) };
                 var between = Box(4, 4, 0, 6, 6, 1);
-                Assert.False(new Box_Select().Set(0, between).Set(1, far).Click("Strictly Inside").Out<bool>(2));
+                Assert.Empty(new Box_Select().Set(0, between).Set(1, far).Click("Strictly Inside").Out(2));
                 var union = new Box_Select().Set(0, between).Set(1, far).Click("Strictly Inside").Click("Union - Treat boxes input as 1 object");
-                Assert.True(union.Out<bool>(2));
+                Assert.Equal(new[] { 0 }, union.Outs<int>(2));
                 Assert.True(union.RoundTrip().IsChecked("Union - Treat boxes input as 1 object"));
-                Assert.False(union.Set(0, Box(20, 20, 0, 21, 21, 1)).Solved().Out<bool>(2));
+                Assert.Empty(union.Set(0, Box(20, 20, 0, 21, 21, 1)).Solved().Out(2));
 
                 var tall = new Box_Select().Set(0, Box(1, 1, 1, 2, 2, 9)).Set(1, Box(0, 0, 0, 3, 3, 3)).Click("Strictly Inside");
-                Assert.False(tall.Out<bool>(2));
-                Assert.True(tall.Click("2D only check X and Y").Out<bool>(2));
+                Assert.Empty(tall.Out(2));
+                Assert.Equal(new[] { 0 }, tall.Click("2D only check X and Y").Outs<int>(2));
             }
         }
 
@@ -251,14 +251,14 @@ namespace ID_Tools.Tests
             {
                 var c = Select(Plane.WorldXY).Solved();
                 Assert.Single(c.Out(0));
-                Assert.True(c.Out<bool>(2));
+                Assert.Equal(new[] { 0 }, c.Outs<int>(2));
                 Assert.Equal("Overlapping\nGeometry Select", c.Message);
                 var strict = Select(Plane.WorldXY).Click("Strictly Inside");
                 Assert.Empty(strict.Out(0));
-                Assert.False(strict.Out<bool>(2));
+                Assert.Empty(strict.Out(2));
                 // Turned over, the plane's upper side is world -Z: the box is strictly inside below z = 2.
                 var flipped = new Plane(new Point3d(0, 0, 2), Vector3d.XAxis, -Vector3d.YAxis);
-                Assert.True(Select(flipped).Click("Strictly Inside").Out<bool>(2));
+                Assert.Equal(new[] { 0 }, Select(flipped).Click("Strictly Inside").Outs<int>(2));
             }
 
             [Fact]
@@ -274,6 +274,11 @@ namespace ID_Tools.Tests
                 Assert.All(edges.Outs<Curve>(0), e => Assert.Equal(1, Bounds(e).Min.Z));
                 Assert.Equal(8, edges.Out(1).Count);
                 Assert.True(edges.RoundTrip().IsChecked("Edges"));
+
+                // A point has no faces and is selected whole, but the Faces choice stays for the next brep.
+                var back = new Plane_Select().Set(0, new Point3d(1, 1, 1)).Set(1, Plane.WorldXY).Click("Faces");
+                Assert.Equal("Overlapping\nGeometry Select", back.Message);
+                Assert.Equal(5, back.Set(0, Box(0, 0, -1, 2, 2, 1)).Solved().Out<Brep>(0).Faces.Count);
             }
         }
 
