@@ -85,6 +85,8 @@ namespace ID_Tools
             // Clamp the angle range
             if (angle > 360.0) angle = 360.0;
             else if (angle < 0) angle = 0;
+            // A zero angle sweeps no surface, so there is nothing to output.
+            if (angle == 0) return;
 
             // Convert to radians
             angle /= 57.295779513_082320876798154814105;
