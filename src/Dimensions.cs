@@ -50,8 +50,7 @@ namespace ID_Tools
 
 			double minValuex = double.MaxValue;
 			// Seeded at the type's extremes so the first valid box replaces them. If no item
-			// yields a valid box, the lengths become MinValue minus MaxValue, a hugely negative
-			// result.
+			// yields a valid box, the minimum stays above the maximum.
 			double maxValuex = double.MinValue;
 			double minValuey = double.MaxValue;
 			double maxValuey = double.MinValue;
@@ -106,6 +105,9 @@ namespace ID_Tools
 				}
 
 			}
+
+			// With no valid box the outputs stay unset and the label is cleared.
+			if (minValuex > maxValuex) { Message = ""; return; }
 
 			double x_len = maxValuex - minValuex;
 			double y_len = maxValuey - minValuey;
