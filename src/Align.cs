@@ -131,11 +131,11 @@ namespace ID_Tools
             if (main_geos.Count == 0)
                 return;
 
-            // Folds the input onto the three positions, for example 4 becomes 1 (centre) and 5
-            // becomes 2 (max).
-            x_val %= 3; // 0, 1, 2
-            y_val %= 3; // 0, 1, 2
-            z_val %= 3; // 0, 1, 2
+            // Folds the input onto the three positions, for example 4 becomes 1 (centre), 5
+            // becomes 2 (max) and -1 becomes 2.
+            x_val = ((x_val % 3) + 3) % 3; // 0, 1, 2
+            y_val = ((y_val % 3) + 3) % 3; // 0, 1, 2
+            z_val = ((z_val % 3) + 3) % 3; // 0, 1, 2
 
             int count = main_geos.Count;
 
@@ -189,8 +189,9 @@ namespace ID_Tools
                 ref_box.Inflate(-x, -y, -z);
             }
 
-            // Store the reference box edges for the preview
-            lines = ref_box.GetEdges();
+            // Store the reference box edges for the preview; an invalid box has none, so the
+            // default lines stay.
+            lines = ref_box.GetEdges() ?? lines;
 
             // Index 0, 1 and 2 give the min, centre and max of each axis, matching the folded
             // input values.
