@@ -42,6 +42,7 @@ namespace ID_Tools.Tests
         public void DimensionsWithoutGeometryLeaveTheOutputsUnset()
         {
             Assert.Empty(new Dimensions().Solved().Out(0));
+            Assert.Empty(new Dimensions().Set(0, new object[] { null }).Solved().Out(0));
         }
     }
 
@@ -185,6 +186,7 @@ namespace ID_Tools.Tests
             var moves = c.Outs<Vector3d>(1);
             Assert.Equal(moves[0], moves[1]);
             Assert.Equal(19, c.Out(0).Select(Box).Max(bb => bb.Max.X), 9);
+            Assert.Equal(12, c.Set(5, 6.0).Solved().Preview().Count(d => d.Kind == "line"));
         }
 
         [Fact]
