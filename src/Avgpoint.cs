@@ -36,8 +36,9 @@ namespace ID_Tools
             Message = "Average Point";
 
             var pos = new List<Point3d>();
-            // With no points connected, the output stays empty instead of averaging nothing.
-            if (!DA.GetDataList(0, pos))
+            // With no points connected, or an empty list, the output stays empty instead of
+            // averaging nothing.
+            if (!DA.GetDataList(0, pos) || pos.Count == 0)
             {
                 return;
             }
@@ -54,8 +55,6 @@ namespace ID_Tools
                 z += p.Z;
             }
 
-            // With an empty list c is 0, so this becomes infinity and the coordinates come out
-            // infinite or NaN.
             var inverseSize = 1.0 / c;
             // Example: (0,0,0) and (2,4,6) sum to (2,4,6); times 0.5 gives (1,2,3).
             var fx = x * inverseSize;
