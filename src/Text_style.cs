@@ -54,10 +54,10 @@ namespace ID_Tools
             DA.GetData(3, ref alignH);
             DA.GetData(4, ref alignV);
 
-            //dummy proofing
-            alignH = alignH % 3;
-            alignV = alignV % 3;
-            text_case = text_case % 4;
+            //dummy proofing, negatives included: -1 gives 2 (or 3 for the case)
+            alignH = ((alignH % 3) + 3) % 3;
+            alignV = ((alignV % 3) + 3) % 3;
+            text_case = ((text_case % 4) + 4) % 4;
             string text_cases = Convert.ToString(text_case);
             // The height is written with invariant culture so Text's invariant parse reads it
             // back, for example as "2.5" rather than "2,5".
