@@ -100,7 +100,7 @@ namespace ID_Tools
             // angular step between arms.
             quadrant *= 2;
             // The arm template points along -X; a -90° turn moves the first arm to +Y so it lines
-            // up with the control points in p. With exactly two arms this turn is skipped.
+            // up with the control points in p.
             Transform offsetToCenter = Transform.Rotation(-3.141592653589793 * 0.5, Point3d.Origin);
 
             Point3d[] p = new Point3d[arms];
@@ -165,12 +165,9 @@ namespace ID_Tools
                     curve[i * 3 + 1].Transform(revolveCurve);
                     curve[i * 3 + 2].Transform(revolveCurve);
 
-                    if (arms > 2)
-                    {
-                        curve[i * 3 + 0].Transform(offsetToCenter);
-                        curve[i * 3 + 1].Transform(offsetToCenter);
-                        curve[i * 3 + 2].Transform(offsetToCenter);
-                    }
+                    curve[i * 3 + 0].Transform(offsetToCenter);
+                    curve[i * 3 + 1].Transform(offsetToCenter);
+                    curve[i * 3 + 2].Transform(offsetToCenter);
                 }
 
                 // Segments are appended in arm order, so each arm's last side meets the next arm's
@@ -212,12 +209,9 @@ namespace ID_Tools
                     curve[i * 3 + 1].Transform(revolveCurve);
                     curve[i * 3 + 2].Transform(revolveCurve);
 
-                    if (arms > 2)
-                    {
-                        curve[i * 3 + 0].Transform(offsetToCenter);
-                        curve[i * 3 + 1].Transform(offsetToCenter);
-                        curve[i * 3 + 2].Transform(offsetToCenter);
-                    }
+                    curve[i * 3 + 0].Transform(offsetToCenter);
+                    curve[i * 3 + 1].Transform(offsetToCenter);
+                    curve[i * 3 + 2].Transform(offsetToCenter);
                 }
 
                 for (int i = 0; i < c; i++)
@@ -256,12 +250,9 @@ namespace ID_Tools
                     curve[i * 3 + 1].Transform(revolveCurve);
                     curve[i * 3 + 2].Transform(revolveCurve);
 
-                    if (arms > 2)
-                    {
-                        curve[i * 3 + 0].Transform(offsetToCenter);
-                        curve[i * 3 + 1].Transform(offsetToCenter);
-                        curve[i * 3 + 2].Transform(offsetToCenter);
-                    }
+                    curve[i * 3 + 0].Transform(offsetToCenter);
+                    curve[i * 3 + 1].Transform(offsetToCenter);
+                    curve[i * 3 + 2].Transform(offsetToCenter);
                 }
 
                 for (int i = 0; i < c; i++)
