@@ -113,9 +113,8 @@ namespace ID_Tools
             }
             var refs = new List<IGH_Goo>();
             bool no_refs = !DA.GetDataList(1,refs);
-            // Align is cleared without a reference, and this also changes the saved toggle, not
-            // just this solve.
-            if (no_refs) { align = false; }
+            // Align is skipped without a reference, for this solve only; the saved toggle is kept.
+            bool aligned = align && !no_refs;
 
             object gap_x = null;
             object gap_y = null;
@@ -368,7 +367,7 @@ namespace ID_Tools
             else if(from_centres) { move = geo_box.Center - final_box.Center; }
             for (int i = 0; i < gcount; i++) { offsets[i] += move; }
             final_box.Transform(Transform.Translation(move));
-            if (align)
+            if (aligned)
             {
                 // align all points to the reference
                 if (!no_x)
@@ -424,7 +423,7 @@ namespace ID_Tools
             // Uses centre, already wrapped above, for the canvas label.
             string mode = options[centre];
             if (order) { mode += "\nOrdered"; }
-            if (align) { mode += "\nAligned"; }
+            if (aligned) { mode += "\nAligned"; }
             Message = mode.TrimEnd();
 
 var extra = @"'geos' takes a list or a datatree
