@@ -129,13 +129,14 @@ namespace ID_Tools
             int cA_count = cA.Length;
             int cB_count = cB.Length;
 
+            // A closed Brep has no naked edge to blend from, so nothing is output.
+            if (cA_count == 0 || cB_count == 0) { return; }
+
             //FIX VABLUES OUT OF RANGE...IF INCREMENTING PAST TOTAL COUNT, RETURN TO 0.
-            i %= cA_count;
+            i = (i % cA_count + cA_count) % cA_count;
             // Wraps the indices so stepping a slider past the last edge cycles back, e.g. 7 % 5 =
-            // 2. A Brep with no naked edges makes the count zero and the modulo throws
-            // DivideByZeroException; a negative index stays negative and fails on the array
-            // lookup.
-            j %= cB_count;
+            // 2, and a negative index counts back from the last edge, e.g. -1 gives 4.
+            j = (j % cB_count + cB_count) % cB_count;
 
             fA = i;
             fB = j;
@@ -163,13 +164,13 @@ namespace ID_Tools
 
             Point3d testPt; double t1; double t2; Vector3d tanget;
 
-            // The edge midpoint's closest Brep component is used as a face index, which assumes
-            // the hit is a face; the out values here are scratch and are overwritten in the loop.
+            // The edge midpoint's closest Brep component is usually the naked edge itself, whose
+            // one face is taken; the out values here are scratch and are overwritten in the loop.
             breps0.ClosestPoint(pt_list_A[i], out testPt, out ComponentIndex ciA, out t1, out t2, .1, out tanget);
             breps1.ClosestPoint(pt_list_B[j], out testPt, out ComponentIndex ciB, out t2, out t1, .1, out tanget);
 
-            BrepFace faceA = breps0.Faces[ciA.Index];
-            BrepFace faceB = breps1.Faces[ciB.Index];
+            BrepFace faceA = breps0.Faces[ciA.ComponentIndexType == ComponentIndexType.BrepEdge ? breps0.Edges[ciA.Index].AdjacentFaces()[0] : ciA.Index];
+            BrepFace faceB = breps1.Faces[ciB.ComponentIndexType == ComponentIndexType.BrepEdge ? breps1.Edges[ciB.Index].AdjacentFaces()[0] : ciB.Index];
 
             for (int k = 0; k < sections; k++)
             {
