@@ -282,6 +282,10 @@ namespace ID_Tools
 
                     brep.ClosestPoint(pt0, out Point3d _, out ComponentIndex com, out double _, out double _, 0.1, out Vector3d _);
                     int index = com.Index;
+                    // pt0 lies on the cut boundary, so the hit may be a vertex or an edge: it is
+                    // taken to one of its edges, and that edge to its face.
+                    if (com.ComponentIndexType == ComponentIndexType.BrepVertex) { index = brep.Vertices[index].EdgeIndices()[0]; }
+                    if (com.ComponentIndexType != ComponentIndexType.BrepFace) { index = brep.Edges[index].AdjacentFaces()[0]; }
 
                     // A component index beyond the face range falls back to the last valid face
                     // found.
