@@ -61,6 +61,18 @@ namespace ID_Tools
             }, true, simple);
         }
 
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            writer.SetBoolean("simple", simple);
+            return base.Write(writer);
+        }
+
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            reader.TryGetBoolean("simple", ref simple);
+            return base.Read(reader);
+        }
+
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             num_list.Clear();
@@ -86,9 +98,9 @@ namespace ID_Tools
 
             for (int i = 0; i < edge_indices.Count; i++)
             {
-                // Indices wrap modulo 4. Negative input stays negative under C#'s %, for example
-                // -1 gives -1, and then matches no side.
-                edge_indices[i] = edge_indices[i] % 4;
+                // Indices wrap modulo 4, and negative input counts back from 3, for example -1
+                // gives 3.
+                edge_indices[i] = (edge_indices[i] % 4 + 4) % 4;
             }
 
             if (edge_empty == false)

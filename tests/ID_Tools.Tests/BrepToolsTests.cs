@@ -137,6 +137,7 @@ namespace ID_Tools.Tests
 
             var c = Extend((1, 3.0), (2, new[] { 1 })).Click("Use Simple Domain Extension");
             Assert.Equal("Domain", c.Message);
+            Assert.True(c.RoundTrip().IsChecked("Use Simple Domain Extension"));
             Assert.Contains("1 = Start of V", c.Out<string>(1));
             SameBox(new BoundingBox(0, -3, 0, 10, 5, 0), c.Out(0)[0]);
             SameBox(new BoundingBox(-3, -3, 0, 13, 8, 0), c.Set(2).Solved().Out(0)[0]);
