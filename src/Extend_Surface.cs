@@ -275,15 +275,16 @@ namespace ID_Tools
                         for (int i = 3; i < 7; i++)
                         {
                             // Extend returns a new surface, and that result replaces the old one
-                            // before the next side is extended.
-                            surface = surface.Extend((IsoStatus)i, length, false);
+                            // before the next side is extended; a side that cannot be extended,
+                            // such as the seam of a closed surface, gives null and is left as it is.
+                            surface = surface.Extend((IsoStatus)i, length, false) ?? surface;
                         }
                     }
                     else
                     {
                         for (int i = 0; i < n_even; i++)
                         {
-                            surface = surface.Extend((IsoStatus)(edge_indices[i] + 3), length, false);
+                            surface = surface.Extend((IsoStatus)(edge_indices[i] + 3), length, false) ?? surface;
                         }
                     }
                 }

@@ -143,6 +143,13 @@ namespace ID_Tools.Tests
             SameBox(new BoundingBox(-3, -3, 0, 13, 8, 0), c.Set(2).Solved().Out(0)[0]);
         }
 
+        [Fact]
+        public void ExtendSurfaceLeavesTheSeamOfAClosedSurface()
+        {
+            var c = new Extend_Surface().Set(0, RevSurface.Create(new LineCurve(new Point3d(2, 0, 0), new Point3d(2, 0, 5)), new Line(0, 0, 0, 0, 0, 1), 0, 2 * Math.PI)).Set(1, 1.0).Solved();
+            SameBox(new BoundingBox(-2, -2, -1, 2, 2, 6), c.Out(0)[0]);
+        }
+
         // ---- Cylinder
 
         [Fact]
