@@ -61,6 +61,18 @@ namespace ID_Tools
             }, true, simple);
         }
 
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            writer.SetBoolean("simple", simple);
+            return base.Write(writer);
+        }
+
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            reader.TryGetBoolean("simple", ref simple);
+            return base.Read(reader);
+        }
+
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             num_list.Clear();
@@ -86,9 +98,9 @@ namespace ID_Tools
 
             for (int i = 0; i < edge_indices.Count; i++)
             {
-                // Indices wrap modulo 4. Negative input stays negative under C#'s %, for example
-                // -1 gives -1, and then matches no side.
-                edge_indices[i] = edge_indices[i] % 4;
+                // Indices wrap modulo 4, and negative input counts back from 3, for example -1
+                // gives 3.
+                edge_indices[i] = (edge_indices[i] % 4 + 4) % 4;
             }
 
             if (edge_empty == false)
@@ -263,15 +275,16 @@ namespace ID_Tools
                         for (int i = 3; i < 7; i++)
                         {
                             // Extend returns a new surface, and that result replaces the old one
-                            // before the next side is extended.
-                            surface = surface.Extend((IsoStatus)i, length, false);
+                            // before the next side is extended; a side that cannot be extended,
+                            // such as the seam of a closed surface, gives null and is left as it is.
+                            surface = surface.Extend((IsoStatus)i, length, false) ?? surface;
                         }
                     }
                     else
                     {
                         for (int i = 0; i < n_even; i++)
                         {
-                            surface = surface.Extend((IsoStatus)(edge_indices[i] + 3), length, false);
+                            surface = surface.Extend((IsoStatus)(edge_indices[i] + 3), length, false) ?? surface;
                         }
                     }
                 }
