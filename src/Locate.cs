@@ -86,16 +86,18 @@ namespace ID_Tools
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // The preview lists are cleared before any early return, so a run with no geometry
-            // leaves no stale arrows, points or edges from the previous solution.
+            // The preview lists, face and main arrow are reset before any early return, so a run with
+            // no geometry leaves no stale face, arrows, points or edges from the previous solution.
             ln_list.Clear(); pt_list.Clear(); crv_list.Clear();
+            visible_face = null; main_arrow = new Line(new Point3d(0, 0, 0), new Point3d(0, 0, 1));
             string Notes = "Locate helps place an object on the face of geometry\r\nIit can be used with any kind of geometry, or a list of geometries.\r\nIn these cases, it will automatically put a bounding box around the objects\r\nand give you the positions relative to that bounding box.";
 
             var geo_list = new List<object>();
             if (!DA.GetDataList(0, geo_list)) return;
             // Nulls are dropped before unwrapping so that geos[0] below refers to real geometry;
-            // an input list that is all nulls still reaches geos[0] and is not guarded here.
+            // an input list that is all nulls ends the solution like an empty one.
             remove_nulls(geo_list);
+            if (geo_list.Count == 0) return;
 
             var geos = unwrap_geometry(geo_list);
 
@@ -214,20 +216,22 @@ namespace ID_Tools
         }
 
         /// <summary>
-        /// Returns a closed box when CreateFromBox succeeds. Otherwise it falls back to a single
-        /// planar brep built from a closed loop of the eight corners, which can be null.
+        /// Returns a closed box when CreateFromBox succeeds. Otherwise (a flat box) it falls back to
+        /// a single planar brep of the box's rectangle, which is null when the box has no area.
         /// </summary>
         public Brep box_to_brep(BoundingBox my_boundingbox)
         {
             Brep b = Brep.CreateFromBox(my_boundingbox);
             if (b != null) return b;
 
-            // If there is a 'null' error (in weird versions of Rhino/RhinoCommon)...
-            // Collect corner points and connecting edges on close
+            // If there is a 'null' error (a flat box has degenerate sides)...
+            // Corners 1, 2, 3, 7, 4, 5 ring the box; on a flat box they fall in pairs onto its
+            // rectangle, so dropping the repeats leaves the rectangle's loop
             Point3d[] pts = my_boundingbox.GetCorners();
-            var pl = new Polyline(pts);
+            var pl = new Polyline(new[] { pts[1], pts[2], pts[3], pts[7], pts[4], pts[5] });
             // Repeating the first corner closes the polyline, which CreatePlanarBreps needs.
-            pl.Add(pts[0]);
+            pl.Add(pts[1]);
+            pl.DeleteShortSegments(0.001);
 
             Brep[] breps2 = Brep.CreatePlanarBreps(pl.ToNurbsCurve(), 0.001); // create open breps using corner points
             if (breps2 == null || breps2.Length == 0) return null;

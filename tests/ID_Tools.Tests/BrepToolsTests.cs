@@ -342,6 +342,20 @@ namespace ID_Tools.Tests
             var capped = new Locate().Set(0, open).Set(1, 5).Solved();
             Assert.Equal(6, capped.Preview().Count(d => d.Kind == "point"));
             Assert.Equal(5, capped.Out<Brep>(3).Faces.Count);
+
+            // Points in a plane have a flat box: its face is their rectangle, edged once round.
+            var flat = new Locate().Set(0, new Point3d(0, 0, 0), new Point3d(4, 2, 0)).Solved();
+            Assert.Equal(12, flat.Outs<Curve>(2).Sum(e => e.GetLength()), 6);
+        }
+
+        [Fact]
+        public void LocateWithNoGeometryLeavesNothingOfTheLastSolution()
+        {
+            var c = new Locate().Set(0, BoxBrep(0, 0, 0, 1, 1, 1)).Solved();
+            var preview = c.Set(0).Solved().Preview();
+            Assert.DoesNotContain(preview, d => d.Kind == "brep");
+            Assert.Equal(new Line(0, 0, 0, 0, 0, 1), preview.Single(d => d.Kind == "arrow").Item);
+            Assert.Empty(new Locate().Set(0, new object[] { null }).Solved().RuntimeMessages);
         }
 
         [Fact]
