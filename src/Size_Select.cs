@@ -34,7 +34,7 @@ namespace ID_Tools
         {
             get
             {
-                return "<html><body><h1>Size Select Help</h1><p>Identifies and extracts either the <b>largest</b> or <b>smallest</b> geometry from a list based on chosen measurement criteria (such as Volume, Area, or Bounding Box size).</p><p>The selected item is sent to the 'Piece' output, while all remaining objects are grouped in the 'Others' output.</p></body </html>";
+                return "<html><body><h1>Size Select Help</h1><p>Identifies and extracts either the <b>largest</b> or <b>smallest</b> geometry from a list based on chosen measurement criteria (such as Volume, Area, or Bounding Box size).</p><p>The selected item is sent to the 'Piece' output, while all remaining objects are grouped in the 'Others' output.</p></body></html>";
             }
         }
 
@@ -105,6 +105,9 @@ namespace ID_Tools
 
             List<GeometryBase> input = new List<GeometryBase>();
             if (!DA.GetDataList(0, input)) { return; }
+            // Null items are no geometry to measure; a list of only nulls ends the solution.
+            input.RemoveAll(g => g == null);
+            if (input.Count == 0) { return; }
 
             // Here equal means Biggest; it flips the comparison below.
             bool equal = size == 0;

@@ -36,6 +36,8 @@ namespace ID_Tools.Tests
             Assert.Equal(Box(b), Box(c.Out(0)[0]));
             Assert.Equal(new[] { Box(a), Box(plate) }, c.Out(1).Select(Box));
             Assert.Equal("Select Biggest", c.Message);
+            // A null item is passed over.
+            Assert.Equal(new[] { Box(a), Box(plate) }, new Size_Select().Set(0, a, null, b, plate).Solved().Out(1).Select(Box));
         }
 
         [Fact]
