@@ -258,7 +258,7 @@ namespace ID_Tools
                 plane.Origin = new Point3d(pt_list_A[i] + new Point3d(2.0, 2.0, 2.0));
                 // Labels show each edge's index in the naked-edge array, which is the number the
                 // Edge A and Edge B inputs expect.
-                var text = new Text3d(i.ToString(), plane, text_size);
+                using var text = new Text3d(i.ToString(), plane, text_size);
                 if (i == fA)
                 {
                     args.Display.Draw3dText(text, Color.White);
@@ -276,7 +276,7 @@ namespace ID_Tools
             {
                 // Align the plane with the camera
                 plane.Origin = new Point3d(pt_list_B[i] + new Point3d(2.0, 2.0, 2.0));
-                var text = new Text3d(i.ToString(), plane, text_size);
+                using var text = new Text3d(i.ToString(), plane, text_size);
                 if (i == fB)
                 {
                     args.Display.Draw3dText(text, System.Drawing.Color.White);

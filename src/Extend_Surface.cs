@@ -309,7 +309,7 @@ namespace ID_Tools
                 // The text plane follows the camera so labels face the viewer, and it is nudged
                 // off the edge midpoint by half the text size.
                 plane.Origin = new Point3d(pt_list[i] + new Point3d(offset, offset, offset));
-                Text3d text = new Text3d(num_list[i], plane, text_size);
+                using Text3d text = new Text3d(num_list[i], plane, text_size);
 
                 args.Display.Draw3dText(text, Color.White);
                 args.Display.DrawPoint(pt_list[i], Color.White);

@@ -588,7 +588,7 @@ namespace ID_Tools
                 // Labels use the camera frame so the text faces the viewer.
                 Plane t_plane = camera;
                 t_plane.Origin = i == f ? text_min : pt_list[i] + new Point3d(offset, offset, offset);
-                Text3d m_text = new Text3d(s, t_plane, text_size);
+                using Text3d m_text = new Text3d(s, t_plane, text_size);
                 if (i == f)
                 {
                     args.Display.Draw3dText(m_text, System.Drawing.Color.White);

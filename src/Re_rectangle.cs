@@ -1050,7 +1050,7 @@ namespace ID_Tools
             for (int i = 0; i < pt_list.Count; i++)
             {
                 pl.Origin = pt_list[i];
-                Text3d text = new Text3d($"{i}", pl, text_size);
+                using Text3d text = new Text3d($"{i}", pl, text_size);
                 args.Display.Draw3dText(text, System.Drawing.Color.White);
             }
         }

@@ -669,7 +669,7 @@ namespace ID_Tools
 
                 my_plane.Transform(Transform.Translation(moves[idx]));
 
-                Text3d labels = new Text3d(radii_text[idx].ToString(), my_plane, text_size);
+                using Text3d labels = new Text3d(radii_text[idx].ToString(), my_plane, text_size);
                 // Left-hand labels are aligned right so the text extends outward from the
                 // rectangle.
                 if (idx == 0 || idx == 1)

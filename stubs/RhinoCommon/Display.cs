@@ -38,8 +38,10 @@ namespace Rhino.Display
         public double Transparency { get; set; }
     }
 
-    public class Text3d
+    public class Text3d : System.IDisposable
     {
+        /// <summary>Holds nothing unmanaged here; a caller disposes it as it would Rhino's.</summary>
+        public void Dispose() { }
         public Text3d(string text, Plane plane, double height) { Text = text; TextPlane = plane; Height = height; }
         public string Text { get; set; }
         public Plane TextPlane { get; set; }
