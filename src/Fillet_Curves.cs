@@ -159,11 +159,11 @@ namespace ID_Tools
             int r_c = 0;
             int b_c = 0;
 
-            // Count discontinuities, intersections within join curves
+            // Count segments, as each join curve is broken below
             int count = 0;
             for (int i = 0; i < joined.Length; i++)
             {
-                count += count_discontinuities(joined[i]);
+                count += ID_Tools_Class.explode(joined[i]).Length;
             }
 
             // The array of r inputs for each intersection
@@ -174,7 +174,7 @@ namespace ID_Tools
                 r[i] = i < r_count ? r_in[i] : r_last;
             }
 
-            // Each corner yields at most its trimmed segments plus one bridge. Four per corner
+            // Each segment yields at most itself trimmed plus one bridge. Four per segment
             // leaves headroom, and the array is cut to output_count after the loop.
             Curve[] whole_curve = new Curve[count * 4];
 
@@ -282,14 +282,14 @@ namespace ID_Tools
                         // Connection between two curves
                         Curve a = current_curves[i];
                         // The modulo wraps to the first segment when the curve closes on itself.
-                        // If the neighbour was removed, the bridge reaches one segment further.
+                        // If neighbours were removed, the bridge reaches the next segment left.
                         Curve b = current_curves[(i + 1) % crv_cnt];
 
-                        // Skip one; on an open curve nothing follows a dropped last segment
-                        if (b == null && closed && i + 2 >= crv_cnt)
-                            continue;
+                        // Skip the removed ones; on an open curve nothing follows a dropped last segment
+                        for (int k = i + 2; b == null && !(closed && k >= crv_cnt); k++)
+                            b = current_curves[k % crv_cnt];
                         if (b == null)
-                            b = current_curves[(i + 2) % crv_cnt];
+                            continue;
 
                         // This implies there is a connection we should add
                         if (!ID_Tools_Class.IsClose(a.PointAtEnd, b.PointAtStart, 0.01))
