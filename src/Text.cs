@@ -99,21 +99,17 @@ namespace ID_Tools
 
             //remove any hanging stems on letters
             //by generating a second set of curves that only removes top and bottom
-            HashSet<char> textSet = new HashSet<char>(text);
-            // A second outline set without descender letters gives the baseline box. Only the
-            // vertical extent of that set is used, so losing character order and duplicates in the
-            // HashSet does no harm.
-            textSet.ExceptWith("gjpqy".ToCharArray());
-
-            char[] result = new char[textSet.Count];
-            textSet.CopyTo(result);
+            HashSet<char> textSet = new HashSet<char>("gjpqy");
+            // A second outline set without descender letters gives the baseline box. Every other
+            // character is kept, each newline included, so the box reaches the last line.
+            char[] result = text.Where(ch => !textSet.Contains(ch)).ToArray();
             text = new string(result); // this removes the hanging stems by constructing the string
 
             temp = Get_Text_Outlines_Native(text, font_name, text_height, font_style);
             BoundingBox bbLetters = bb_union(temp);
 
-            //populate if there are hanging stems
-            bb = new Rhino.Geometry.BoundingBox(new Point3d(bb.Min.X, bbLetters.Min.Y, 0), new Point3d(bb.Max.X, bb.Max.Y, 0));
+            //populate if there are hanging stems; a text of descender letters alone keeps its own bottom
+            bb = new Rhino.Geometry.BoundingBox(new Point3d(bb.Min.X, bbLetters.IsValid ? bbLetters.Min.Y : bb.Min.Y, 0), new Point3d(bb.Max.X, bb.Max.Y, 0));
 
             // Alignment codes are 0 for left or bottom, 1 for centre and 2 for right or top. Any
             // other value acts like 0. For example, with a box from x=2 to x=12 and centre
@@ -221,21 +217,21 @@ namespace ID_Tools
                 return curves;
             }
 
-            var fontFamily = new FontFamily(font_family);
+            using var fontFamily = new FontFamily(font_family);
             var sf = System.Drawing.StringFormat.GenericTypographic;
             // The em size only sets the working resolution. The result is rescaled to text_height
             // afterwards.
             var emSize = 100f;  //=pretty big font (no difference at all if it's 10 or 100, maybe for huge letters?) - use cap height if want to increase accuracy
-            var textpath = new System.Drawing.Drawing2D.GraphicsPath();
+            using var textpath = new System.Drawing.Drawing2D.GraphicsPath();
             textpath.AddString("A", fontFamily, font_style, emSize, new PointF(0, 0), sf);
             var bounds = textpath.GetBounds();
             // Both axes use the height ratio so glyphs keep their proportions.
             var scalex = (float)(text_height / bounds.Height);
             var scaley = (float)(text_height / bounds.Height);
 
-            var gpath = new System.Drawing.Drawing2D.GraphicsPath() { FillMode = System.Drawing.Drawing2D.FillMode.Alternate};
+            using var gpath = new System.Drawing.Drawing2D.GraphicsPath() { FillMode = System.Drawing.Drawing2D.FillMode.Alternate};
             gpath.AddString(text_string, fontFamily, font_style, emSize, new PointF(0, 0), sf);
-            var m = new System.Drawing.Drawing2D.Matrix();
+            using var m = new System.Drawing.Drawing2D.Matrix();
             // The shift is appended before the scale, so the bottom of "A" moves to y=0 in path
             // units first. The y values are negated later because GDI+ y points down.
             m.Translate(0, -bounds.Bottom, System.Drawing.Drawing2D.MatrixOrder.Append);
