@@ -141,12 +141,11 @@ namespace ID_Tools
                 Transform inv = ID_Tools_Library.ID_Tools_Class.x_vec_aligned_xform(vec, true);
 
                 // Start type 2 (Arrow) still builds a square, so only the end can carry an arrow;
-                // any id outside 0 to 5 leaves the cap null with its flag still 1, and the
-                // Transform call that follows will throw.
+                // any id outside 0 to 5 builds the default round cap.
                 Curve head_s = null; int valid_s = 1;
                 switch (start_type)
                 {
-                    case 0: head_s = square(width); break;
+                    case 0: default: head_s = square(width); break;
                     case 1: head_s = square(width); break;
                     case 2: head_s = square(width); break;
                     case 3: head_s = ID_Tools_Library.ID_Tools_Class.create_circle(width); break;
@@ -157,7 +156,7 @@ namespace ID_Tools
                 Curve head_e = null; int valid_e = 1;
                 switch (end_type)
                 {
-                    case 0: head_e = square(width); break;
+                    case 0: default: head_e = square(width); break;
                     case 1: head_e = square(width); break;
                     case 2: head_e = arrow_head(width, head, barb); break;
                     case 3: head_e = ID_Tools_Library.ID_Tools_Class.create_circle(width); break;
@@ -229,9 +228,8 @@ namespace ID_Tools
                     }
 
                     Curve[] combined_offsets = offset.SelectMany(s => s).ToArray();
-                    // With fewer than two offset pieces the component returns before any output is
-                    // set.
-                    if (combined_offsets.Length < 2) { return; }
+                    // With fewer than two offset pieces this region keeps its outline.
+                    if (combined_offsets.Length < 2) { continue; }
 
                     // need to run Boolean first instead of curve-by-curve to get proper outlines on multiple offset curves
                     Curve[] boolean_union = Curve.CreateBooleanUnion(combined_offsets);
