@@ -90,6 +90,25 @@ namespace ID_Tools.Tests
             Near(new Point3d(5, 0, 0), ((Curve)piece).PointAtEnd);
             Assert.False(c.Out<Curve>(1).IsClosed);
             Assert.True(c.RoundTrip().IsChecked("bully"));
+
+            var zigzag = new Curve[]
+            {
+                new LineCurve(new Point3d(0, 0, 0), new Point3d(10, 0, 0)), new LineCurve(new Point3d(10, 0, 0), new Point3d(10, 1, 0)),
+                new LineCurve(new Point3d(10, 1, 0), new Point3d(11, 1, 0)), new LineCurve(new Point3d(11, 1, 0), new Point3d(11, 11, 0)),
+            };
+            var two = new Fillet_Curves().Set(0, zigzag).Set(1, 2.0).Set(2, 0.0).Click("bully").Outs<Curve>(0);
+            Assert.Equal(3, two.Count);
+            Near(new Point3d(11, 3, 0), two[1].PointAtEnd);
+        }
+
+        [Fact]
+        public void FilletTakesACurveWithNoCorners()
+        {
+            var arc = new ArcCurve(new Arc(new Point3d(0, 0, 0), new Point3d(5, 5, 0), new Point3d(10, 0, 0)));
+            Assert.Equal(5 * Math.PI, Assert.Single(new Fillet_Curves().Set(0, arc).Solved().Outs<Curve>(0)).GetLength(), 6);
+
+            var circle = new Fillet_Curves().Set(0, new ArcCurve(new Circle(5))).Set(2, -1.0).Solved();
+            Assert.Equal(10 * Math.PI, circle.Out<Curve>(1).GetLength(), 6);
         }
     }
 
@@ -265,6 +284,10 @@ namespace ID_Tools.Tests
             Assert.Equal(0, bounds.BoundingBox.Min.Y, 3);
             Assert.Equal(8, bounds.BoundingBox.Max.Y, 3);
             Assert.Equal(0, bounds.Center.X, 6);
+
+            var stems = new Text().Set(0, "jpg").Wire(2, Style(0, 5, 0, 0), 0).Solved();
+            Assert.Equal(0, stems.Outs<Curve>(0).Min(o => o.GetBoundingBox(true).Min.Y), 3);
+            Assert.Equal(0, stems.Out<Rectangle3d>(2).BoundingBox.Min.Y, 3);
         }
 
         [Fact]
@@ -276,6 +299,9 @@ namespace ID_Tools.Tests
             var lines = new Text().Set(0, "AB\nCD").Wire(2, Style(0, 5, 0, 0), 0).Solved();
             double middle = lines.Out<Rectangle3d>(2).Center.Y;
             Assert.Equal(5, lines.Outs<Curve>(0).Count(o => o.GetBoundingBox(true).Center.Y > middle));
+
+            var three = new Text().Set(0, "AB\nEF\nHI").Wire(2, Style(0, 5, 0, 0), 0).Solved();
+            Assert.Equal(three.Outs<Curve>(0).Min(o => o.GetBoundingBox(true).Min.Y), three.Out<Rectangle3d>(2).BoundingBox.Min.Y, 3);
 
             var turned = new Plane(new Point3d(3, 4, 0), Vector3d.YAxis, -Vector3d.XAxis);
             var c = new Text().Set(0, "AB").Set(1, turned).Solved();
@@ -306,6 +332,16 @@ namespace ID_Tools.Tests
             // Bar ends build no cap, so nothing closed is left to outline and the solve fails.
             var bars = new Sausage().Set(0, new Line(0, 0, 0, 10, 0, 0)).Set(4, 5).Set(5, 5).Solved();
             Assert.NotEmpty(bars.RuntimeMessages);
+        }
+
+        [Fact]
+        public void SausageGivesItsOutputsWhenARegionHasTooFewOffsets()
+        {
+            // Three outlines make one region whose inward offsets all fail, which leaves it as it is.
+            var line = new Line(0, 0, 0, 10, 0, 0);
+            var c = new Sausage().Set(0, line, line, line).Set(1, 2.0).Set(4, 3).Set(5, 3).Solved();
+            Assert.True(c.Out<Curve>(1).IsClosed);
+            Assert.Single(c.Outs<Hatch>(2));
         }
     }
 }
