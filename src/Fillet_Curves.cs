@@ -376,7 +376,7 @@ namespace ID_Tools
             {
                 double factor = 0.75;
                 frame.Origin = pt_list[i];
-                Text3d textt = new Text3d(i.ToString(), frame, factor);
+                using Text3d textt = new Text3d(i.ToString(), frame, factor);
                 args.Display.Draw3dText(textt, Color.White);
                 args.Display.DrawPoint(pt_list[i], Color.White);
             }
