@@ -169,8 +169,8 @@ namespace ID_Tools
             breps0.ClosestPoint(pt_list_A[i], out testPt, out ComponentIndex ciA, out t1, out t2, .1, out tanget);
             breps1.ClosestPoint(pt_list_B[j], out testPt, out ComponentIndex ciB, out t2, out t1, .1, out tanget);
 
-            BrepFace faceA = breps0.Faces[ciA.ComponentIndexType == ComponentIndexType.BrepEdge ? breps0.Edges[ciA.Index].AdjacentFaces()[0] : ciA.Index];
-            BrepFace faceB = breps1.Faces[ciB.ComponentIndexType == ComponentIndexType.BrepEdge ? breps1.Edges[ciB.Index].AdjacentFaces()[0] : ciB.Index];
+            BrepFace faceA = breps0.Faces[ID_Tools_Class.face_index(breps0, ciA)];
+            BrepFace faceB = breps1.Faces[ID_Tools_Class.face_index(breps1, ciB)];
 
             for (int k = 0; k < sections; k++)
             {

@@ -127,9 +127,10 @@ namespace ID_Tools
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // The preview list is rebuilt on every solve, including ones that return early without
-            // a brep, so a missing input clears the highlight.
-            crv_list.Clear();
+            // The preview list is rebuilt on every solution, including ones that return early
+            // without a brep, so a missing input clears the highlight; the later runs of one
+            // solution (one per brep) add to it.
+            if (DA.Iteration == 0) crv_list.Clear();
 
             Brep brep = null;
             double tol = 0.0175;

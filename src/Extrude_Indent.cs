@@ -546,7 +546,7 @@ namespace ID_Tools
                         Vector3d vec_0 = pt_0b - pt_0;
                         vec_0.Z = 0;
                         brep_halfA.ClosestPoint(pt_0b, out Point3d p, out ComponentIndex ci, out double a, out double b, 0.1, out Vector3d norm);
-                        Curve curve_0 = ID_Tools_Class.GetSurfaceProxyCurve(brep_halfA.Faces[ci.Index], pt_0b, vec_0);
+                        Curve curve_0 = ID_Tools_Class.GetSurfaceProxyCurve(brep_halfA.Faces[ID_Tools_Class.face_index(brep_halfA, ci)], pt_0b, vec_0);
                         // The surface curve is reversed when needed, so the blend leaves the wall
                         // line and arrives along the surface direction.
                         if (ID_Tools_Library.ID_Tools_Class.IsClose(pt_0b, curve_0.PointAtEnd, 0.001)) { curve_0.Reverse(); }
@@ -559,7 +559,7 @@ namespace ID_Tools
                         Vector3d vec_1 = pt_2b - pt_1;
                         vec_1.Z = 0;
                         brep_halfB.ClosestPoint(pt_2b, out Point3d p, out ComponentIndex ci, out double a, out double b, 0.1, out Vector3d norm);
-                        Curve curve_1 = ID_Tools_Class.GetSurfaceProxyCurve(brep_halfB.Faces[ci.Index], pt_2b, vec_1);
+                        Curve curve_1 = ID_Tools_Class.GetSurfaceProxyCurve(brep_halfB.Faces[ID_Tools_Class.face_index(brep_halfB, ci)], pt_2b, vec_1);
                         if (ID_Tools_Library.ID_Tools_Class.IsClose(pt_2b, curve_1.PointAtStart, 0.001)) { curve_1.Reverse(); }
                         blend_b[j] = Curve.CreateBlendCurve(curve_1, line, BlendContinuity.Curvature, bulges[1], bulges[1]);
                     }
@@ -693,7 +693,7 @@ namespace ID_Tools
                         Vector3d vec_0 = pt_0b - pt_0;
                         vec_0.Z = 0;
                         brep_halfA.ClosestPoint(pt_0b, out Point3d p, out ComponentIndex ci, out double a, out double b, 0.1, out Vector3d norm);
-                        Curve curve_0 = ID_Tools_Class.GetSurfaceProxyCurve(brep_halfA.Faces[ci.Index], pt_0b, vec_0);
+                        Curve curve_0 = ID_Tools_Class.GetSurfaceProxyCurve(brep_halfA.Faces[ID_Tools_Class.face_index(brep_halfA, ci)], pt_0b, vec_0);
                         if (ID_Tools_Library.ID_Tools_Class.IsClose(pt_0b, curve_0.PointAtEnd, 0.001)) { curve_0.Reverse(); }
                         blend_a[j] = Curve.CreateBlendCurve(line, curve_0, BlendContinuity.Curvature, bulges[0], bulges[0]);
                     }
@@ -704,7 +704,7 @@ namespace ID_Tools
                         Vector3d vec_1 = pt_2b - pt_1;
                         vec_1.Z = 0;
                         brep_halfB.ClosestPoint(pt_2b, out Point3d p, out ComponentIndex ci, out double a, out double b, 0.1, out Vector3d norm);
-                        Curve curve_1 = ID_Tools_Class.GetSurfaceProxyCurve(brep_halfB.Faces[ci.Index], pt_2b, vec_1);
+                        Curve curve_1 = ID_Tools_Class.GetSurfaceProxyCurve(brep_halfB.Faces[ID_Tools_Class.face_index(brep_halfB, ci)], pt_2b, vec_1);
                         if (ID_Tools_Library.ID_Tools_Class.IsClose(pt_2b, curve_1.PointAtStart, 0.001)) { curve_1.Reverse(); }
                         blend_b[j] = Curve.CreateBlendCurve(curve_1, line, BlendContinuity.Curvature, bulges[1], bulges[1]);
                     }
@@ -878,7 +878,7 @@ namespace ID_Tools
                         Vector3d vec_0 = pt_0b - pt_0;
                         vec_0.Z = 0;
                         brep_half.ClosestPoint(pt_0b, out Point3d p, out ComponentIndex ci, out double a, out double b, 0.1, out Vector3d norm);
-                        Curve curve_0 = ID_Tools_Class.GetSurfaceProxyCurve(brep_half.Faces[ci.Index], pt_0b, vec_0);
+                        Curve curve_0 = ID_Tools_Class.GetSurfaceProxyCurve(brep_half.Faces[ID_Tools_Class.face_index(brep_half, ci)], pt_0b, vec_0);
                         if (ID_Tools_Library.ID_Tools_Class.IsClose(pt_0b, curve_0.PointAtStart, 0.001)) { curve_0.Reverse(); }
                         blend_a[j] = Curve.CreateBlendCurve(curve_0, line, continuity, bulges[0], bulges[0]);
                     }
@@ -1048,7 +1048,7 @@ namespace ID_Tools
                         Vector3d vec_0 = pt_0b - pt_0;
                         vec_0.Z = 0;
                         brep_half.ClosestPoint(pt_0b, out Point3d p, out ComponentIndex ci, out double a, out double b, 0.1, out Vector3d norm);
-                        Curve curve_0 = ID_Tools_Library.ID_Tools_Class.GetSurfaceProxyCurve(brep_half.Faces[ci.Index], pt_0b, vec_0);
+                        Curve curve_0 = ID_Tools_Library.ID_Tools_Class.GetSurfaceProxyCurve(brep_half.Faces[ID_Tools_Class.face_index(brep_half, ci)], pt_0b, vec_0);
                         if (ID_Tools_Library.ID_Tools_Class.IsClose(pt_0b, curve_0.PointAtStart, 0.001)) { curve_0.Reverse(); }
                         blend_a[j] = Curve.CreateBlendCurve(curve_0, line, continuity, bulges[0], bulges[0]);
                     }

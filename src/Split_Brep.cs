@@ -281,11 +281,9 @@ namespace ID_Tools
                     Curve proxy = new LineCurve(pt + diff, pt);
 
                     brep.ClosestPoint(pt0, out Point3d _, out ComponentIndex com, out double _, out double _, 0.1, out Vector3d _);
-                    int index = com.Index;
-                    // pt0 lies on the cut boundary, so the hit may be a vertex or an edge: it is
-                    // taken to one of its edges, and that edge to its face.
-                    if (com.ComponentIndexType == ComponentIndexType.BrepVertex) { index = brep.Vertices[index].EdgeIndices()[0]; }
-                    if (com.ComponentIndexType != ComponentIndexType.BrepFace) { index = brep.Edges[index].AdjacentFaces()[0]; }
+                    // pt0 lies on the cut boundary, so the hit may be a vertex or an edge, which
+                    // gives a face beside it.
+                    int index = ID_Tools_Library.ID_Tools_Class.face_index(brep, com);
 
                     // A component index beyond the face range falls back to the last valid face
                     // found.

@@ -2050,6 +2050,16 @@ namespace ID_Tools_Library
 		}
 
 
+		// face of a closest brep component: a point on an edge or vertex gives a face beside it
+		public static int face_index(Brep brep, ComponentIndex ci)
+		{
+			int index = ci.Index;
+			if (ci.ComponentIndexType == ComponentIndexType.BrepVertex) index = brep.Vertices[index].EdgeIndices()[0];
+			if (ci.ComponentIndexType != ComponentIndexType.BrepFace) index = brep.Edges[index].AdjacentFaces()[0];
+			return index;
+		}
+
+
 		// return radius curve
 		public static Curve GetSurfaceProxyCurve(BrepFace face, Point3d pt, Vector3d direction3d)
 		{

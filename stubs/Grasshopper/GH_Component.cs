@@ -273,6 +273,8 @@ namespace Grasshopper.Kernel
         bool SetData(int index, object data);
         bool SetDataList(int index, IEnumerable data);
         bool SetDataTree(int index, IGH_DataTree tree);
+        /// <summary>Which run of SolveInstance this is within the solution.</summary>
+        int Iteration { get; }
     }
 
     /// <summary>Data access of one solve: reads the inputs' collected data and fills the outputs.</summary>
@@ -280,6 +282,8 @@ namespace Grasshopper.Kernel
     {
         private readonly GH_Component component;
         public GH_DataAccess(GH_Component component) { this.component = component; }
+        /// <summary>This host runs SolveInstance once a solution, so always the first run.</summary>
+        public int Iteration => 0;
 
         private IEnumerable<IGH_Goo> Items(int index) =>
             component.Params.Input[index].VolatileData.Branches.SelectMany(b => b);
