@@ -106,6 +106,8 @@ namespace ID_Tools.Tests
         {
             var arc = new ArcCurve(new Arc(new Point3d(0, 0, 0), new Point3d(5, 5, 0), new Point3d(10, 0, 0)));
             Assert.Equal(5 * Math.PI, Assert.Single(new Fillet_Curves().Set(0, arc).Solved().Outs<Curve>(0)).GetLength(), 6);
+            var line = new LineCurve(new Point3d(0, 0, 0), new Point3d(10, 0, 0));
+            Assert.Equal(10, Assert.Single(new Fillet_Curves().Set(0, line).Solved().Outs<Curve>(0)).GetLength(), 6);
 
             var circle = new Fillet_Curves().Set(0, new ArcCurve(new Circle(5))).Set(2, -1.0).Solved();
             Assert.Equal(10 * Math.PI, circle.Out<Curve>(1).GetLength(), 6);
