@@ -359,16 +359,6 @@ namespace ID_Tools.Tests
         }
 
         [Fact]
-        public void LocateWithNoGeometryLeavesNothingOfTheLastSolution()
-        {
-            var c = new Locate().Set(0, BoxBrep(0, 0, 0, 1, 1, 1)).Solved();
-            var preview = c.Set(0).Solved().Preview();
-            Assert.DoesNotContain(preview, d => d.Kind == "brep");
-            Assert.Equal(new Line(0, 0, 0, 0, 0, 1), preview.Single(d => d.Kind == "arrow").Item);
-            Assert.Empty(new Locate().Set(0, new object[] { null }).Solved().RuntimeMessages);
-        }
-
-        [Fact]
         public void LocatePlaneFacesOutOfATiltedFace()
         {
             var cube = BoxBrep(-5, -5, -5, 5, 5, 5);

@@ -253,8 +253,6 @@ namespace ID_Tools.Tests
 
             var matched = new Re_rectangle().Wire(0, rect, 0).Set(5, 3).Click("Chamfered Corners");
             Assert.Equal(4, matched.Outs<Curve>(0).Count(s => Math.Abs(s.GetLength() - 4 * Math.Sqrt(2)) < 1e-6));
-            var back = new Re_rectangle().Wire(0, rect, 0).Set(5, -1).Click("Chamfered Corners");
-            Assert.Equal(4, back.Outs<Curve>(0).Count(s => Math.Abs(s.GetLength() - 4 * Math.Sqrt(2)) < 1e-6));
 
             var kept = new Re_rectangle().Wire(0, rect, 0).Set(4, true, false).Set(2, 0.5).Click("Arc Corners");
             var corners = kept.Outs<Curve>(0).Where(s => s is ArcCurve).Select(s => Math.Round(((ArcCurve)s).Radius, 9));

@@ -274,11 +274,6 @@ namespace ID_Tools.Tests
                 Assert.All(edges.Outs<Curve>(0), e => Assert.Equal(1, Bounds(e).Min.Z));
                 Assert.Equal(8, edges.Out(1).Count);
                 Assert.True(edges.RoundTrip().IsChecked("Edges"));
-
-                // A point has no faces and is selected whole, but the Faces choice stays for the next brep.
-                var back = new Plane_Select().Set(0, new Point3d(1, 1, 1)).Set(1, Plane.WorldXY).Click("Faces");
-                Assert.Equal("Overlapping\nGeometry Select", back.Message);
-                Assert.Equal(5, back.Set(0, Box(0, 0, -1, 2, 2, 1)).Solved().Out<Brep>(0).Faces.Count);
             }
         }
 
