@@ -159,11 +159,13 @@ namespace ID_Tools
             int r_c = 0;
             int b_c = 0;
 
-            // Count segments, as each join curve is broken below
+            // Break each join curve into its segments, and count them
+            var pieces = new Curve[joined.Length][];
             int count = 0;
             for (int i = 0; i < joined.Length; i++)
             {
-                count += ID_Tools_Class.explode(joined[i]).Length;
+                pieces[i] = ID_Tools_Class.explode(joined[i]);
+                count += pieces[i].Length;
             }
 
             // The array of r inputs for each intersection
@@ -187,8 +189,8 @@ namespace ID_Tools
                 // Boolean to check if curve is open
                 Boolean closed = joined[j].IsClosed ? false : true;
 
-                // Break Curve into Lines again
-                var current_curves = ID_Tools_Class.explode(joined[j]);
+                // The curve's segments, broken above
+                var current_curves = pieces[j];
                 
                 // Sort the curves based on distance to 0
                 ID_Tools_Class.sort_crvs(current_curves);
