@@ -2313,32 +2313,32 @@ namespace ID_Tools_Library
 			}
 
 
-			bool[] isfaceintersct = new bool[obrepfacelen];
+			bool[] is_face_hit = new bool[obrepfacelen];
 
-			var intersctsraw = new Point3d[curveptsoriginslen];
+			var hit_pts = new Point3d[curveptsoriginslen];
 			GeometryBase[] brepgeos = new GeometryBase[] { brep };
 
-			int intersctsinc = 0;
+			int hit_count = 0;
 
 			for (int i = 0; i < curveptsoriginslen; i++)
 			{
 				Ray3d ray = new Ray3d(curveptsorigins[i], direction);
 
-				RayShootEvent[] intersctres = Intersection.RayShoot(brepgeos, ray, 1);
+				RayShootEvent[] hits = Intersection.RayShoot(brepgeos, ray, 1);
 
-				var cc = intersctres.Length;
+				var cc = hits.Length;
 
 				if (cc == 0) continue;
 
-				RayShootEvent f = intersctres[0];
+				RayShootEvent f = hits[0];
 				// Each ray marks only the first face it hits.
-				isfaceintersct[f.BrepFaceIndex] = true;
-				intersctsraw[intersctsinc] = f.Point;
-				intersctsinc++;
+				is_face_hit[f.BrepFaceIndex] = true;
+				hit_pts[hit_count] = f.Point;
+				hit_count++;
 
 			}
 
-			Array.Resize(ref intersctsraw, intersctsinc);
+			Array.Resize(ref hit_pts, hit_count);
 
 			var brepinarr = new int[obrepfacelen];
 			var brepoutarr = new int[obrepfacelen];
@@ -2347,7 +2347,7 @@ namespace ID_Tools_Library
 			int bOut = 0;
 
 
-			BoundingBox uppp_limitbb = new BoundingBox(intersctsraw);
+			BoundingBox uppp_limitbb = new BoundingBox(hit_pts);
 
 			// The box of hit points is extended to a point at z equal to minus the brep's minimum
 			// Z less 10.
@@ -2357,7 +2357,7 @@ namespace ID_Tools_Library
 
 			for (int i = 0; i < obrepfacelen; i++)
 			{
-				if (isfaceintersct[i])
+				if (is_face_hit[i])
 				{
 					brepinarr[bIn] = i;
 					bIn++;
@@ -2396,10 +2396,10 @@ namespace ID_Tools_Library
 			{
 				brep.Transform(identityT);
 				TransformGeos(crvs, identityT);
-				TransformGeos(intersctsraw, identityT);
+				TransformGeos(hit_pts, identityT);
 			}
 
-			intersection_pts = intersctsraw;
+			intersection_pts = hit_pts;
 			brep_in = brep.DuplicateSubBrep(brepinarr);
 			brep_out = brep.DuplicateSubBrep(brepoutarr);
 		}
