@@ -2347,13 +2347,13 @@ namespace ID_Tools_Library
 			int bOut = 0;
 
 
-			BoundingBox uppp_limitbb = new BoundingBox(hit_pts);
+			BoundingBox limitbb = new BoundingBox(hit_pts);
 
 			// The box of hit points is extended to a point at z equal to minus the brep's minimum
 			// Z less 10.
-			uppp_limitbb.Union(new Point3d(0, 0, -brep.GetBoundingBox(false).Min.Z - 10));
+			limitbb.Union(new Point3d(0, 0, -brep.GetBoundingBox(false).Min.Z - 10));
 
-			uppp_limitbb.Transform(Transform.Translation(0, 0, 0.001));
+			limitbb.Transform(Transform.Translation(0, 0, 0.001));
 
 			for (int i = 0; i < obrepfacelen; i++)
 			{
@@ -2375,7 +2375,7 @@ namespace ID_Tools_Library
 
 					// An unhit face still goes in when the box around its edges overlaps the
 					// extended hit box.
-					if (boxbox(uppp_limitbb, bb))
+					if (boxbox(limitbb, bb))
 					{
 						brepinarr[bIn] = i;
 						bIn++;
