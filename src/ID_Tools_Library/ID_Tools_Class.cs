@@ -2252,16 +2252,16 @@ namespace ID_Tools_Library
 			// When looking along +Z, the curves and brep are moved to a world frame taken from the
 			// curve plane and moved back at the end. Both inputs are changed in place meanwhile.
 			bool xyPlane = IsCloseVec(direction, Vector3d.ZAxis);
-			Transform identityT = Transform.Identity;
+			Transform from_world_xy = Transform.Identity;
 
 			if (xyPlane)
 			{
 				Plane crvsPlane = curves_plane(crvs);
-				Transform identity_transform = Transform.PlaneToPlane(crvsPlane, Plane.WorldXY);
-				identityT = Transform.PlaneToPlane(Plane.WorldXY, crvsPlane);
+				Transform to_world_xy = Transform.PlaneToPlane(crvsPlane, Plane.WorldXY);
+				from_world_xy = Transform.PlaneToPlane(Plane.WorldXY, crvsPlane);
 
-				TransformGeos(crvs, identity_transform);
-				brep.Transform(identity_transform);
+				TransformGeos(crvs, to_world_xy);
+				brep.Transform(to_world_xy);
 			}
 
 			double ptdist = 1;
@@ -2394,9 +2394,9 @@ namespace ID_Tools_Library
 
 			if (xyPlane)
 			{
-				brep.Transform(identityT);
-				TransformGeos(crvs, identityT);
-				TransformGeos(hit_pts, identityT);
+				brep.Transform(from_world_xy);
+				TransformGeos(crvs, from_world_xy);
+				TransformGeos(hit_pts, from_world_xy);
 			}
 
 			intersection_pts = hit_pts;
