@@ -2273,17 +2273,17 @@ namespace ID_Tools_Library
 
 			for (int i = 0; i < crvslen; i++)
 			{
-				double uprange = crvs[i].GetLength();
+				double crvlength = crvs[i].GetLength();
 				// Sample spacing is 1 unit, or a fifth of the length for curves shorter than 4,
 				// with at least five samples per curve.
-				double usedseglen = (uprange < ptdist * 4) ? uprange / 5 : ptdist;
-				int seglen = (int)Math.Ceiling((double)(uprange / usedseglen));
-				if (seglen < 5) seglen = 5;
+				double usedseglen = (crvlength < ptdist * 4) ? crvlength / 5 : ptdist;
+				int segcount = (int)Math.Ceiling((double)(crvlength / usedseglen));
+				if (segcount < 5) segcount = 5;
 
-				curveptslens[i] = seglen;
-				total_curvepts_len += seglen;
+				curveptslens[i] = segcount;
+				total_curvepts_len += segcount;
 
-				seglens[i] = (double)uprange / (double)seglen;
+				seglens[i] = (double)crvlength / (double)segcount;
 			}
 
 
