@@ -2277,13 +2277,13 @@ namespace ID_Tools_Library
 				// Sample spacing is 1 unit, or a fifth of the length for curves shorter than 4,
 				// with at least five samples per curve.
 				double usedseglen = (crvlength < ptdist * 4) ? crvlength / 5 : ptdist;
-				int segcount = (int)Math.Ceiling((double)(crvlength / usedseglen));
+				int segcount = (int)Math.Ceiling(crvlength / usedseglen);
 				if (segcount < 5) segcount = 5;
 
 				curveptslens[i] = segcount;
 				total_curvepts_len += segcount;
 
-				seglens[i] = (double)crvlength / (double)segcount;
+				seglens[i] = crvlength / (double)segcount;
 			}
 
 
