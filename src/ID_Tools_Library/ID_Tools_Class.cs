@@ -1061,8 +1061,7 @@ namespace ID_Tools_Library
 				{
 					double initDiag = curves[0].GetBoundingBox(true).Diagonal.Length;
 
-					GeometryBase[] bb = _rs;
-					double testDiag = bb_union(bb).Diagonal.Length;
+					double testDiag = bb_union(_rs).Diagonal.Length;
 
 					// For closed input the side is judged by bounding-box diagonal; a positive
 					// distance must not shrink the box, and a negative one must not grow it, or
@@ -2022,9 +2021,7 @@ namespace ID_Tools_Library
 			// curve is changed.
 			crv.Transform(Transform.Translation(-dir));
 
-			Curve temp = crv;
-
-			Curve[] projections = Curve.ProjectToBrep(temp, brep, dir, tol);
+			Curve[] projections = Curve.ProjectToBrep(crv, brep, dir, tol);
 
 			Curve[] joined = Curve.JoinCurves(projections, tol);
 
