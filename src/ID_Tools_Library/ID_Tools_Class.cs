@@ -437,8 +437,8 @@ namespace ID_Tools_Library
 
 			if (sort_both) sort_crvs(curvesA);
 
-			Curve firstB = curvesA[0].DuplicateCurve();
-			firstB.Transform(T);
+			Curve firstA = curvesA[0].DuplicateCurve();
+			firstA.Transform(T);
 
 			int len = curvesB.Length;
 			var projectedList = new Curve[len];
@@ -451,7 +451,7 @@ namespace ID_Tools_Library
 			// Matching runs on flattened copies, and the returned keys reorder the originals so
 			// they stay unflattened; a reversal made on a copy is not carried over to the
 			// original.
-			set_first_curve(firstB, ref projectedList, out var keys);
+			set_first_curve(firstA, ref projectedList, out var keys);
 
 			var tempOrdered = new Curve[len];
 
