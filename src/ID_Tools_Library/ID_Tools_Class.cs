@@ -515,7 +515,7 @@ namespace ID_Tools_Library
 				if (sortedStatus[i]) continue;
 
 				sortedStatus[i] = true;
-				int countBack = 0;
+				int countForward = 0;
 				// This first walk extends the chain forward from the seed's end, flipping any
 				// neighbour that meets it end to end.
 				Point3d currentStart = ends[i];
@@ -540,12 +540,12 @@ namespace ID_Tools_Library
 						Swap(ref starts[bestIdx], ref ends[bestIdx]);
 					}
 
-					backwardIndices[countBack++] = bestIdx;
+					forwardIndices[countForward++] = bestIdx;
 					sortedStatus[bestIdx] = true;
 					currentStart = ends[bestIdx];
 				}
 
-				int countForward = 0;
+				int countBack = 0;
 				// This second walk extends backward from the seed's start; those curves are stored
 				// in reverse discovery order.
 				Point3d currentEnd = starts[i];
@@ -568,7 +568,7 @@ namespace ID_Tools_Library
 						Swap(ref starts[bestIdx], ref ends[bestIdx]);
 					}
 
-					forwardIndices[countForward++] = bestIdx;
+					backwardIndices[countBack++] = bestIdx;
 					sortedStatus[bestIdx] = true;
 					currentEnd = starts[bestIdx];
 				}
@@ -576,9 +576,9 @@ namespace ID_Tools_Library
 
 				// Curves found walking backward are emitted last-found first, so the chain reads
 				// in order through the seed.
-				for (int k = countForward - 1; k >= 0; --k)
+				for (int k = countBack - 1; k >= 0; --k)
 				{
-					int idx = forwardIndices[k];
+					int idx = backwardIndices[k];
 					sortedCurves[sortedCount] = curves[idx];
 					keys[sortedCount] = components_count;
 					sortedCount++;
@@ -588,9 +588,9 @@ namespace ID_Tools_Library
 				keys[sortedCount] = components_count;
 				sortedCount++;
 
-				for (int k = 0; k < countBack; ++k)
+				for (int k = 0; k < countForward; ++k)
 				{
-					int idx = backwardIndices[k];
+					int idx = forwardIndices[k];
 					sortedCurves[sortedCount] = curves[idx];
 					keys[sortedCount] = components_count;
 					sortedCount++;
@@ -640,7 +640,7 @@ namespace ID_Tools_Library
 				if (sortedStatus[i]) continue;
 
 				sortedStatus[i] = true;
-				int countBack = 0;
+				int countForward = 0;
 				Point3d currentStart = pointsEnd[i];
 
 				while (true)
@@ -662,12 +662,12 @@ namespace ID_Tools_Library
 						Swap(ref pointsStart[bestIdx], ref pointsEnd[bestIdx]);
 					}
 
-					backwardIndices[countBack++] = bestIdx;
+					forwardIndices[countForward++] = bestIdx;
 					sortedStatus[bestIdx] = true;
 					currentStart = pointsEnd[bestIdx];
 				}
 
-				int countForward = 0;
+				int countBack = 0;
 				Point3d currentEnd = pointsStart[i];
 
 				while (true)
@@ -689,7 +689,7 @@ namespace ID_Tools_Library
 						Swap(ref pointsStart[bestIdx], ref pointsEnd[bestIdx]);
 					}
 
-					forwardIndices[countForward++] = bestIdx;
+					backwardIndices[countBack++] = bestIdx;
 					sortedStatus[bestIdx] = true;
 					currentEnd = pointsStart[bestIdx];
 				}
@@ -702,9 +702,9 @@ namespace ID_Tools_Library
 				ends_[components_count] = currentStart;
 
 
-				for (int k = countForward - 1; k >= 0; --k)
+				for (int k = countBack - 1; k >= 0; --k)
 				{
-					int idx = forwardIndices[k];
+					int idx = backwardIndices[k];
 					sortedCurves[sortedCount] = curves[idx];
 					keys[sortedCount] = components_count;
 					sortedCount++;
@@ -714,9 +714,9 @@ namespace ID_Tools_Library
 				keys[sortedCount] = components_count;
 				sortedCount++;
 
-				for (int k = 0; k < countBack; ++k)
+				for (int k = 0; k < countForward; ++k)
 				{
-					int idx = backwardIndices[k];
+					int idx = forwardIndices[k];
 					sortedCurves[sortedCount] = curves[idx];
 					keys[sortedCount] = components_count;
 					sortedCount++;
