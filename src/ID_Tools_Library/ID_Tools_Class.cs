@@ -2464,7 +2464,7 @@ namespace ID_Tools_Library
 			int ptslen = loop ? edges_count + 1 : edges_count;
 			var crv_pts = new Point3d[ptslen];
 
-			var edgetway = new double[num, edges_count];
+			var edge_params = new double[num, edges_count];
 
 
 			for (int i = 1; i < num - 1; i++)
@@ -2474,7 +2474,7 @@ namespace ID_Tools_Library
 				{
 					// Inner sections sample each edge at the same fraction of arc length, i / (num
 					// - 1).
-					edge_curves[j].NormalizedLengthParameter(step, out edgetway[i, j], 0.000001);
+					edge_curves[j].NormalizedLengthParameter(step, out edge_params[i, j], 0.000001);
 				}
 			}
 
@@ -2483,7 +2483,7 @@ namespace ID_Tools_Library
 			{
 				for (int j = 0; j < edges_count; j++)
 				{
-					crv_pts[j] = edge_curves[j].PointAt(edgetway[i, j]);
+					crv_pts[j] = edge_curves[j].PointAt(edge_params[i, j]);
 				}
 
 				// For loops the first point is repeated so the interpolated section closes.
