@@ -2403,11 +2403,11 @@ namespace ID_Tools_Library
 
 
 		// simplest surface creation
-		public static Brep edge_srf(Curve top, Curve bottom, Curve[] edge_curves, int num, bool loop = false, double tol = 0.001)
+		public static Brep edge_srf(Curve top, Curve bottom, Curve[] edge_curves, int section_count, bool loop = false, double tol = 0.001)
 		{
 			// With fewer than three sections, or no edge curves, a plain straight loft of top and
 			// bottom is returned.
-			if (num < 3 || edge_curves is null) return Brep.CreateFromLoft(new Curve[] { top, bottom }, Point3d.Unset, Point3d.Unset, LoftType.Straight, false)[0];
+			if (section_count < 3 || edge_curves is null) return Brep.CreateFromLoft(new Curve[] { top, bottom }, Point3d.Unset, Point3d.Unset, LoftType.Straight, false)[0];
 
 			// Axis snapping accepts tangents within 0.1 radians of a world axis.
 			double axTolerance = Math.Cos(0.1);
@@ -2441,9 +2441,9 @@ namespace ID_Tools_Library
 			}
 
 			int edges_count = edge_curves.Length;
-			double w = 1.0 / (num - 1);
+			double w = 1.0 / (section_count - 1);
 
-			var crv_array = new Curve[num];
+			var crv_array = new Curve[section_count];
 
 
 			// The curve whose start or end meets the first edge start is placed first, so sections
@@ -2452,34 +2452,34 @@ namespace ID_Tools_Library
 			(IsClose(edge_curves[0].PointAtStart, top.PointAtEnd, 0.001)))
 			{
 				crv_array[0] = top;
-				crv_array[num - 1] = bottom;
+				crv_array[section_count - 1] = bottom;
 			}
 			else
 			{
 				crv_array[0] = bottom;
-				crv_array[num - 1] = top;
+				crv_array[section_count - 1] = top;
 			}
 
 
 			int ptslen = loop ? edges_count + 1 : edges_count;
 			var crv_pts = new Point3d[ptslen];
 
-			var edge_params = new double[num, edges_count];
+			var edge_params = new double[section_count, edges_count];
 
 
-			for (int i = 1; i < num - 1; i++)
+			for (int i = 1; i < section_count - 1; i++)
 			{
 				double step = w * i;
 				for (int j = 0; j < edges_count; j++)
 				{
-					// Inner sections sample each edge at the same fraction of arc length, i / (num
+					// Inner sections sample each edge at the same fraction of arc length, i / (section_count
 					// - 1).
 					edge_curves[j].NormalizedLengthParameter(step, out edge_params[i, j], 0.000001);
 				}
 			}
 
 
-			for (int i = 1; i < num - 1; i++)
+			for (int i = 1; i < section_count - 1; i++)
 			{
 				for (int j = 0; j < edges_count; j++)
 				{
