@@ -213,18 +213,18 @@ namespace ID_Tools_Library
 		}
 
 		// union bounding box of bounding boxes
-		public static BoundingBox bb_union(BoundingBox[] geos, double inflate = 0)
+		public static BoundingBox bb_union(BoundingBox[] bbs, double inflate = 0)
 		{
 			double minx = double.MaxValue, maxx = double.MinValue;
 			double miny = double.MaxValue, maxy = double.MinValue;
 			double minz = double.MaxValue, maxz = double.MinValue;
 
-			int len = geos.Length;
+			int len = bbs.Length;
 
 			for (int i = 0; i < len; i++)
 			{
-				Point3d bbMin = geos[i].Min;
-				Point3d bbMax = geos[i].Max;
+				Point3d bbMin = bbs[i].Min;
+				Point3d bbMax = bbs[i].Max;
 
 				double x0 = bbMin.X, y0 = bbMin.Y, z0 = bbMin.Z;
 				double x1 = bbMax.X, y1 = bbMax.Y, z1 = bbMax.Z;
