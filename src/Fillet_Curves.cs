@@ -378,8 +378,8 @@ namespace ID_Tools
             {
                 double factor = 0.75;
                 frame.Origin = pt_list[i];
-                using Text3d textt = new Text3d(i.ToString(), frame, factor);
-                args.Display.Draw3dText(textt, Color.White);
+                using Text3d label = new Text3d(i.ToString(), frame, factor);
+                args.Display.Draw3dText(label, Color.White);
                 args.Display.DrawPoint(pt_list[i], Color.White);
             }
         }
