@@ -167,7 +167,7 @@ namespace ID_Tools
             else
             {
                 // mark closest end to main fillet - runs inverse distance logic from each endpoint to midpoint between endpoints
-                int[] num = ID_Tools_Library.ID_Tools_Class.sort_crvs(edge, out bool[] flipped, out Point3d[] start_pts, out Point3d[] end_pts);
+                int[] chain_keys = ID_Tools_Library.ID_Tools_Class.sort_crvs(edge, out bool[] closed, out Point3d[] start_pts, out Point3d[] end_pts);
                 Curve[] offset_length = new Curve[edge_int];
 
                 if (match)
@@ -191,9 +191,9 @@ namespace ID_Tools
                 }
 
                 int edge_int_index = 0;
-                for (int i = 0, edge_tot = flipped.Length; i < edge_tot; i++)
+                for (int i = 0, edge_tot = closed.Length; i < edge_tot; i++)
                 {
-                    Curve[] e = ID_Tools_Library.ID_Tools_Class.items_by_key(edge, num, i);
+                    Curve[] e = ID_Tools_Library.ID_Tools_Class.items_by_key(edge, chain_keys, i);
                     int len = e.Length;
 
                     // Offsets are written in the order of the sort_crvs groups, so offset_length
