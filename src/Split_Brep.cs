@@ -168,7 +168,7 @@ namespace ID_Tools
             {
                 // mark closest end to main fillet - runs inverse distance logic from each endpoint to midpoint between endpoints
                 int[] chain_keys = ID_Tools_Library.ID_Tools_Class.sort_crvs(edge, out bool[] closed, out Point3d[] start_pts, out Point3d[] end_pts);
-                Curve[] offset_length = new Curve[edge_int];
+                Curve[] offset_edges = new Curve[edge_int];
 
                 if (match)
                 {
@@ -196,21 +196,21 @@ namespace ID_Tools
                     Curve[] e = ID_Tools_Library.ID_Tools_Class.items_by_key(edge, chain_keys, i);
                     int len = e.Length;
 
-                    // Offsets are written in the order of the sort_crvs groups, so offset_length
+                    // Offsets are written in the order of the sort_crvs groups, so offset_edges
                     // lines up with that grouping.
-                    Array.Copy(ID_Tools_Library.ID_Tools_Class.offset(e, -fillet, out _, 0.0001, 0.05), 0, offset_length, edge_int_index, len);
+                    Array.Copy(ID_Tools_Library.ID_Tools_Class.offset(e, -fillet, out _, 0.0001, 0.05), 0, offset_edges, edge_int_index, len);
                     edge_int_index += len;
                 }
 
                 // get offset edges back to proper orientation
                 Transform scale = Transform.Scale(Plane.WorldXY, 1, 1, 0);
-                ID_Tools_Library.ID_Tools_Class.TransformGeos(offset_length, scale);
+                ID_Tools_Library.ID_Tools_Class.TransformGeos(offset_edges, scale);
 
                 // create fillet surfaces, cap, and move back
                 bb.Add(main_brep);
                 bb.Add(end_brep);
-                bb.AddRange(fillet_breps(main_brep, edge, offset_length, blend, 9));
-                if (cap) { bb.AddRange(Brep.CreatePlanarBreps(offset_length, 0.01)); }
+                bb.AddRange(fillet_breps(main_brep, edge, offset_edges, blend, 9));
+                if (cap) { bb.AddRange(Brep.CreatePlanarBreps(offset_edges, 0.01)); }
 
                 Brep[] final = Brep.JoinBreps(bb, 0.001, 1);
                 Transform output_t = flip ? reverse_t * mirror : reverse_t;
