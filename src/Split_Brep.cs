@@ -364,9 +364,9 @@ namespace ID_Tools
             }
 
             // convert the intersection list back to an array
-            int int0 = intersections.Count;
-            Curve[] final = new Curve[int0];
-            for (int i = 0; i < int0; i++)
+            int count = intersections.Count;
+            Curve[] final = new Curve[count];
+            for (int i = 0; i < count; i++)
             {
                 final[i] = intersections[i];
             }
