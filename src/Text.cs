@@ -62,17 +62,17 @@ namespace ID_Tools
             int font_style = 0; // font style isn't working
 
             //get style info from the module
-            string[] style2 = style.Split(',');
-            string font_name = style2[0];
+            string[] style_fields = style.Split(',');
+            string font_name = style_fields[0];
             // A field that fails to parse leaves its value at zero, so a bad case or alignment
             // value reads as normal case and left or bottom alignment. A bad height reads as zero
             // and is reset to 5 below.
-            int.TryParse(style2[1], out int text_case);
+            int.TryParse(style_fields[1], out int text_case);
             // Invariant culture matches the way Text Style writes the height, so "2.5" parses the
             // same on machines that use a comma for decimals.
-            double.TryParse(style2[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double text_height);
-            int.TryParse(style2[3], out int alignH);
-            int.TryParse(style2[4], out int alignV);
+            double.TryParse(style_fields[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double text_height);
+            int.TryParse(style_fields[3], out int alignH);
+            int.TryParse(style_fields[4], out int alignV);
 
             TextInfo myTI = new CultureInfo("en-GB", false).TextInfo;
             if (text_case == 1) { text = myTI.ToUpper(text); }
