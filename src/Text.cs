@@ -99,10 +99,10 @@ namespace ID_Tools
 
             //remove any hanging stems on letters
             //by generating a second set of curves that only removes top and bottom
-            HashSet<char> textSet = new HashSet<char>("gjpqy");
+            HashSet<char> descenders = new HashSet<char>("gjpqy");
             // A second outline set without descender letters gives the baseline box. Every other
             // character is kept, each newline included, so the box reaches the last line.
-            char[] result = text.Where(ch => !textSet.Contains(ch)).ToArray();
+            char[] result = text.Where(ch => !descenders.Contains(ch)).ToArray();
             text = new string(result); // this removes the hanging stems by constructing the string
 
             temp = Get_Text_Outlines_Native(text, font_name, text_height, font_style);
