@@ -377,11 +377,11 @@ namespace ID_Tools
         //merge close parallel lines. Useful when joining broken shapes.
         public static Curve[] merge_straight_lines(Curve[] curves, double tol = 0.001)
         {
-            bool flag = true;
+            bool merged = true;
 
-            while (flag)
+            while (merged)
             {
-                flag = false;
+                merged = false;
                 int count = curves.Length;
                 if (count < 2) { break; }
 
@@ -462,13 +462,13 @@ namespace ID_Tools
                             curves[i] = new LineCurve(p1, q0);
                         }
                         curves[j] = null;
-                        flag = true;
+                        merged = true;
                         break;
                     }
                 }
                 // Nulls are removed only after a merge, so count and the cyclic neighbour search
                 // stay consistent on the next pass.
-                if (flag) { curves = ID_Tools_Library.ID_Tools_Class.remove_nulls(curves);}               
+                if (merged) { curves = ID_Tools_Library.ID_Tools_Class.remove_nulls(curves);}               
             }
             return curves;
         }
