@@ -274,8 +274,7 @@ namespace ID_Tools
                     // A GDI+ Bezier segment uses three points after the current point. The
                     // segment's start is the previous end point, and the loop skips the two extra
                     // control points.
-                    var crvOut = new BezierCurve(new Point3d[] { crvStart, p0, p1, p2 }).ToNurbsCurve();
-                    crv.Add(crvOut);
+                    crv.Add(new BezierCurve(new Point3d[] { crvStart, p0, p1, p2 }).ToNurbsCurve());
                     crvStart = p2;
                     closed = (types[i + 2] & (byte)PathPointType.CloseSubpath) == (byte)PathPointType.CloseSubpath;
                     i = i + 2;
