@@ -506,7 +506,7 @@ namespace ID_Tools {
                 }
             }
 
-            var ceurves = edge_curves.Length;
+            var curve_count = edge_curves.Length;
             var step = 1.0 / (num - 1);
             var railsLocalI = new Curve[num];
 
@@ -521,18 +521,18 @@ namespace ID_Tools {
                 railsLocalI[num - 1] = top;
             }
 
-            var num2 = loop ? ceurves + 1 : ceurves;
+            var num2 = loop ? curve_count + 1 : curve_count;
             var localPoints = new Point3d[num2];
-            var e_grid = new double[num, ceurves];
+            var e_grid = new double[num, curve_count];
 
             for (var i = 1; i < num - 1; i++) {
                 var parameter = step * i;
-                for (var j = 0; j < ceurves; j++) edge_curves[j].NormalizedLengthParameter(parameter, out e_grid[i, j], 1e-06);
+                for (var j = 0; j < curve_count; j++) edge_curves[j].NormalizedLengthParameter(parameter, out e_grid[i, j], 1e-06);
             }
 
             for (var i = 1; i < num - 1; i++) {
-                for (var j = 0; j < ceurves; j++) localPoints[j] = edge_curves[j].PointAt(e_grid[i, j]);
-                if (loop) localPoints[ceurves] = localPoints[0];
+                for (var j = 0; j < curve_count; j++) localPoints[j] = edge_curves[j].PointAt(e_grid[i, j]);
+                if (loop) localPoints[curve_count] = localPoints[0];
 
                 var curve = Curve.CreateInterpolatedCurve(localPoints, 3, CurveKnotStyle.Uniform, toptan, endtan);
                 if (loop) {
