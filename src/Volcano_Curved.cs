@@ -521,8 +521,7 @@ namespace ID_Tools {
                 railsLocalI[num - 1] = top;
             }
 
-            var num2 = loop ? curve_count + 1 : curve_count;
-            var localPoints = new Point3d[num2];
+            var localPoints = new Point3d[loop ? curve_count + 1 : curve_count];
             var e_grid = new double[num, curve_count];
 
             for (var i = 1; i < num - 1; i++) {
