@@ -271,7 +271,7 @@ namespace ID_Tools {
                 for (var i = 0; i < pt_num; i++) par_grid[j][i] = i * step;
             }
 
-            var num = 0;
+            var face_index = 0;
             for (var i = 0; i < group_n; i++) {
                 var ptnum = divisions[i];
                 var parameters = par_grid[i];
@@ -294,11 +294,11 @@ namespace ID_Tools {
                         // The face index found for the previous rail is tried first. It is
                         // searched again only when the top point is more than 0.1 away (squared
                         // 0.01) from that face.
-                        if (!no_loop.Faces[num].ClosestPoint(pt1, out var u, out var v) || pt1.DistanceToSquared(no_loop.Faces[num].PointAt(u, v)) > 0.01) {
+                        if (!no_loop.Faces[face_index].ClosestPoint(pt1, out var u, out var v) || pt1.DistanceToSquared(no_loop.Faces[face_index].PointAt(u, v)) > 0.01) {
                             no_loop.ClosestPoint(pt1, out _, out var compIndex, out _, out _, 0.1, out _);
-                            num = compIndex.Index;
+                            face_index = compIndex.Index;
                         }
-                        var proxy = ID_Tools_Library.ID_Tools_Class.GetSurfaceProxyCurve(no_loop.Faces[num], pt1, vec0);
+                        var proxy = ID_Tools_Library.ID_Tools_Class.GetSurfaceProxyCurve(no_loop.Faces[face_index], pt1, vec0);
                         proxy.Reverse();
                         toedge = Curve.CreateBlendCurve(proxy, toblend, blendType, weightA, weightB);
                         clean_blend_crv(ref toedge);
