@@ -350,14 +350,14 @@ namespace ID_Tools {
             var rail_crv = new Curve[piecen];
             var local_crv = new Curve[piecen];
 
-            var num2 = 0;
+            var copied = 0;
             for (var i = 0; i < group_n; i++) {
                 var piece = divisions[i] - 1;
 
-                Array.Copy(rail_grid[i], 0, rail_crv, num2, piece);
-                if (!bool_no_fillet) Array.Copy(local_grid[i], 0, local_crv, num2, piece);
+                Array.Copy(rail_grid[i], 0, rail_crv, copied, piece);
+                if (!bool_no_fillet) Array.Copy(local_grid[i], 0, local_crv, copied, piece);
 
-                num2 += piece;
+                copied += piece;
 
                 if (!bool_no_fillet) {
                     group[i] = edge_curve(local_grid[i], group[i].TangentAtStart, group[i].TangentAtEnd, group[i].IsClosed, true);
