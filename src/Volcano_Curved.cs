@@ -283,12 +283,12 @@ namespace ID_Tools {
 
                     var vec0 = new Vector3d(pt1.X - pt0.X, pt1.Y - pt0.Y, 0);
                     var de0 = new Plane(pt0, vec0, zAxis);
-                    var toOrigin = Transform.PlaneToPlane(Plane.WorldYZ, de0);
-                    var toDe0 = Transform.PlaneToPlane(de0, Plane.WorldYZ);
+                    var toLocal = Transform.PlaneToPlane(Plane.WorldYZ, de0);
+                    var fromLocal = Transform.PlaneToPlane(de0, Plane.WorldYZ);
                     // The blend guide is moved into each rail's local frame and moved back after
                     // use, so the shared segment is reused without drift. Removing either
                     // transform corrupts every later rail.
-                    toblend.Transform(toOrigin);
+                    toblend.Transform(toLocal);
                     Curve toedge;
                     if (!noban) {
                         // The face index found for the previous rail is tried first. It is
@@ -309,7 +309,7 @@ namespace ID_Tools {
                     ID_Tools_Library.ID_Tools_Class.shorten_curve(ref toedge, fillet, true);
                     rail_grid[i][j] = toedge;
 
-                    toblend.Transform(toDe0);
+                    toblend.Transform(fromLocal);
 
                     if (!bool_no_fillet) {
                         var pt4 = j == ptnum - 1 ? planetop[i].PointAtEnd : planetop[i].PointAtNormalizedLength(parameters[j]);
