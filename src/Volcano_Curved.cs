@@ -567,7 +567,6 @@ namespace ID_Tools {
         /// sides. It is negative when the inner box sticks out.
         /// </summary>
         private static double offset_max(BoundingBox big_bb, BoundingBox small_bb) {
-            var biggest = new double();
             var x2_x1 = big_bb.Max.X - small_bb.Max.X;
             var y2_y1 = big_bb.Max.Y - small_bb.Max.Y;
             var x3_x4 = small_bb.Min.X - big_bb.Min.X;
@@ -578,8 +577,7 @@ namespace ID_Tools {
             if (x3_x4 < minDist) minDist = x3_x4;
             if (y3_y4 < minDist) minDist = y3_y4;
 
-            biggest = minDist;
-            return biggest;
+            return minDist;
         }
         protected override Bitmap Icon => Properties.Resources.Volcano_Curved;
         public override Guid ComponentGuid => new Guid("3FD6626E-A662-43BC-97AA-8DCBF0FB27F9");
