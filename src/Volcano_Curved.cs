@@ -216,7 +216,7 @@ namespace ID_Tools {
             ID_Tools_Library.ID_Tools_Class.separate_brepfaces(brep, top, zAxis, out var no_loop, out brp[loop], out _);
             if (single) top[0].Domain = inter;
 
-            var compare2 = new[] { top[0].PointAt(0), top[0].PointAt(0.15) };
+            var guide_pts = new[] { top[0].PointAt(0), top[0].PointAt(0.15) };
 
             // Top curves are draped onto the base faces along Z so the rails start on the surface
             // itself.
@@ -224,18 +224,18 @@ namespace ID_Tools {
             ID_Tools_Library.ID_Tools_Class.match_sort_crvs(group, top, false);
 
             if (single) {
-                var partLen = compare2.Length;
-                var compare3 = new Point3d[partLen];
-                for (var i = 0; i < partLen; i++) compare3[i] = ID_Tools_Library.ID_Tools_Class.project_point(compare2[i], no_loop, zAxis);
+                var partLen = guide_pts.Length;
+                var projected_pts = new Point3d[partLen];
+                for (var i = 0; i < partLen; i++) projected_pts[i] = ID_Tools_Library.ID_Tools_Class.project_point(guide_pts[i], no_loop, zAxis);
 
-                top[0].ClosestPoint(compare3[0], out var p);
+                top[0].ClosestPoint(projected_pts[0], out var p);
 
                 // A single closed profile gets its seam moved to the projection of its original
                 // start, so rails start at a stable spot between recomputes.
                 top[0].ChangeClosedCurveSeam(p);
                 top[0].Domain = inter;
 
-                top[0].ClosestPoint(compare3[1], out var t0);
+                top[0].ClosestPoint(projected_pts[1], out var t0);
 
                 // Orientation is fixed by a point taken 0.15 along the original domain: if it now
                 // lands past mid-domain, the curve runs the other way and is reversed.
