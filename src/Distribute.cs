@@ -125,7 +125,7 @@ namespace ID_Tools
             var insets = new List<double>();
             if (!DA.GetDataList(5,insets)) { insets = null; }
 
-            // Keeps a value read from a file inside the four modes so options[centre] below cannot
+            // Keeps a value read from a file inside the four modes so labels[centre] below cannot
             // go out of range.
             centre %= 4;
             int type = centre;
@@ -419,9 +419,8 @@ namespace ID_Tools
             }
             DA.SetDataTree(0,geos);
             DA.SetDataList(1,offsets);
-            string[] options = new string[]{ "Even Gaps","From Left (Min)","From Centres","From Right (Max)"};
             // Uses centre, already wrapped above, for the canvas label.
-            string mode = options[centre];
+            string mode = labels[centre];
             if (order) { mode += "\nOrdered"; }
             if (aligned) { mode += "\nAligned"; }
             Message = mode.TrimEnd();
