@@ -263,7 +263,7 @@ namespace ID_Tools
                 int z_max = linear ? 4 : sectors;
                 blend_crvs = new Curve[z_max];
 
-                int nearest = 0;
+                int last_face = 0;
                 for (int j = 0; j < z_max; j++)
                 {
                     double param = linear ? guides2[j] : guides[j];
@@ -287,8 +287,8 @@ namespace ID_Tools
 
                     // A component index beyond the face range falls back to the last valid face
                     // found.
-                    if (index >= brep.Faces.Count) { index = nearest; }
-                    else { nearest = index; }
+                    if (index >= brep.Faces.Count) { index = last_face; }
+                    else { last_face = index; }
 
                     Curve surf_edge = ID_Tools_Library.ID_Tools_Class.GetSurfaceProxyCurve(brep.Faces[index], pt0, Vector3d.ZAxis);
                     blend_crvs[j] = Curve.CreateBlendCurve(proxy, surf_edge, cont, bulge, bulge);
