@@ -167,8 +167,8 @@ namespace ID_Tools
             else
             {
                 // mark closest end to main fillet - runs inverse distance logic from each endpoint to midpoint between endpoints
-                int[] num = ID_Tools_Library.ID_Tools_Class.sort_crvs(edge, out bool[] flipped, out Point3d[] start_pts, out Point3d[] end_pts);
-                Curve[] offset_length = new Curve[edge_int];
+                int[] chain_keys = ID_Tools_Library.ID_Tools_Class.sort_crvs(edge, out bool[] closed, out Point3d[] start_pts, out Point3d[] end_pts);
+                Curve[] offset_edges = new Curve[edge_int];
 
                 if (match)
                 {
@@ -191,26 +191,26 @@ namespace ID_Tools
                 }
 
                 int edge_int_index = 0;
-                for (int i = 0, edge_tot = flipped.Length; i < edge_tot; i++)
+                for (int i = 0, edge_tot = closed.Length; i < edge_tot; i++)
                 {
-                    Curve[] e = ID_Tools_Library.ID_Tools_Class.items_by_key(edge, num, i);
+                    Curve[] e = ID_Tools_Library.ID_Tools_Class.items_by_key(edge, chain_keys, i);
                     int len = e.Length;
 
-                    // Offsets are written in the order of the sort_crvs groups, so offset_length
+                    // Offsets are written in the order of the sort_crvs groups, so offset_edges
                     // lines up with that grouping.
-                    Array.Copy(ID_Tools_Library.ID_Tools_Class.offset(e, -fillet, out _, 0.0001, 0.05), 0, offset_length, edge_int_index, len);
+                    Array.Copy(ID_Tools_Library.ID_Tools_Class.offset(e, -fillet, out _, 0.0001, 0.05), 0, offset_edges, edge_int_index, len);
                     edge_int_index += len;
                 }
 
                 // get offset edges back to proper orientation
                 Transform scale = Transform.Scale(Plane.WorldXY, 1, 1, 0);
-                ID_Tools_Library.ID_Tools_Class.TransformGeos(offset_length, scale);
+                ID_Tools_Library.ID_Tools_Class.TransformGeos(offset_edges, scale);
 
                 // create fillet surfaces, cap, and move back
                 bb.Add(main_brep);
                 bb.Add(end_brep);
-                bb.AddRange(fillet_breps(main_brep, edge, offset_length, blend, 9));
-                if (cap) { bb.AddRange(Brep.CreatePlanarBreps(offset_length, 0.01)); }
+                bb.AddRange(fillet_breps(main_brep, edge, offset_edges, blend, 9));
+                if (cap) { bb.AddRange(Brep.CreatePlanarBreps(offset_edges, 0.01)); }
 
                 Brep[] final = Brep.JoinBreps(bb, 0.001, 1);
                 Transform output_t = flip ? reverse_t * mirror : reverse_t;
@@ -263,7 +263,7 @@ namespace ID_Tools
                 int z_max = linear ? 4 : sectors;
                 blend_crvs = new Curve[z_max];
 
-                int nearest = 0;
+                int last_face = 0;
                 for (int j = 0; j < z_max; j++)
                 {
                     double param = linear ? guides2[j] : guides[j];
@@ -287,8 +287,8 @@ namespace ID_Tools
 
                     // A component index beyond the face range falls back to the last valid face
                     // found.
-                    if (index >= brep.Faces.Count) { index = nearest; }
-                    else { nearest = index; }
+                    if (index >= brep.Faces.Count) { index = last_face; }
+                    else { last_face = index; }
 
                     Curve surf_edge = ID_Tools_Library.ID_Tools_Class.GetSurfaceProxyCurve(brep.Faces[index], pt0, Vector3d.ZAxis);
                     blend_crvs[j] = Curve.CreateBlendCurve(proxy, surf_edge, cont, bulge, bulge);
@@ -364,9 +364,9 @@ namespace ID_Tools
             }
 
             // convert the intersection list back to an array
-            int int0 = intersections.Count;
-            Curve[] final = new Curve[int0];
-            for (int i = 0; i < int0; i++)
+            int count = intersections.Count;
+            Curve[] final = new Curve[count];
+            for (int i = 0; i < count; i++)
             {
                 final[i] = intersections[i];
             }

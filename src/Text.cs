@@ -62,17 +62,17 @@ namespace ID_Tools
             int font_style = 0; // font style isn't working
 
             //get style info from the module
-            string[] style2 = style.Split(',');
-            string font_name = style2[0];
+            string[] style_fields = style.Split(',');
+            string font_name = style_fields[0];
             // A field that fails to parse leaves its value at zero, so a bad case or alignment
             // value reads as normal case and left or bottom alignment. A bad height reads as zero
             // and is reset to 5 below.
-            int.TryParse(style2[1], out int text_case);
+            int.TryParse(style_fields[1], out int text_case);
             // Invariant culture matches the way Text Style writes the height, so "2.5" parses the
             // same on machines that use a comma for decimals.
-            double.TryParse(style2[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double text_height);
-            int.TryParse(style2[3], out int alignH);
-            int.TryParse(style2[4], out int alignV);
+            double.TryParse(style_fields[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double text_height);
+            int.TryParse(style_fields[3], out int alignH);
+            int.TryParse(style_fields[4], out int alignV);
 
             TextInfo myTI = new CultureInfo("en-GB", false).TextInfo;
             if (text_case == 1) { text = myTI.ToUpper(text); }
@@ -99,10 +99,10 @@ namespace ID_Tools
 
             //remove any hanging stems on letters
             //by generating a second set of curves that only removes top and bottom
-            HashSet<char> textSet = new HashSet<char>("gjpqy");
+            HashSet<char> descenders = new HashSet<char>("gjpqy");
             // A second outline set without descender letters gives the baseline box. Every other
             // character is kept, each newline included, so the box reaches the last line.
-            char[] result = text.Where(ch => !textSet.Contains(ch)).ToArray();
+            char[] result = text.Where(ch => !descenders.Contains(ch)).ToArray();
             text = new string(result); // this removes the hanging stems by constructing the string
 
             temp = Get_Text_Outlines_Native(text, font_name, text_height, font_style);
@@ -274,8 +274,7 @@ namespace ID_Tools
                     // A GDI+ Bezier segment uses three points after the current point. The
                     // segment's start is the previous end point, and the loop skips the two extra
                     // control points.
-                    var crvOut = new BezierCurve(new Point3d[] { crvStart, p0, p1, p2 }).ToNurbsCurve();
-                    crv.Add(crvOut);
+                    crv.Add(new BezierCurve(new Point3d[] { crvStart, p0, p1, p2 }).ToNurbsCurve());
                     crvStart = p2;
                     closed = (types[i + 2] & (byte)PathPointType.CloseSubpath) == (byte)PathPointType.CloseSubpath;
                     i = i + 2;
@@ -377,11 +376,11 @@ namespace ID_Tools
         //merge close parallel lines. Useful when joining broken shapes.
         public static Curve[] merge_straight_lines(Curve[] curves, double tol = 0.001)
         {
-            bool flag = true;
+            bool merged = true;
 
-            while (flag)
+            while (merged)
             {
-                flag = false;
+                merged = false;
                 int count = curves.Length;
                 if (count < 2) { break; }
 
@@ -462,13 +461,13 @@ namespace ID_Tools
                             curves[i] = new LineCurve(p1, q0);
                         }
                         curves[j] = null;
-                        flag = true;
+                        merged = true;
                         break;
                     }
                 }
                 // Nulls are removed only after a merge, so count and the cyclic neighbour search
                 // stay consistent on the next pass.
-                if (flag) { curves = ID_Tools_Library.ID_Tools_Class.remove_nulls(curves);}               
+                if (merged) { curves = ID_Tools_Library.ID_Tools_Class.remove_nulls(curves);}               
             }
             return curves;
         }

@@ -216,7 +216,7 @@ namespace ID_Tools {
             ID_Tools_Library.ID_Tools_Class.separate_brepfaces(brep, top, zAxis, out var no_loop, out brp[loop], out _);
             if (single) top[0].Domain = inter;
 
-            var compare2 = new[] { top[0].PointAt(0), top[0].PointAt(0.15) };
+            var guide_pts = new[] { top[0].PointAt(0), top[0].PointAt(0.15) };
 
             // Top curves are draped onto the base faces along Z so the rails start on the surface
             // itself.
@@ -224,18 +224,18 @@ namespace ID_Tools {
             ID_Tools_Library.ID_Tools_Class.match_sort_crvs(group, top, false);
 
             if (single) {
-                var partLen = compare2.Length;
-                var compare3 = new Point3d[partLen];
-                for (var i = 0; i < partLen; i++) compare3[i] = ID_Tools_Library.ID_Tools_Class.project_point(compare2[i], no_loop, zAxis);
+                var partLen = guide_pts.Length;
+                var projected_pts = new Point3d[partLen];
+                for (var i = 0; i < partLen; i++) projected_pts[i] = ID_Tools_Library.ID_Tools_Class.project_point(guide_pts[i], no_loop, zAxis);
 
-                top[0].ClosestPoint(compare3[0], out var p);
+                top[0].ClosestPoint(projected_pts[0], out var p);
 
                 // A single closed profile gets its seam moved to the projection of its original
                 // start, so rails start at a stable spot between recomputes.
                 top[0].ChangeClosedCurveSeam(p);
                 top[0].Domain = inter;
 
-                top[0].ClosestPoint(compare3[1], out var t0);
+                top[0].ClosestPoint(projected_pts[1], out var t0);
 
                 // Orientation is fixed by a point taken 0.15 along the original domain: if it now
                 // lands past mid-domain, the curve runs the other way and is reversed.
@@ -271,7 +271,7 @@ namespace ID_Tools {
                 for (var i = 0; i < pt_num; i++) par_grid[j][i] = i * step;
             }
 
-            var num = 0;
+            var face_index = 0;
             for (var i = 0; i < group_n; i++) {
                 var ptnum = divisions[i];
                 var parameters = par_grid[i];
@@ -283,22 +283,22 @@ namespace ID_Tools {
 
                     var vec0 = new Vector3d(pt1.X - pt0.X, pt1.Y - pt0.Y, 0);
                     var de0 = new Plane(pt0, vec0, zAxis);
-                    var toOrigin = Transform.PlaneToPlane(Plane.WorldYZ, de0);
-                    var toDe0 = Transform.PlaneToPlane(de0, Plane.WorldYZ);
+                    var toLocal = Transform.PlaneToPlane(Plane.WorldYZ, de0);
+                    var fromLocal = Transform.PlaneToPlane(de0, Plane.WorldYZ);
                     // The blend guide is moved into each rail's local frame and moved back after
                     // use, so the shared segment is reused without drift. Removing either
                     // transform corrupts every later rail.
-                    toblend.Transform(toOrigin);
+                    toblend.Transform(toLocal);
                     Curve toedge;
                     if (!noban) {
                         // The face index found for the previous rail is tried first. It is
                         // searched again only when the top point is more than 0.1 away (squared
                         // 0.01) from that face.
-                        if (!no_loop.Faces[num].ClosestPoint(pt1, out var u, out var v) || pt1.DistanceToSquared(no_loop.Faces[num].PointAt(u, v)) > 0.01) {
+                        if (!no_loop.Faces[face_index].ClosestPoint(pt1, out var u, out var v) || pt1.DistanceToSquared(no_loop.Faces[face_index].PointAt(u, v)) > 0.01) {
                             no_loop.ClosestPoint(pt1, out _, out var compIndex, out _, out _, 0.1, out _);
-                            num = compIndex.Index;
+                            face_index = compIndex.Index;
                         }
-                        var proxy = ID_Tools_Library.ID_Tools_Class.GetSurfaceProxyCurve(no_loop.Faces[num], pt1, vec0);
+                        var proxy = ID_Tools_Library.ID_Tools_Class.GetSurfaceProxyCurve(no_loop.Faces[face_index], pt1, vec0);
                         proxy.Reverse();
                         toedge = Curve.CreateBlendCurve(proxy, toblend, blendType, weightA, weightB);
                         clean_blend_crv(ref toedge);
@@ -309,7 +309,7 @@ namespace ID_Tools {
                     ID_Tools_Library.ID_Tools_Class.shorten_curve(ref toedge, fillet, true);
                     rail_grid[i][j] = toedge;
 
-                    toblend.Transform(toDe0);
+                    toblend.Transform(fromLocal);
 
                     if (!bool_no_fillet) {
                         var pt4 = j == ptnum - 1 ? planetop[i].PointAtEnd : planetop[i].PointAtNormalizedLength(parameters[j]);
@@ -350,14 +350,14 @@ namespace ID_Tools {
             var rail_crv = new Curve[piecen];
             var local_crv = new Curve[piecen];
 
-            var num2 = 0;
+            var copied = 0;
             for (var i = 0; i < group_n; i++) {
                 var piece = divisions[i] - 1;
 
-                Array.Copy(rail_grid[i], 0, rail_crv, num2, piece);
-                if (!bool_no_fillet) Array.Copy(local_grid[i], 0, local_crv, num2, piece);
+                Array.Copy(rail_grid[i], 0, rail_crv, copied, piece);
+                if (!bool_no_fillet) Array.Copy(local_grid[i], 0, local_crv, copied, piece);
 
-                num2 += piece;
+                copied += piece;
 
                 if (!bool_no_fillet) {
                     group[i] = edge_curve(local_grid[i], group[i].TangentAtStart, group[i].TangentAtEnd, group[i].IsClosed, true);
@@ -506,7 +506,7 @@ namespace ID_Tools {
                 }
             }
 
-            var ceurves = edge_curves.Length;
+            var curve_count = edge_curves.Length;
             var step = 1.0 / (num - 1);
             var railsLocalI = new Curve[num];
 
@@ -521,18 +521,17 @@ namespace ID_Tools {
                 railsLocalI[num - 1] = top;
             }
 
-            var num2 = loop ? ceurves + 1 : ceurves;
-            var localPoints = new Point3d[num2];
-            var e_grid = new double[num, ceurves];
+            var localPoints = new Point3d[loop ? curve_count + 1 : curve_count];
+            var e_grid = new double[num, curve_count];
 
             for (var i = 1; i < num - 1; i++) {
                 var parameter = step * i;
-                for (var j = 0; j < ceurves; j++) edge_curves[j].NormalizedLengthParameter(parameter, out e_grid[i, j], 1e-06);
+                for (var j = 0; j < curve_count; j++) edge_curves[j].NormalizedLengthParameter(parameter, out e_grid[i, j], 1e-06);
             }
 
             for (var i = 1; i < num - 1; i++) {
-                for (var j = 0; j < ceurves; j++) localPoints[j] = edge_curves[j].PointAt(e_grid[i, j]);
-                if (loop) localPoints[ceurves] = localPoints[0];
+                for (var j = 0; j < curve_count; j++) localPoints[j] = edge_curves[j].PointAt(e_grid[i, j]);
+                if (loop) localPoints[curve_count] = localPoints[0];
 
                 var curve = Curve.CreateInterpolatedCurve(localPoints, 3, CurveKnotStyle.Uniform, toptan, endtan);
                 if (loop) {
@@ -568,7 +567,6 @@ namespace ID_Tools {
         /// sides. It is negative when the inner box sticks out.
         /// </summary>
         private static double offset_max(BoundingBox big_bb, BoundingBox small_bb) {
-            var biggest = new double();
             var x2_x1 = big_bb.Max.X - small_bb.Max.X;
             var y2_y1 = big_bb.Max.Y - small_bb.Max.Y;
             var x3_x4 = small_bb.Min.X - big_bb.Min.X;
@@ -579,8 +577,7 @@ namespace ID_Tools {
             if (x3_x4 < minDist) minDist = x3_x4;
             if (y3_y4 < minDist) minDist = y3_y4;
 
-            biggest = minDist;
-            return biggest;
+            return minDist;
         }
         protected override Bitmap Icon => Properties.Resources.Volcano_Curved;
         public override Guid ComponentGuid => new Guid("3FD6626E-A662-43BC-97AA-8DCBF0FB27F9");
