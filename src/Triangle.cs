@@ -62,15 +62,15 @@ namespace ID_Tools
             DA.GetData(0, ref radius);
             DA.GetData(1, ref orient);
 
-            // This is 120 degrees (2π/3), despite the name. The vertices sit at 0°, 120° and
+            // This is 120 degrees (2π/3). The vertices sit at 0°, 120° and
             // -120°.
-            var sixty = (Math.PI * 2 / 3);
+            var third_turn = (Math.PI * 2 / 3);
             //define the construction triangle
             Point3d[] pts =
             {
                 new Point3d(radius,0,0),
-                new Point3d(Math.Cos(sixty) * radius, Math.Sin(sixty) * radius, 0),
-                new Point3d(Math.Cos(sixty) * radius, -Math.Sin(sixty) * radius, 0)
+                new Point3d(Math.Cos(third_turn) * radius, Math.Sin(third_turn) * radius, 0),
+                new Point3d(Math.Cos(third_turn) * radius, -Math.Sin(third_turn) * radius, 0)
             };
 
             //rotate it so it points in the desired direction
