@@ -81,16 +81,16 @@ namespace ID_Tools
 					// towards the origin.
 					if (bb.IsValid)
 					{
-						var empty = bb.Min;
-						var full = bb.Max;
+						var min = bb.Min;
+						var max = bb.Max;
 
-						double minx = empty.X;
-						double miny = empty.Y;
-						double minz = empty.Z;
+						double minx = min.X;
+						double miny = min.Y;
+						double minz = min.Z;
 
-						double maxx = full.X;
-						double maxy = full.Y;
-						double maxz = full.Z;
+						double maxx = max.X;
+						double maxy = max.Y;
+						double maxz = max.Z;
 
 						if (minx < minValuex) minValuex = minx;
 						if (miny < minValuey) minValuey = miny;
