@@ -55,16 +55,16 @@ namespace ID_Tools {
 
       // The flags are true when an input is missing, since GetData returns false when no value is
       // supplied.
-      bool getX = !DA.GetData(0, ref x);
-      bool getY = !DA.GetData(1, ref y);
-      bool getZ = !DA.GetData(2, ref z);
+      bool missingX = !DA.GetData(0, ref x);
+      bool missingY = !DA.GetData(1, ref y);
+      bool missingZ = !DA.GetData(2, ref z);
       // With only X given, all sides equal X; with X and Z, Y copies X; with only Y (and any Z), X
       // copies Y.
-      if (!getX && getY && getZ) {
+      if (!missingX && missingY && missingZ) {
         z = y = x;
-      } else if (!getX && getY) {
+      } else if (!missingX && missingY) {
         y = x;
-      } else if (getX && !getY) {
+      } else if (missingX && !missingY) {
         x = y;
       }
 
