@@ -73,9 +73,9 @@ namespace ID_Tools
             DA.GetData(1, ref loc);
             ID_Tools_Library.ID_Tools_Class.remove_nulls(g);
             GeometryBase[] geometries = ID_Tools_Library.ID_Tools_Class.unwrap_geometry(g);
-            int num = geometries.Length;
+            int count = geometries.Length;
             // Union gives one shared move and Individual gives one move per item.
-            Vector3d[] moves = new Vector3d[setting == 0 ? 1 : num];
+            Vector3d[] moves = new Vector3d[setting == 0 ? 1 : count];
             // Wraps any integer into 0..26, negatives included: -1 gives 26, and 27 gives 0.
             loc = ((loc % 27) + 27) % 27;
             // loc is read as a base-3 number ordered z, y, x; each digit picks min (0), mid (1) or
@@ -97,7 +97,7 @@ namespace ID_Tools
                 Transform xf = Transform.Translation(move);
                 // The same move is applied to every item, so they keep their positions relative to
                 // each other.
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < count; i++)
                     geometries[i].Transform(xf);
                 moves[0] = move;
             }
@@ -105,7 +105,7 @@ namespace ID_Tools
             {
                 // Inflate 0 keeps the boxes tight; bbs lines up one-to-one with geometries.
                 BoundingBox[] bbs = ID_Tools_Library.ID_Tools_Class.bb_each(geometries, 0);
-                for(int i = 0; i < num; i++)
+                for(int i = 0; i < count; i++)
                 {
                     double[] xs = { bbs[i].Min.X, ((bbs[i].Max.X - bbs[i].Min.X) * 0.5) + bbs[i].Min.X, bbs[i].Max.X };
                     double[] ys = { bbs[i].Min.Y, ((bbs[i].Max.Y - bbs[i].Min.Y) * 0.5) + bbs[i].Min.Y, bbs[i].Max.Y };
