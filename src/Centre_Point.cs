@@ -67,16 +67,16 @@ namespace ID_Tools
             if (!DA.GetDataList(0, g)) return;
             ID_Tools_Library.ID_Tools_Class.remove_nulls(g);
             GeometryBase[] geometries = ID_Tools_Library.ID_Tools_Class.unwrap_geometry(g);
-            int num = geometries.Length;
+            int count = geometries.Length;
             // Union gives a single point and Individual gives one point per geometry, in input
             // order.
-            Point3d[] pts = new Point3d[setting == 0 ? 1 : num];
+            Point3d[] pts = new Point3d[setting == 0 ? 1 : count];
             if (setting == 0)
                 pts[0] = ID_Tools_Library.ID_Tools_Class.bb_union(geometries).Center;
             else
             {
                 BoundingBox[] bbs = ID_Tools_Library.ID_Tools_Class.bb_each(geometries, 0);
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < count; i++)
                     pts[i] = bbs[i].Center;
             }
             Message = "Union";
