@@ -50,8 +50,8 @@ namespace ID_Tools
             Menu_AppendSeparator(menu);
             for (int i = 0; i < values.Length; i++)
             {
-                int idx = i; string val_min = values[idx].ToString();
-                Menu_AppendItem(menu, val_min, (s, e) => { if (val_idx == idx) return; RecordUndoEvent("Value Change"); val_idx = idx; ExpireSolution(true); }, true, val_idx == idx);
+                int idx = i; string val_label = values[idx].ToString();
+                Menu_AppendItem(menu, val_label, (s, e) => { if (val_idx == idx) return; RecordUndoEvent("Value Change"); val_idx = idx; ExpireSolution(true); }, true, val_idx == idx);
             }
         }
 
