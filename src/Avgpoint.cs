@@ -61,8 +61,7 @@ namespace ID_Tools
             var fy = y * inverseSize;
             var fz = z * inverseSize;
 
-            var newPt = new Point3d(fx, fy, fz);
-            DA.SetData(0, newPt);
+            DA.SetData(0, new Point3d(fx, fy, fz));
         }
 
         protected override System.Drawing.Bitmap Icon => Properties.Resources.Average_Point;
