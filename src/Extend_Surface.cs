@@ -238,11 +238,11 @@ namespace ID_Tools
             {
                 Message = "Distance";
 
-                IsoStatus[] iso_statuss = new IsoStatus[edge_count];
+                IsoStatus[] iso_statuses = new IsoStatus[edge_count];
                 for (int i = 0; i < edge_count; i++)
                 {
 
-                    iso_statuss[i] = brp.Trims[brp.Edges[i].TrimIndices()[0]].IsoStatus;
+                    iso_statuses[i] = brp.Trims[brp.Edges[i].TrimIndices()[0]].IsoStatus;
                 }
 
 
@@ -251,9 +251,9 @@ namespace ID_Tools
                 {
                     pt_list.Add(curves[i].PointAtMid);
                     crv_list.Add(curves[i]);
-                    if (iso_statuss[i].ToString() == "West") num_list.Add("0");
-                    else if (iso_statuss[i].ToString() == "South") num_list.Add("1");
-                    else if (iso_statuss[i].ToString() == "East") num_list.Add("2");
+                    if (iso_statuses[i].ToString() == "West") num_list.Add("0");
+                    else if (iso_statuses[i].ToString() == "South") num_list.Add("1");
+                    else if (iso_statuses[i].ToString() == "East") num_list.Add("2");
                     else num_list.Add("3");
                 }
 
