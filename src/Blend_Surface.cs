@@ -162,12 +162,12 @@ namespace ID_Tools
             // edges advance the same way and the section curves do not cross.
             bool flip = flip_crvs(ca, cb);
 
-            Point3d testPt; double t1; double t2; Vector3d tanget;
+            Point3d testPt; double t1; double t2; Vector3d tangent;
 
             // The edge midpoint's closest Brep component is usually the naked edge itself, whose
             // one face is taken; the out values here are scratch and are overwritten in the loop.
-            breps0.ClosestPoint(pt_list_A[i], out testPt, out ComponentIndex ciA, out t1, out t2, .1, out tanget);
-            breps1.ClosestPoint(pt_list_B[j], out testPt, out ComponentIndex ciB, out t2, out t1, .1, out tanget);
+            breps0.ClosestPoint(pt_list_A[i], out testPt, out ComponentIndex ciA, out t1, out t2, .1, out tangent);
+            breps1.ClosestPoint(pt_list_B[j], out testPt, out ComponentIndex ciB, out t2, out t1, .1, out tangent);
 
             BrepFace faceA = breps0.Faces[ID_Tools_Class.face_index(breps0, ciA)];
             BrepFace faceB = breps1.Faces[ID_Tools_Class.face_index(breps1, ciB)];
