@@ -76,17 +76,17 @@ public class Pill : GH_Component
         DA.GetData(1, ref Y);
 
         // When Y is longer, the roles swap. Example: X 8.5, Y 2.5 gives radius 1.25 and rect 6.
-        bool ortate = (Y > X) ? true : false;
-        double radius = ortate ? X * 0.5 : Y * 0.5;
-        double rect = ortate ? Y - X : X - Y;
+        bool rotate = (Y > X) ? true : false;
+        double radius = rotate ? X * 0.5 : Y * 0.5;
+        double rect = rotate ? Y - X : X - Y;
 
         // With Pivot Width on, the whole longer side is used as the straight run, so the outline
         // grows by one diameter.
-        if (p_width) rect = ortate ? Y : X;
+        if (p_width) rect = rotate ? Y : X;
 
         // With no orient connected, the default follows the shape: 1, a quarter turn, when Y is
         // longer, otherwise 0.
-        if (!DA.GetData(2, ref orient)) orient = ortate ? 1 : 0;
+        if (!DA.GetData(2, ref orient)) orient = rotate ? 1 : 0;
 
         // A negative orient stays negative and matches no branch, so it is left unmoved.
         orient %= 6;
