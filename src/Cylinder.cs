@@ -317,9 +317,9 @@ namespace ID_Tools
             }
 
             if (cap1)
-                l[nn++] = Brep.CreatePlanarBreps(new ArcCurve(new Circle(new Point3d(0, 0, cen), Radii[1] - BottomFillet)), (double)0.01)[0];
+                l[nn++] = Brep.CreatePlanarBreps(new ArcCurve(new Circle(new Point3d(0, 0, cen), Radii[1] - BottomFillet)), 0.01)[0];
             if (cap2)
-                l[nn++] = Brep.CreatePlanarBreps(new ArcCurve(new Circle(new Point3d(0, 0, cen + H), Radii[0] - TopFillet)), (double)0.01)[0];
+                l[nn++] = Brep.CreatePlanarBreps(new ArcCurve(new Circle(new Point3d(0, 0, cen + H), Radii[0] - TopFillet)), 0.01)[0];
 
             // Only the first joined result is output; disjoint pieces would be dropped.
             var brep = Brep.JoinBreps(l, 0.01, 0.1)[0];
