@@ -200,9 +200,9 @@ namespace ID_Tools
             // When both fillets together cover the whole side, no straight side piece is left and
             // the surplus is split evenly between them. For example, d = 10 with fillets 7 and 5
             // gives shorten = 1, so the fillets become 6 and 4.
-            bool sameSign = d <= (TopFillet + BottomFillet);
+            bool noStraightSide = d <= (TopFillet + BottomFillet);
 
-            if (sameSign)
+            if (noStraightSide)
             {
                 double shorten = -(d - (TopFillet + BottomFillet)) * 0.5;
                 TopFillet -= shorten;
@@ -251,7 +251,7 @@ namespace ID_Tools
             }
 
             // The straight side is kept only if the fillets left room for it.
-            if (!sameSign) A[n++] = TopCurve;
+            if (!noStraightSide) A[n++] = TopCurve;
 
             if (TopFillet != 0)
             {
