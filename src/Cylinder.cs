@@ -209,24 +209,24 @@ namespace ID_Tools
                 BottomFillet -= shorten;
             }
 
-            Curve TopCurve = new LineCurve(Pbot, Ptop);
-            // Despite their names, BotCurve runs inward along the top face and MidCurve runs
-            // outward along the bottom face, each twice the fillet long before trimming.
-            Curve BotCurve = new LineCurve(Ptop, new Point3d(0, Ptop.Y - TopFillet * 2, H));
-            Curve MidCurve = new LineCurve(new Point3d(0, Pbot.Y - BottomFillet * 2, 0), Pbot);
+            Curve SideCurve = new LineCurve(Pbot, Ptop);
+            // TopFaceCurve runs inward along the top face and BottomFaceCurve runs outward along
+            // the bottom face, each twice the fillet long before trimming.
+            Curve TopFaceCurve = new LineCurve(Ptop, new Point3d(0, Ptop.Y - TopFillet * 2, H));
+            Curve BottomFaceCurve = new LineCurve(new Point3d(0, Pbot.Y - BottomFillet * 2, 0), Pbot);
             var SideMidVec = Pbot - Ptop;
             SideMidVec.Unitize();
-            var firstSmol = TopCurve.DuplicateCurve();
-            var secondSmol = TopCurve.DuplicateCurve();
+            var firstSmol = SideCurve.DuplicateCurve();
+            var secondSmol = SideCurve.DuplicateCurve();
             // Offset copies of the side give blend end points a fillet length in from each end.
             // firstSmol is used at the top and secondSmol at the bottom.
             firstSmol.Transform(Transform.Translation(SideMidVec * TopFillet));
             secondSmol.Transform(Transform.Translation(- SideMidVec * BottomFillet));
 
-            ID_Tools_Class.shorten_curve(ref TopCurve, TopFillet, true);
-            ID_Tools_Class.shorten_curve(ref TopCurve, BottomFillet, false);
-            ID_Tools_Class.shorten_curve(ref BotCurve, TopFillet, false);
-            ID_Tools_Class.shorten_curve(ref MidCurve, BottomFillet, true);
+            ID_Tools_Class.shorten_curve(ref SideCurve, TopFillet, true);
+            ID_Tools_Class.shorten_curve(ref SideCurve, BottomFillet, false);
+            ID_Tools_Class.shorten_curve(ref TopFaceCurve, TopFillet, false);
+            ID_Tools_Class.shorten_curve(ref BottomFaceCurve, BottomFillet, true);
 
             // At most three pieces: bottom corner, straight side and top corner. The array is
             // trimmed to n afterwards.
@@ -237,35 +237,35 @@ namespace ID_Tools
             {
                 if (shape == 2)
                 {
-                    A[n++] = new LineCurve(MidCurve.PointAtEnd, secondSmol.PointAtStart);
+                    A[n++] = new LineCurve(BottomFaceCurve.PointAtEnd, secondSmol.PointAtStart);
                 }
                 else if (shape == 1)
                 {
                     // Arcs start along the piece they leave, so they lie in the profile plane.
-                    A[n++] = new ArcCurve(new Arc(MidCurve.PointAtEnd, MidCurve.TangentAtEnd, secondSmol.PointAtStart));
+                    A[n++] = new ArcCurve(new Arc(BottomFaceCurve.PointAtEnd, BottomFaceCurve.TangentAtEnd, secondSmol.PointAtStart));
                 }
                 else
                 {
-                    A[n++] = Curve.CreateBlendCurve(MidCurve, secondSmol, BlendContinuity.Curvature, BottomBlend, BottomBlend);
+                    A[n++] = Curve.CreateBlendCurve(BottomFaceCurve, secondSmol, BlendContinuity.Curvature, BottomBlend, BottomBlend);
                 }
             }
 
             // The straight side is kept only if the fillets left room for it.
-            if (!noStraightSide) A[n++] = TopCurve;
+            if (!noStraightSide) A[n++] = SideCurve;
 
             if (TopFillet != 0)
             {
                 if (shape == 2)
                 {
-                    A[n++] = new LineCurve(firstSmol.PointAtEnd, BotCurve.PointAtStart);
+                    A[n++] = new LineCurve(firstSmol.PointAtEnd, TopFaceCurve.PointAtStart);
                 }
                 else if (shape == 1)
                 {
-                    A[n++] = new ArcCurve(new Arc(firstSmol.PointAtEnd, firstSmol.TangentAtEnd, BotCurve.PointAtStart));
+                    A[n++] = new ArcCurve(new Arc(firstSmol.PointAtEnd, firstSmol.TangentAtEnd, TopFaceCurve.PointAtStart));
                 }
                 else
                 {
-                    A[n++] = Curve.CreateBlendCurve(firstSmol, BotCurve, BlendContinuity.Curvature, TopBlend, TopBlend);
+                    A[n++] = Curve.CreateBlendCurve(firstSmol, TopFaceCurve, BlendContinuity.Curvature, TopBlend, TopBlend);
                 }
             }
 
