@@ -114,14 +114,13 @@ namespace ID_Tools
             DA.GetData(0, ref x);
             DA.GetData(1, ref y);
             
-            // The names are crossed: default_angle is true when no insets are given, and
-            // default_inset is true when no angles are given. Each branch below reads them in that
-            // sense.
-            bool default_angle = !DA.GetDataList(2, insets);
-            bool default_inset = !DA.GetDataList(3, angles);
+            // no_insets is true when no insets are given, and no_angles is true when no angles are
+            // given.
+            bool no_insets = !DA.GetDataList(2, insets);
+            bool no_angles = !DA.GetDataList(3, angles);
 
             // Use default for no inputs
-            if (default_angle)
+            if (no_insets)
             {
                 insets = new List<double> { 0, 0 };
             }
@@ -132,7 +131,7 @@ namespace ID_Tools
                 insets.Add(insets[0]);
             }
 
-            if (default_inset)
+            if (no_angles)
             {
                 angles = new List<double> { 0, 0 };
             }
@@ -142,7 +141,7 @@ namespace ID_Tools
             }
 
             // Convert angles to radians
-            if(!default_inset)
+            if(!no_angles)
             {
                 // Zero is skipped only because converting it changes nothing; any nonzero angle is
                 // taken as degrees.
@@ -165,7 +164,7 @@ namespace ID_Tools
                     {
                         // Given insets are halved because each one shifts one edge relative to the
                         // centred box.
-                        if(!default_angle)
+                        if(!no_insets)
                         { 
                             insets[0] *= 0.5;
                             insets[1] *= 0.5;
@@ -190,7 +189,7 @@ namespace ID_Tools
                     }
                 case 1: // Trapezium
                     {
-                        if(default_angle)
+                        if(no_insets)
                         {
                             // Doubled because the trapezium's top corners move inward over the
                             // full height, e.g. a half height of 5 at 45° gives 10.
@@ -208,7 +207,7 @@ namespace ID_Tools
                     }
                 case 2: // Rhombus
                     {
-                        if(default_angle)
+                        if(no_insets)
                         {
                             // With no insets, the slant of the sides comes from the sine of the
                             // angle times the half width.
