@@ -255,14 +255,13 @@ namespace ID_Tools
                 new Point3d(x, -y, 0)
             };
 
-            Curve[] curves = new Curve[]
+            return new Curve[]
             {
                 new LineCurve(pts[0], pts[1]),
                 new LineCurve(pts[1], pts[2]),
                 new LineCurve(pts[2], pts[3]),
                 new LineCurve(pts[3], pts[0])
             };
-            return curves;
         }
 
         /// <summary>

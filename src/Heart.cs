@@ -182,8 +182,7 @@ namespace ID_Tools
                 Rhino.Geometry.Intersect.CurveIntersections intersection = Rhino.Geometry.Intersect.Intersection.CurveCurve(sqrPt, in_cuthroat, 0.01, 0.01);
                 if (intersection.Count > 0)
                 {
-                    var param_a = intersection[0].ParameterA;
-                    sqrPt = sqrPt.Split(param_a)[0];
+                    sqrPt = sqrPt.Split(intersection[0].ParameterA)[0];
                     Curve final2nd = sqrPt.DuplicateCurve();
                     final2nd.Transform(mirroranator);
                     final2nd.Reverse();

@@ -286,8 +286,7 @@ public class Pill : GH_Component
 
         crv.Split(crv.Domain.Mid);
 
-        Curve[] splitCrvs = crv.Split(crv.Domain.Mid);
-        return splitCrvs;
+        return crv.Split(crv.Domain.Mid);
     }
 
     private Curve[] smooth_pill(double rect, double radius, out Point3d[] points)
@@ -357,12 +356,10 @@ public class Pill : GH_Component
         };
         points = pts;
 
-        Curve[] crvs = {
+        return new Curve[] {
                 new ArcCurve(new Arc(pts[0], -Vector3d.XAxis, pts[1])),
                 new ArcCurve(new Arc(pts[1], Vector3d.XAxis, pts[0])),
         };
-
-        return crvs;
     }
 
     protected override System.Drawing.Bitmap Icon => Properties.Resources.Pill;
