@@ -177,9 +177,9 @@ namespace ID_Tools
                     else num_list.Add("3");
                 }
 
-                int n_even;
+                int index_count;
 
-                n_even = edge_indices.Count;
+                index_count = edge_indices.Count;
 
                 if (length != 0)
                 {
@@ -203,7 +203,7 @@ namespace ID_Tools
                     else
                     {
                         // Repeated indices extend the same side again, adding length each time.
-                        for (int i = 0; i < n_even; i++)
+                        for (int i = 0; i < index_count; i++)
                         {
                             int v = edge_indices[i];
 
@@ -260,9 +260,9 @@ namespace ID_Tools
 
 
 
-                int n_even;
+                int index_count;
 
-                n_even = edge_indices.Count;
+                index_count = edge_indices.Count;
 
                 if (length != 0)
                 {
@@ -282,7 +282,7 @@ namespace ID_Tools
                     }
                     else
                     {
-                        for (int i = 0; i < n_even; i++)
+                        for (int i = 0; i < index_count; i++)
                         {
                             surface = surface.Extend((IsoStatus)(edge_indices[i] + 3), length, false) ?? surface;
                         }
