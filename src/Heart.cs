@@ -135,19 +135,19 @@ namespace ID_Tools
             Curve acrSize = new ArcCurve(new Arc(noSqued, sqruedCenter, overSqued));
             Vector3d lastEndTang = acrSize.TangentAtEnd;
 
-            Curve sqrPt = new ArcCurve(new Arc(overSqued, lastEndTang, startPoint));
+            Curve sideCurve = new ArcCurve(new Arc(overSqued, lastEndTang, startPoint));
 
             // With no squash and curve input 0, the side is a straight line to the tip.
             if (squeezePressure == 0 && c == 1)
             {
-                sqrPt = new LineCurve(overSqued, startPoint);
+                sideCurve = new LineCurve(overSqued, startPoint);
             }
 
             // With rounder at 0 or less the tip stays sharp. The fitted circle touches both lobes
             // and the flat line at the tip.
             if (rounder <= 0)
             {
-                Curve[] final_cs = new Curve[4] { acrSize.DuplicateCurve(), sqrPt.DuplicateCurve(), sqrPt.DuplicateCurve(), acrSize.DuplicateCurve() };
+                Curve[] final_cs = new Curve[4] { acrSize.DuplicateCurve(), sideCurve.DuplicateCurve(), sideCurve.DuplicateCurve(), acrSize.DuplicateCurve() };
 
                 // Mirror curves thenreverse orders
                 final_cs[0].Transform(mirroranator);
@@ -179,16 +179,16 @@ namespace ID_Tools
                 // A circle of radius rounder at the tip cuts the side curve. The tip is then
                 // rebuilt as an arc between the two cut ends.
                 Curve in_cuthroat = new ArcCurve(new Circle(startPoint, rounder));
-                Rhino.Geometry.Intersect.CurveIntersections intersection = Rhino.Geometry.Intersect.Intersection.CurveCurve(sqrPt, in_cuthroat, 0.01, 0.01);
+                Rhino.Geometry.Intersect.CurveIntersections intersection = Rhino.Geometry.Intersect.Intersection.CurveCurve(sideCurve, in_cuthroat, 0.01, 0.01);
                 if (intersection.Count > 0)
                 {
-                    sqrPt = sqrPt.Split(intersection[0].ParameterA)[0];
-                    Curve final2nd = sqrPt.DuplicateCurve();
+                    sideCurve = sideCurve.Split(intersection[0].ParameterA)[0];
+                    Curve final2nd = sideCurve.DuplicateCurve();
                     final2nd.Transform(mirroranator);
                     final2nd.Reverse();
 
-                    Curve connect_sqr = new ArcCurve(new Arc(sqrPt.PointAtEnd, sqrPt.TangentAtEnd, final2nd.PointAtStart));
-                    Curve[] final_cs = new Curve[5] { acrSize.DuplicateCurve(), sqrPt.DuplicateCurve(), connect_sqr, final2nd, acrSize.DuplicateCurve() };
+                    Curve connect_sqr = new ArcCurve(new Arc(sideCurve.PointAtEnd, sideCurve.TangentAtEnd, final2nd.PointAtStart));
+                    Curve[] final_cs = new Curve[5] { acrSize.DuplicateCurve(), sideCurve.DuplicateCurve(), connect_sqr, final2nd, acrSize.DuplicateCurve() };
                     final_cs[4].Transform(mirroranator);
                     final_cs[4].Reverse();
 
@@ -258,7 +258,7 @@ namespace ID_Tools
             }
             else
             {
-                final_cs_2[0] = Curve.JoinCurves(new Curve[2] { acrSize, sqrPt })[0].Rebuild(check_cracks, 5, true);
+                final_cs_2[0] = Curve.JoinCurves(new Curve[2] { acrSize, sideCurve })[0].Rebuild(check_cracks, 5, true);
             }
 
             final_cs_2[2] = final_cs_2[0].DuplicateCurve();
