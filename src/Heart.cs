@@ -132,8 +132,8 @@ namespace ID_Tools
 
             sqruedCenter.Transform(Transform.Rotation(doriosAmp, ySqued));
 
-            Curve acrSize = new ArcCurve(new Arc(noSqued, sqruedCenter, overSqued));
-            Vector3d lastEndTang = acrSize.TangentAtEnd;
+            Curve lobeArc = new ArcCurve(new Arc(noSqued, sqruedCenter, overSqued));
+            Vector3d lastEndTang = lobeArc.TangentAtEnd;
 
             Curve sideCurve = new ArcCurve(new Arc(overSqued, lastEndTang, startPoint));
 
@@ -147,7 +147,7 @@ namespace ID_Tools
             // and the flat line at the tip.
             if (rounder <= 0)
             {
-                Curve[] final_cs = new Curve[4] { acrSize.DuplicateCurve(), sideCurve.DuplicateCurve(), sideCurve.DuplicateCurve(), acrSize.DuplicateCurve() };
+                Curve[] final_cs = new Curve[4] { lobeArc.DuplicateCurve(), sideCurve.DuplicateCurve(), sideCurve.DuplicateCurve(), lobeArc.DuplicateCurve() };
 
                 // Mirror curves thenreverse orders
                 final_cs[0].Transform(mirroranator);
@@ -188,7 +188,7 @@ namespace ID_Tools
                     final2nd.Reverse();
 
                     Curve connect_sqr = new ArcCurve(new Arc(sideCurve.PointAtEnd, sideCurve.TangentAtEnd, final2nd.PointAtStart));
-                    Curve[] final_cs = new Curve[5] { acrSize.DuplicateCurve(), sideCurve.DuplicateCurve(), connect_sqr, final2nd, acrSize.DuplicateCurve() };
+                    Curve[] final_cs = new Curve[5] { lobeArc.DuplicateCurve(), sideCurve.DuplicateCurve(), connect_sqr, final2nd, lobeArc.DuplicateCurve() };
                     final_cs[4].Transform(mirroranator);
                     final_cs[4].Reverse();
 
@@ -216,8 +216,8 @@ namespace ID_Tools
 
                     // Add transform the sqrcutve so we can fit a cirlce
                     Curve[] final_cs = new Curve[3];
-                    final_cs[0] = acrSize.DuplicateCurve();
-                    final_cs[2] = acrSize.DuplicateCurve();
+                    final_cs[0] = lobeArc.DuplicateCurve();
+                    final_cs[2] = lobeArc.DuplicateCurve();
 
                     final_cs[0].Transform(mirroranator);
                     final_cs[2].Reverse();
@@ -254,11 +254,11 @@ namespace ID_Tools
             // Right Lemon
             if (isJelly)
             {
-                final_cs_2[0] = acrSize.DuplicateCurve();
+                final_cs_2[0] = lobeArc.DuplicateCurve();
             }
             else
             {
-                final_cs_2[0] = Curve.JoinCurves(new Curve[2] { acrSize, sideCurve })[0].Rebuild(check_cracks, 5, true);
+                final_cs_2[0] = Curve.JoinCurves(new Curve[2] { lobeArc, sideCurve })[0].Rebuild(check_cracks, 5, true);
             }
 
             final_cs_2[2] = final_cs_2[0].DuplicateCurve();
