@@ -95,16 +95,16 @@ namespace ID_Tools
             crv_list_A.Clear();
             crv_list_B.Clear();
 
-            Brep breps0 = null;
-            Brep breps1 = null;
+            Brep brepA = null;
+            Brep brepB = null;
             int i = 0;
             int j = 0;
             double w1 = 0.5;
             double w2 = 0.5;
             int sections = 15; // Default number of sections
 
-            bool missingA = !DA.GetData(0, ref breps0);
-            bool missingB = !DA.GetData(1, ref breps1);
+            bool missingA = !DA.GetData(0, ref brepA);
+            bool missingB = !DA.GetData(1, ref brepB);
             DA.GetData(2, ref i);
             DA.GetData(3, ref j);
             DA.GetData(4, ref w1);
@@ -123,8 +123,8 @@ namespace ID_Tools
             // 0.0714.
             double increment = 1.0 / (sections - 1);
 
-            Curve[] cA = breps0.DuplicateNakedEdgeCurves(true,true);
-            Curve[] cB = breps1.DuplicateNakedEdgeCurves(true,true);
+            Curve[] cA = brepA.DuplicateNakedEdgeCurves(true,true);
+            Curve[] cB = brepB.DuplicateNakedEdgeCurves(true,true);
 
             int cA_count = cA.Length;
             int cB_count = cB.Length;
@@ -166,11 +166,11 @@ namespace ID_Tools
 
             // The edge midpoint's closest Brep component is usually the naked edge itself, whose
             // one face is taken; the out values here are scratch and are overwritten in the loop.
-            breps0.ClosestPoint(pt_list_A[i], out testPt, out ComponentIndex ciA, out t1, out t2, .1, out tangent);
-            breps1.ClosestPoint(pt_list_B[j], out testPt, out ComponentIndex ciB, out t2, out t1, .1, out tangent);
+            brepA.ClosestPoint(pt_list_A[i], out testPt, out ComponentIndex ciA, out t1, out t2, .1, out tangent);
+            brepB.ClosestPoint(pt_list_B[j], out testPt, out ComponentIndex ciB, out t2, out t1, .1, out tangent);
 
-            BrepFace faceA = breps0.Faces[ID_Tools_Class.face_index(breps0, ciA)];
-            BrepFace faceB = breps1.Faces[ID_Tools_Class.face_index(breps1, ciB)];
+            BrepFace faceA = brepA.Faces[ID_Tools_Class.face_index(brepA, ciA)];
+            BrepFace faceB = brepB.Faces[ID_Tools_Class.face_index(brepB, ciB)];
 
             for (int k = 0; k < sections; k++)
             {
