@@ -120,8 +120,8 @@ namespace ID_Tools
             {
                 // Height of the waist point on a circle of radius dinne. It is real only while
                 // squeezePressure lies between 0 and 2*dinne.
-                double ethSqrd = Math.Sqrt(dinne * dinne - (dinne - squeezePressure) * (dinne - squeezePressure));
-                noSqued = new Point3d(0, ethSqrd, 0);
+                double waistHeight = Math.Sqrt(dinne * dinne - (dinne - squeezePressure) * (dinne - squeezePressure));
+                noSqued = new Point3d(0, waistHeight, 0);
             }
 
             overSqued.Transform(Transform.Rotation(bigAngleSqued, ySqued));
