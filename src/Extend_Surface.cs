@@ -177,9 +177,9 @@ namespace ID_Tools
                     else num_list.Add("3");
                 }
 
-                int n_even;
+                int index_count;
 
-                n_even = edge_indices.Count;
+                index_count = edge_indices.Count;
 
                 if (length != 0)
                 {
@@ -203,7 +203,7 @@ namespace ID_Tools
                     else
                     {
                         // Repeated indices extend the same side again, adding length each time.
-                        for (int i = 0; i < n_even; i++)
+                        for (int i = 0; i < index_count; i++)
                         {
                             int v = edge_indices[i];
 
@@ -238,11 +238,11 @@ namespace ID_Tools
             {
                 Message = "Distance";
 
-                IsoStatus[] iso_statuss = new IsoStatus[edge_count];
+                IsoStatus[] iso_statuses = new IsoStatus[edge_count];
                 for (int i = 0; i < edge_count; i++)
                 {
 
-                    iso_statuss[i] = brp.Trims[brp.Edges[i].TrimIndices()[0]].IsoStatus;
+                    iso_statuses[i] = brp.Trims[brp.Edges[i].TrimIndices()[0]].IsoStatus;
                 }
 
 
@@ -251,18 +251,18 @@ namespace ID_Tools
                 {
                     pt_list.Add(curves[i].PointAtMid);
                     crv_list.Add(curves[i]);
-                    if (iso_statuss[i].ToString() == "West") num_list.Add("0");
-                    else if (iso_statuss[i].ToString() == "South") num_list.Add("1");
-                    else if (iso_statuss[i].ToString() == "East") num_list.Add("2");
+                    if (iso_statuses[i].ToString() == "West") num_list.Add("0");
+                    else if (iso_statuses[i].ToString() == "South") num_list.Add("1");
+                    else if (iso_statuses[i].ToString() == "East") num_list.Add("2");
                     else num_list.Add("3");
                 }
 
 
 
 
-                int n_even;
+                int index_count;
 
-                n_even = edge_indices.Count;
+                index_count = edge_indices.Count;
 
                 if (length != 0)
                 {
@@ -282,7 +282,7 @@ namespace ID_Tools
                     }
                     else
                     {
-                        for (int i = 0; i < n_even; i++)
+                        for (int i = 0; i < index_count; i++)
                         {
                             surface = surface.Extend((IsoStatus)(edge_indices[i] + 3), length, false) ?? surface;
                         }
