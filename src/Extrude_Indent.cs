@@ -140,7 +140,7 @@ namespace ID_Tools
             // Faces are shrunk before any splitting or projecting, so the later steps work on
             // trimmed-tight surfaces.
             if (!miss_brep) { brep.Faces.ShrinkFaces(); }
-            bool brep_isclosed = !miss_brep && !brep.IsSolid;
+            bool brep_isopen = !miss_brep && !brep.IsSolid;
 
             double tol = 0.0001;
             int sectors = 27;
@@ -203,9 +203,9 @@ namespace ID_Tools
                 indent_outer = false;
                 hole = true;
             }
-            // When brep_isclosed is set, the inner-indent and inverted-hole requests are promoted
+            // When brep_isopen is set, the inner-indent and inverted-hole requests are promoted
             // to their outer or hole counterparts.
-            if (brep_isclosed)
+            if (brep_isopen)
             {
                 if (indent_inner)
                 {
@@ -431,8 +431,8 @@ namespace ID_Tools
             if (simple_ext) { name = "Simple Extrude " + sectors; }
             else if (basic_ext) { name = "Quick Extrude " + sectors; }
             else if (extrusion) { name = "Full Extrusion " + sectors; }
-            else if (brep_isclosed && indent_outer) { name = "Hollow " + sectors; }
-            else if (brep_isclosed && hole) { name = "Hollow Inner " + sectors; }
+            else if (brep_isopen && indent_outer) { name = "Hollow " + sectors; }
+            else if (brep_isopen && hole) { name = "Hollow Inner " + sectors; }
             else if (indent_outer) { name = "Indent " + sectors; }
             else if (hole) { name = "Indent Inner " + sectors; }
             else if (indent_inner) { name = "Through Hole " + sectors; }
