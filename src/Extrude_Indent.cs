@@ -166,10 +166,10 @@ namespace ID_Tools
 
             // An extrude distance within tol of zero counts as no extrude. With a brep, that
             // selects the inner-indent branch instead of the outer one.
-            bool single_shape = !miss_etr && Math.Abs(extrude) > tol;
+            bool has_extrude = !miss_etr && Math.Abs(extrude) > tol;
 
-            bool indent_outer = !miss_brep && single_shape;
-            bool indent_inner = !miss_brep && !single_shape;
+            bool indent_outer = !miss_brep && has_extrude;
+            bool indent_inner = !miss_brep && !has_extrude;
             bool modify = indent_outer || indent_inner;
             // With no brep, every request is a free-standing extrusion. Flip then means the
             // extrusion is centred on the curves.
