@@ -438,8 +438,7 @@ namespace ID_Tools
             else if (indent_inner) { name = "Through Hole " + sectors; }
             else if (hole_inverted) { name = "Through Hole Inner " + sectors; }
             Message = name;
-            string comment = name;
-            DA.SetData(4, comment);
+            DA.SetData(4, name);
         }
 
         /// <summary>
