@@ -1190,8 +1190,8 @@ namespace ID_Tools
 
             for (int i = 0; i < num; i++)
             {
-                ((GeometryBase)crv_b[i]).Transform(to_0);
-                ((GeometryBase)crv_c[i]).Transform(to_a);
+                crv_b[i].Transform(to_0);
+                crv_c[i].Transform(to_a);
                 // A straight edge needs only its two end blends. Curved edges use the sector
                 // count.
                 int degs = crv_b[i].IsLinear(0.01) ? 2 : sectors;
@@ -1206,10 +1206,10 @@ namespace ID_Tools
                     int deg = bulges[1] == 0 ? 2 : 4;
                     Curve[] edges = simple_edges(crv_d[i], crv_c[i], bulges[1], degs);
                     array[num * 2 + i] = ID_Tools_Class.edge_srf(crv_d[i], crv_c[i], edges, deg, false, 0.001);
-                    ((GeometryBase)array[num * 2 + i]).Transform(to_d);
-                    ((GeometryBase)array[num * 2 + i]).Transform(to_c);
+                    array[num * 2 + i].Transform(to_d);
+                    array[num * 2 + i].Transform(to_c);
                 }
-                ((GeometryBase)crv_c[i]).Transform(to_b);
+                crv_c[i].Transform(to_b);
 
                 if (ok)
                 {
@@ -1217,29 +1217,29 @@ namespace ID_Tools
                     array2[1] = crv_c[i];
                     array[i] = Brep.CreateFromLoft(array2, pu, pu, loft, false)[0];
                 }
-                ((GeometryBase)fix_b[i]).Transform(to_c);
+                fix_b[i].Transform(to_c);
             }
             array[num * 3] = Brep.CreatePlanarBreps(crv_a, 0.01)[0];
             array[(num * 3) + 1] = Brep.CreatePlanarBreps(crv_d, 0.01)[0];
-            ((GeometryBase)array[(num * 3) + 1]).Transform(to_c);
+            array[(num * 3) + 1].Transform(to_c);
             // Joining with a 0.1 tolerance merges the rings, walls and caps. The first result is
             // taken as the solid.
             Brep TT = Brep.JoinBreps(array, 0.1, 0.1)[0];
             if (not_centre)
             {
-                ((GeometryBase)TT).Transform(to_d);
+                TT.Transform(to_d);
                 ID_Tools_Class.TransformGeos(fix_a, to_d);
                 ID_Tools_Class.TransformGeos(fix_b, to_d);
             }
 
             if (centre)
             {
-                ((GeometryBase)TT).Transform(to_e);
+                TT.Transform(to_e);
                 ID_Tools_Class.TransformGeos(fix_a, to_e);
                 ID_Tools_Class.TransformGeos(fix_b, to_e);
             }
 
-            ((GeometryBase)TT).Transform(yy);
+            TT.Transform(yy);
             ID_Tools_Class.TransformGeos(fix_a, yy);
             ID_Tools_Class.TransformGeos(fix_b, yy);
 
@@ -1294,8 +1294,8 @@ namespace ID_Tools
             {
                 // The input curves are moved in place, so callers see them lifted by the radius.
                 bool is_linear = crvs[i].IsLinear(0.01);
-                ((GeometryBase)crvs[i]).Transform(to_0);
-                ((GeometryBase)crv_b[i]).Transform(to_a);
+                crvs[i].Transform(to_0);
+                crv_b[i].Transform(to_a);
                 array2[0] = crvs[i];
                 array2[1] = crv_b[i];
                 if (size_pass)
@@ -1308,25 +1308,25 @@ namespace ID_Tools
                 Curve[] edges = simple_edges(crv_a[i], crvs[i], bulge, degs);
                 array[num + i] = ID_Tools_Class.edge_srf(crvs[i], crv_a[i], edges, deg, false, 0.001);
                 array[num * 2 + i] = array[num + i].DuplicateBrep();
-                ((GeometryBase)array[num * 2 + i]).Transform(to_d);
-                ((GeometryBase)array[num * 2 + i]).Transform(to_b);
-                ((GeometryBase)fix_b[i]).Transform(to_b);
+                array[num * 2 + i].Transform(to_d);
+                array[num * 2 + i].Transform(to_b);
+                fix_b[i].Transform(to_b);
             }
             array[num * 3] = Brep.CreatePlanarBreps(crv_a, 0.001)[0];
             array[(num * 3) + 1] = array[num * 3].DuplicateBrep();
-            ((GeometryBase)array[(num * 3) + 1]).Transform(to_b);
+            array[(num * 3) + 1].Transform(to_b);
             // Nulls are removed because the wall slots stay empty when size_pass fails.
             Brep TT = Brep.JoinBreps(ID_Tools_Class.remove_nulls(array), 0.001, 0.1)[0];
             if (not_centre)
             {
-                ((GeometryBase)TT).Transform(to_d);
+                TT.Transform(to_d);
                 ID_Tools_Class.TransformGeos(fix_a, to_d);
                 ID_Tools_Class.TransformGeos(fix_b, to_d);
             }
 
             if (centre)
             {
-                ((GeometryBase)TT).Transform(to_e);
+                TT.Transform(to_e);
                 ID_Tools_Class.TransformGeos(fix_a, to_e);
                 ID_Tools_Class.TransformGeos(fix_b, to_e);
             }
@@ -1368,7 +1368,7 @@ namespace ID_Tools
             }
             array[0] = Brep.CreatePlanarBreps(crvs, 0.001)[0];
             array[num + 1] = array[0].DuplicateBrep();
-            ((GeometryBase)array[num + 1]).Transform(to_a);
+            array[num + 1].Transform(to_a);
             Brep TT = Brep.JoinBreps(array, 0.001, 0.1)[0];
             // Outward orientation is enforced after joining.
             if (TT.SolidOrientation == BrepSolidOrientation.Inward) { TT.Flip(); }
