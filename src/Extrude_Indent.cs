@@ -1224,29 +1224,29 @@ namespace ID_Tools
             array[(num * 3) + 1].Transform(to_c);
             // Joining with a 0.1 tolerance merges the rings, walls and caps. The first result is
             // taken as the solid.
-            Brep TT = Brep.JoinBreps(array, 0.1, 0.1)[0];
+            Brep solid = Brep.JoinBreps(array, 0.1, 0.1)[0];
             if (not_centre)
             {
-                TT.Transform(to_d);
+                solid.Transform(to_d);
                 ID_Tools_Class.TransformGeos(fix_a, to_d);
                 ID_Tools_Class.TransformGeos(fix_b, to_d);
             }
 
             if (centre)
             {
-                TT.Transform(to_e);
+                solid.Transform(to_e);
                 ID_Tools_Class.TransformGeos(fix_a, to_e);
                 ID_Tools_Class.TransformGeos(fix_b, to_e);
             }
 
-            TT.Transform(yy);
+            solid.Transform(yy);
             ID_Tools_Class.TransformGeos(fix_a, yy);
             ID_Tools_Class.TransformGeos(fix_b, yy);
 
             crv_listA = fix_a;
             crv_listB = fix_b;
 
-            return TT;
+            return solid;
         }
         /// <summary>
         /// Extrusion with the same fillet at top and bottom. One ring is built and a mirrored copy
@@ -1316,24 +1316,24 @@ namespace ID_Tools
             array[(num * 3) + 1] = array[num * 3].DuplicateBrep();
             array[(num * 3) + 1].Transform(to_b);
             // Nulls are removed because the wall slots stay empty when size_pass fails.
-            Brep TT = Brep.JoinBreps(ID_Tools_Class.remove_nulls(array), 0.001, 0.1)[0];
+            Brep solid = Brep.JoinBreps(ID_Tools_Class.remove_nulls(array), 0.001, 0.1)[0];
             if (not_centre)
             {
-                TT.Transform(to_d);
+                solid.Transform(to_d);
                 ID_Tools_Class.TransformGeos(fix_a, to_d);
                 ID_Tools_Class.TransformGeos(fix_b, to_d);
             }
 
             if (centre)
             {
-                TT.Transform(to_e);
+                solid.Transform(to_e);
                 ID_Tools_Class.TransformGeos(fix_a, to_e);
                 ID_Tools_Class.TransformGeos(fix_b, to_e);
             }
 
             crv_listA = fix_a;
             crv_listB = fix_b;
-            return TT;
+            return solid;
         }
         /// <summary>
         /// Straight extrusion along the curves' plane normal with flat caps. Centring first moves
@@ -1369,12 +1369,12 @@ namespace ID_Tools
             array[0] = Brep.CreatePlanarBreps(crvs, 0.001)[0];
             array[num + 1] = array[0].DuplicateBrep();
             array[num + 1].Transform(to_a);
-            Brep TT = Brep.JoinBreps(array, 0.001, 0.1)[0];
+            Brep solid = Brep.JoinBreps(array, 0.001, 0.1)[0];
             // Outward orientation is enforced after joining.
-            if (TT.SolidOrientation == BrepSolidOrientation.Inward) { TT.Flip(); }
+            if (solid.SolidOrientation == BrepSolidOrientation.Inward) { solid.Flip(); }
             crv_listA = fix_a;
             crv_listB = fix_b;
-            return TT;
+            return solid;
         }
         /// <summary>
         /// Splits brep_half by the curves and keeps the pieces whose box lies inside the padded
