@@ -1186,7 +1186,7 @@ namespace ID_Tools
 
             Brep[] array = new Brep[(num * 3) + 2];
             LoftType loft = LoftType.Straight;
-            Curve[] array2 = new Curve[2];
+            Curve[] loft_pair = new Curve[2];
 
             for (int i = 0; i < num; i++)
             {
@@ -1213,9 +1213,9 @@ namespace ID_Tools
 
                 if (ok)
                 {
-                    array2[0] = crv_b[i];
-                    array2[1] = crv_c[i];
-                    array[i] = Brep.CreateFromLoft(array2, pu, pu, loft, false)[0];
+                    loft_pair[0] = crv_b[i];
+                    loft_pair[1] = crv_c[i];
+                    array[i] = Brep.CreateFromLoft(loft_pair, pu, pu, loft, false)[0];
                 }
                 fix_b[i].Transform(to_c);
             }
@@ -1288,7 +1288,7 @@ namespace ID_Tools
 
             Brep[] array = new Brep[(num * 3) + 2];
             LoftType loft = LoftType.Straight;
-            Curve[] array2 = new Curve[2];
+            Curve[] loft_pair = new Curve[2];
 
             for (int i = 0; i < num; i++)
             {
@@ -1296,11 +1296,11 @@ namespace ID_Tools
                 bool is_linear = crvs[i].IsLinear(0.01);
                 crvs[i].Transform(to_0);
                 crv_b[i].Transform(to_a);
-                array2[0] = crvs[i];
-                array2[1] = crv_b[i];
+                loft_pair[0] = crvs[i];
+                loft_pair[1] = crv_b[i];
                 if (size_pass)
                 {
-                    array[i] = Brep.CreateFromLoft(array2, pu, pu, loft, false)[0];
+                    array[i] = Brep.CreateFromLoft(loft_pair, pu, pu, loft, false)[0];
                     // The wall is flipped so its normals match the rings before joining.
                     array[i].Flip();
                 }
@@ -1359,12 +1359,12 @@ namespace ID_Tools
             ID_Tools_Class.TransformGeos(fix_b, to_a);
             Brep[] array = new Brep[num + 2];
             LoftType loft = LoftType.Straight;
-            Curve[] array2 = new Curve[2];
+            Curve[] loft_pair = new Curve[2];
             for (int i = 0; i < num; i++)
             {
-                array2[0] = fix_a[i];
-                array2[1] = fix_b[i];
-                array[i + 1] = Brep.CreateFromLoft(array2, pu, pu, loft, false)[0];
+                loft_pair[0] = fix_a[i];
+                loft_pair[1] = fix_b[i];
+                array[i + 1] = Brep.CreateFromLoft(loft_pair, pu, pu, loft, false)[0];
             }
             array[0] = Brep.CreatePlanarBreps(crvs, 0.001)[0];
             array[num + 1] = array[0].DuplicateBrep();
