@@ -1194,17 +1194,17 @@ namespace ID_Tools
                 crv_c[i].Transform(to_a);
                 // A straight edge needs only its two end blends. Curved edges use the sector
                 // count.
-                int degs = crv_b[i].IsLinear(0.01) ? 2 : sectors;
+                int edge_sectors = crv_b[i].IsLinear(0.01) ? 2 : sectors;
                 if (do_ring_a)
                 {
                     int deg = bulges[0] == 0 ? 2 : 4;
-                    Curve[] edges = simple_edges(crv_a[i], crv_b[i], bulges[0], degs);
+                    Curve[] edges = simple_edges(crv_a[i], crv_b[i], bulges[0], edge_sectors);
                     array[num + i] = ID_Tools_Class.edge_srf(crv_a[i], crv_b[i], edges, deg, false, 0.001);
                 }
                 if (do_ring_b)
                 {
                     int deg = bulges[1] == 0 ? 2 : 4;
-                    Curve[] edges = simple_edges(crv_d[i], crv_c[i], bulges[1], degs);
+                    Curve[] edges = simple_edges(crv_d[i], crv_c[i], bulges[1], edge_sectors);
                     array[num * 2 + i] = ID_Tools_Class.edge_srf(crv_d[i], crv_c[i], edges, deg, false, 0.001);
                     array[num * 2 + i].Transform(to_d);
                     array[num * 2 + i].Transform(to_c);
@@ -1304,8 +1304,8 @@ namespace ID_Tools
                     // The wall is flipped so its normals match the rings before joining.
                     array[i].Flip();
                 }
-                int degs = is_linear ? 2 : sectors;
-                Curve[] edges = simple_edges(crv_a[i], crvs[i], bulge, degs);
+                int edge_sectors = is_linear ? 2 : sectors;
+                Curve[] edges = simple_edges(crv_a[i], crvs[i], bulge, edge_sectors);
                 array[num + i] = ID_Tools_Class.edge_srf(crvs[i], crv_a[i], edges, deg, false, 0.001);
                 array[num * 2 + i] = array[num + i].DuplicateBrep();
                 array[num * 2 + i].Transform(to_d);
