@@ -111,12 +111,12 @@ namespace ID_Tools
             List<double> radii = new List<double>();
             List<double> blends = new List<double>();
             List<bool> keeps = new List<bool>();
-            int test = 0;
+            int match = 0;
             DA.GetDataList(1, offsets);
             bool no_radii = !DA.GetDataList(2, radii);
             bool no_blends = !DA.GetDataList(3, blends);
             bool no_keeps = !DA.GetDataList(4, keeps);
-            bool no_match = !DA.GetData(5, ref test);
+            bool no_match = !DA.GetData(5, ref match);
 
             if (no_blends) blends = new List<double>() { 0.72 };
 
@@ -189,7 +189,7 @@ namespace ID_Tools
             offsets.Insert(0, 0);
             text_size = 2;
             // Match picks one of the four corners; a negative input counts back from corner 3.
-            test = (test % 4 + 4) % 4;
+            match = (match % 4 + 4) % 4;
 
             //display values
             var values_arr = new string[6];
@@ -284,10 +284,10 @@ namespace ID_Tools
                 {
                     radii = new List<double>(4)
                     {
-                        lengths[test],
-                        lengths[test],
-                        lengths[test],
-                        lengths[test]
+                        lengths[match],
+                        lengths[match],
+                        lengths[match],
+                        lengths[match]
                     };
                 }
                 else
