@@ -203,8 +203,8 @@ namespace ID_Tools
                 c_type = corner_type.Chamfer;
             }
 
-            var ll = ID_Tools_Library.ID_Tools_Class.corner_vals(radii);
-            var bb = ID_Tools_Library.ID_Tools_Class.corner_vals(blends);
+            var corner_radii = ID_Tools_Library.ID_Tools_Class.corner_vals(radii);
+            var corner_blends = ID_Tools_Library.ID_Tools_Class.corner_vals(blends);
 
             // The C2 arc option enlarges the radii by half and fixes every blend to 0.72, so it
             // looks like an arc while staying a smooth blend.
@@ -212,12 +212,12 @@ namespace ID_Tools
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    ll[i] *= 1.5;
-                    bb[i] = 0.72;
+                    corner_radii[i] *= 1.5;
+                    corner_blends[i] = 0.72;
                 }
             }
 
-            radii = new List<double>(ll);
+            radii = new List<double>(corner_radii);
 
 
             var bb_main = ID_Tools_Library.ID_Tools_Class.bb_union(geos);
@@ -392,7 +392,7 @@ namespace ID_Tools
 
                     var local_rad = new double[] { xxs[i], yys[i], xxs2[i], yys2[i] };
 
-                    var local_rect = super_rectangle(xs[i], ys[i], ref local_rad, c_type, bb);
+                    var local_rect = super_rectangle(xs[i], ys[i], ref local_rad, c_type, corner_blends);
                     ID_Tools_Library.ID_Tools_Class.TransformGeos(local_rect, bkwd);
 
 
