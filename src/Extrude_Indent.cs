@@ -1184,7 +1184,7 @@ namespace ID_Tools
             Curve[] fix_a = Array.ConvertAll(crvs, c => c.DuplicateCurve());
             Curve[] fix_b = Array.ConvertAll(crvs, c => c.DuplicateCurve());
 
-            Brep[] array = new Brep[(num * 3) + 2];
+            Brep[] breps = new Brep[(num * 3) + 2];
             LoftType loft = LoftType.Straight;
             Curve[] loft_pair = new Curve[2];
 
@@ -1199,15 +1199,15 @@ namespace ID_Tools
                 {
                     int deg = bulges[0] == 0 ? 2 : 4;
                     Curve[] edges = simple_edges(crv_a[i], crv_b[i], bulges[0], edge_sectors);
-                    array[num + i] = ID_Tools_Class.edge_srf(crv_a[i], crv_b[i], edges, deg, false, 0.001);
+                    breps[num + i] = ID_Tools_Class.edge_srf(crv_a[i], crv_b[i], edges, deg, false, 0.001);
                 }
                 if (do_ring_b)
                 {
                     int deg = bulges[1] == 0 ? 2 : 4;
                     Curve[] edges = simple_edges(crv_d[i], crv_c[i], bulges[1], edge_sectors);
-                    array[num * 2 + i] = ID_Tools_Class.edge_srf(crv_d[i], crv_c[i], edges, deg, false, 0.001);
-                    array[num * 2 + i].Transform(to_d);
-                    array[num * 2 + i].Transform(to_c);
+                    breps[num * 2 + i] = ID_Tools_Class.edge_srf(crv_d[i], crv_c[i], edges, deg, false, 0.001);
+                    breps[num * 2 + i].Transform(to_d);
+                    breps[num * 2 + i].Transform(to_c);
                 }
                 crv_c[i].Transform(to_b);
 
@@ -1215,16 +1215,16 @@ namespace ID_Tools
                 {
                     loft_pair[0] = crv_b[i];
                     loft_pair[1] = crv_c[i];
-                    array[i] = Brep.CreateFromLoft(loft_pair, pu, pu, loft, false)[0];
+                    breps[i] = Brep.CreateFromLoft(loft_pair, pu, pu, loft, false)[0];
                 }
                 fix_b[i].Transform(to_c);
             }
-            array[num * 3] = Brep.CreatePlanarBreps(crv_a, 0.01)[0];
-            array[(num * 3) + 1] = Brep.CreatePlanarBreps(crv_d, 0.01)[0];
-            array[(num * 3) + 1].Transform(to_c);
+            breps[num * 3] = Brep.CreatePlanarBreps(crv_a, 0.01)[0];
+            breps[(num * 3) + 1] = Brep.CreatePlanarBreps(crv_d, 0.01)[0];
+            breps[(num * 3) + 1].Transform(to_c);
             // Joining with a 0.1 tolerance merges the rings, walls and caps. The first result is
             // taken as the solid.
-            Brep solid = Brep.JoinBreps(array, 0.1, 0.1)[0];
+            Brep solid = Brep.JoinBreps(breps, 0.1, 0.1)[0];
             if (not_centre)
             {
                 solid.Transform(to_d);
@@ -1286,7 +1286,7 @@ namespace ID_Tools
             Curve[] fix_a = Array.ConvertAll(crvs, c => c.DuplicateCurve());
             Curve[] fix_b = Array.ConvertAll(crvs, c => c.DuplicateCurve());
 
-            Brep[] array = new Brep[(num * 3) + 2];
+            Brep[] breps = new Brep[(num * 3) + 2];
             LoftType loft = LoftType.Straight;
             Curve[] loft_pair = new Curve[2];
 
@@ -1300,23 +1300,23 @@ namespace ID_Tools
                 loft_pair[1] = crv_b[i];
                 if (size_pass)
                 {
-                    array[i] = Brep.CreateFromLoft(loft_pair, pu, pu, loft, false)[0];
+                    breps[i] = Brep.CreateFromLoft(loft_pair, pu, pu, loft, false)[0];
                     // The wall is flipped so its normals match the rings before joining.
-                    array[i].Flip();
+                    breps[i].Flip();
                 }
                 int edge_sectors = is_linear ? 2 : sectors;
                 Curve[] edges = simple_edges(crv_a[i], crvs[i], bulge, edge_sectors);
-                array[num + i] = ID_Tools_Class.edge_srf(crvs[i], crv_a[i], edges, deg, false, 0.001);
-                array[num * 2 + i] = array[num + i].DuplicateBrep();
-                array[num * 2 + i].Transform(to_d);
-                array[num * 2 + i].Transform(to_b);
+                breps[num + i] = ID_Tools_Class.edge_srf(crvs[i], crv_a[i], edges, deg, false, 0.001);
+                breps[num * 2 + i] = breps[num + i].DuplicateBrep();
+                breps[num * 2 + i].Transform(to_d);
+                breps[num * 2 + i].Transform(to_b);
                 fix_b[i].Transform(to_b);
             }
-            array[num * 3] = Brep.CreatePlanarBreps(crv_a, 0.001)[0];
-            array[(num * 3) + 1] = array[num * 3].DuplicateBrep();
-            array[(num * 3) + 1].Transform(to_b);
+            breps[num * 3] = Brep.CreatePlanarBreps(crv_a, 0.001)[0];
+            breps[(num * 3) + 1] = breps[num * 3].DuplicateBrep();
+            breps[(num * 3) + 1].Transform(to_b);
             // Nulls are removed because the wall slots stay empty when size_pass fails.
-            Brep solid = Brep.JoinBreps(ID_Tools_Class.remove_nulls(array), 0.001, 0.1)[0];
+            Brep solid = Brep.JoinBreps(ID_Tools_Class.remove_nulls(breps), 0.001, 0.1)[0];
             if (not_centre)
             {
                 solid.Transform(to_d);
@@ -1357,19 +1357,19 @@ namespace ID_Tools
             Curve[] fix_b = Array.ConvertAll(crvs, c => c.DuplicateCurve());
 
             ID_Tools_Class.TransformGeos(fix_b, to_a);
-            Brep[] array = new Brep[num + 2];
+            Brep[] breps = new Brep[num + 2];
             LoftType loft = LoftType.Straight;
             Curve[] loft_pair = new Curve[2];
             for (int i = 0; i < num; i++)
             {
                 loft_pair[0] = fix_a[i];
                 loft_pair[1] = fix_b[i];
-                array[i + 1] = Brep.CreateFromLoft(loft_pair, pu, pu, loft, false)[0];
+                breps[i + 1] = Brep.CreateFromLoft(loft_pair, pu, pu, loft, false)[0];
             }
-            array[0] = Brep.CreatePlanarBreps(crvs, 0.001)[0];
-            array[num + 1] = array[0].DuplicateBrep();
-            array[num + 1].Transform(to_a);
-            Brep solid = Brep.JoinBreps(array, 0.001, 0.1)[0];
+            breps[0] = Brep.CreatePlanarBreps(crvs, 0.001)[0];
+            breps[num + 1] = breps[0].DuplicateBrep();
+            breps[num + 1].Transform(to_a);
+            Brep solid = Brep.JoinBreps(breps, 0.001, 0.1)[0];
             // Outward orientation is enforced after joining.
             if (solid.SolidOrientation == BrepSolidOrientation.Inward) { solid.Flip(); }
             crv_listA = fix_a;
