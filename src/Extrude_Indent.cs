@@ -1405,11 +1405,11 @@ namespace ID_Tools
             {
                 valids[n++] = extrude[i];
             }
-            Brep[] array = Brep.JoinBreps(ID_Tools_Class.remove_nulls(valids), 0.001, 0.1);
+            Brep[] joined = Brep.JoinBreps(ID_Tools_Class.remove_nulls(valids), 0.001, 0.1);
             // The final join is retried with a looser tolerance when it yields several pieces or
             // an open brep. The first piece is returned either way.
-            if (array.Length > 1 || !array[0].IsSolid) { array = Brep.JoinBreps(array, 0.01, 0.1); }
-            return array[0];
+            if (joined.Length > 1 || !joined[0].IsSolid) { joined = Brep.JoinBreps(joined, 0.01, 0.1); }
+            return joined[0];
         }
         private static Brep BuildFinalBrep(Brep brep_halfA, Curve[] curves_A, Brep brep_halfB, Curve[] curves_B, Brep[] final_breps, bool inside = false)
         {
@@ -1444,9 +1444,9 @@ namespace ID_Tools
             {
                 valids[n++] = extrude[i];
             }
-            Brep[] array = Brep.JoinBreps(ID_Tools_Class.remove_nulls(valids), 0.001, 0.1);
-            if (array.Length > 1 || !array[0].IsSolid) { array = Brep.JoinBreps(array, 0.01, 0.1); }
-            return array[0];
+            Brep[] joined = Brep.JoinBreps(ID_Tools_Class.remove_nulls(valids), 0.001, 0.1);
+            if (joined.Length > 1 || !joined[0].IsSolid) { joined = Brep.JoinBreps(joined, 0.01, 0.1); }
+            return joined[0];
         }
         private static void align_crvs(Curve crvA, Curve crvB)
         {
