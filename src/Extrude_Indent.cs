@@ -1482,7 +1482,7 @@ namespace ID_Tools
                 crvB.NormalizedLengthParameter(t, out double b, 0.000001);
                 pts_b[i] = crvB.PointAt(b);
             }
-            Curve[] array = new Curve[sectors];
+            Curve[] edges = new Curve[sectors];
             Vector3d zUp = Vector3d.ZAxis;
             // Bulge 0 gives straight chamfer lines, and a negative bulge gives arcs. The arcs
             // start at pts_b heading -Z and end at pts_a.
@@ -1490,17 +1490,17 @@ namespace ID_Tools
             {
                 for (int i = 0; i < sectors; i++)
                 {
-                    array[i] = new LineCurve(pts_a[i], pts_b[i]);
+                    edges[i] = new LineCurve(pts_a[i], pts_b[i]);
                 }
-                return array;
+                return edges;
             }
             else if (bulge < 0)
             {
                 for (int i = 0; i < sectors; i++)
                 {
-                    array[i] = new ArcCurve(new Arc(pts_b[i], -zUp, pts_a[i]));
+                    edges[i] = new ArcCurve(new Arc(pts_b[i], -zUp, pts_a[i]));
                 }
-                return array;
+                return edges;
             }
             for (int i = 0; i < sectors; i++)
             {
@@ -1510,9 +1510,9 @@ namespace ID_Tools
                 // A unit line coming down onto pts_b and a horizontal line leaving pts_a give the
                 // blend a vertical start and a flat end.
                 Curve line = new LineCurve(new Point3d(pts_b[i].X, pts_b[i].Y, pts_b[i].Z + 1), pts_b[i]);
-                array[i] = Curve.CreateBlendCurve(line, curve_0, BlendContinuity.Curvature, bulge, bulge);
+                edges[i] = Curve.CreateBlendCurve(line, curve_0, BlendContinuity.Curvature, bulge, bulge);
             }
-            return array;
+            return edges;
         }
 
         protected override System.Drawing.Bitmap Icon
