@@ -140,7 +140,7 @@ namespace ID_Tools
             // Faces are shrunk before any splitting or projecting, so the later steps work on
             // trimmed-tight surfaces.
             if (!miss_brep) { brep.Faces.ShrinkFaces(); }
-            bool brep_isclosed = !miss_brep && !brep.IsSolid;
+            bool brep_isopen = !miss_brep && !brep.IsSolid;
 
             double tol = 0.0001;
             int sectors = 27;
@@ -166,10 +166,10 @@ namespace ID_Tools
 
             // An extrude distance within tol of zero counts as no extrude. With a brep, that
             // selects the inner-indent branch instead of the outer one.
-            bool single_shape = !miss_etr && Math.Abs(extrude) > tol;
+            bool has_extrude = !miss_etr && Math.Abs(extrude) > tol;
 
-            bool indent_outer = !miss_brep && single_shape;
-            bool indent_inner = !miss_brep && !single_shape;
+            bool indent_outer = !miss_brep && has_extrude;
+            bool indent_inner = !miss_brep && !has_extrude;
             bool modify = indent_outer || indent_inner;
             // With no brep, every request is a free-standing extrusion. Flip then means the
             // extrusion is centred on the curves.
@@ -203,9 +203,9 @@ namespace ID_Tools
                 indent_outer = false;
                 hole = true;
             }
-            // When brep_isclosed is set, the inner-indent and inverted-hole requests are promoted
+            // When brep_isopen is set, the inner-indent and inverted-hole requests are promoted
             // to their outer or hole counterparts.
-            if (brep_isclosed)
+            if (brep_isopen)
             {
                 if (indent_inner)
                 {
@@ -431,15 +431,14 @@ namespace ID_Tools
             if (simple_ext) { name = "Simple Extrude " + sectors; }
             else if (basic_ext) { name = "Quick Extrude " + sectors; }
             else if (extrusion) { name = "Full Extrusion " + sectors; }
-            else if (brep_isclosed && indent_outer) { name = "Hollow " + sectors; }
-            else if (brep_isclosed && hole) { name = "Hollow Inner " + sectors; }
+            else if (brep_isopen && indent_outer) { name = "Hollow " + sectors; }
+            else if (brep_isopen && hole) { name = "Hollow Inner " + sectors; }
             else if (indent_outer) { name = "Indent " + sectors; }
             else if (hole) { name = "Indent Inner " + sectors; }
             else if (indent_inner) { name = "Through Hole " + sectors; }
             else if (hole_inverted) { name = "Through Hole Inner " + sectors; }
             Message = name;
-            string comment = name;
-            DA.SetData(4, comment);
+            DA.SetData(4, name);
         }
 
         /// <summary>
@@ -1185,69 +1184,69 @@ namespace ID_Tools
             Curve[] fix_a = Array.ConvertAll(crvs, c => c.DuplicateCurve());
             Curve[] fix_b = Array.ConvertAll(crvs, c => c.DuplicateCurve());
 
-            Brep[] array = new Brep[(num * 3) + 2];
+            Brep[] breps = new Brep[(num * 3) + 2];
             LoftType loft = LoftType.Straight;
-            Curve[] array2 = new Curve[2];
+            Curve[] loft_pair = new Curve[2];
 
             for (int i = 0; i < num; i++)
             {
-                ((GeometryBase)crv_b[i]).Transform(to_0);
-                ((GeometryBase)crv_c[i]).Transform(to_a);
+                crv_b[i].Transform(to_0);
+                crv_c[i].Transform(to_a);
                 // A straight edge needs only its two end blends. Curved edges use the sector
                 // count.
-                int degs = crv_b[i].IsLinear(0.01) ? 2 : sectors;
+                int edge_sectors = crv_b[i].IsLinear(0.01) ? 2 : sectors;
                 if (do_ring_a)
                 {
                     int deg = bulges[0] == 0 ? 2 : 4;
-                    Curve[] edges = simple_edges(crv_a[i], crv_b[i], bulges[0], degs);
-                    array[num + i] = ID_Tools_Class.edge_srf(crv_a[i], crv_b[i], edges, deg, false, 0.001);
+                    Curve[] edges = simple_edges(crv_a[i], crv_b[i], bulges[0], edge_sectors);
+                    breps[num + i] = ID_Tools_Class.edge_srf(crv_a[i], crv_b[i], edges, deg, false, 0.001);
                 }
                 if (do_ring_b)
                 {
                     int deg = bulges[1] == 0 ? 2 : 4;
-                    Curve[] edges = simple_edges(crv_d[i], crv_c[i], bulges[1], degs);
-                    array[num * 2 + i] = ID_Tools_Class.edge_srf(crv_d[i], crv_c[i], edges, deg, false, 0.001);
-                    ((GeometryBase)array[num * 2 + i]).Transform(to_d);
-                    ((GeometryBase)array[num * 2 + i]).Transform(to_c);
+                    Curve[] edges = simple_edges(crv_d[i], crv_c[i], bulges[1], edge_sectors);
+                    breps[num * 2 + i] = ID_Tools_Class.edge_srf(crv_d[i], crv_c[i], edges, deg, false, 0.001);
+                    breps[num * 2 + i].Transform(to_d);
+                    breps[num * 2 + i].Transform(to_c);
                 }
-                ((GeometryBase)crv_c[i]).Transform(to_b);
+                crv_c[i].Transform(to_b);
 
                 if (ok)
                 {
-                    array2[0] = crv_b[i];
-                    array2[1] = crv_c[i];
-                    array[i] = Brep.CreateFromLoft(array2, pu, pu, loft, false)[0];
+                    loft_pair[0] = crv_b[i];
+                    loft_pair[1] = crv_c[i];
+                    breps[i] = Brep.CreateFromLoft(loft_pair, pu, pu, loft, false)[0];
                 }
-                ((GeometryBase)fix_b[i]).Transform(to_c);
+                fix_b[i].Transform(to_c);
             }
-            array[num * 3] = Brep.CreatePlanarBreps(crv_a, 0.01)[0];
-            array[(num * 3) + 1] = Brep.CreatePlanarBreps(crv_d, 0.01)[0];
-            ((GeometryBase)array[(num * 3) + 1]).Transform(to_c);
+            breps[num * 3] = Brep.CreatePlanarBreps(crv_a, 0.01)[0];
+            breps[(num * 3) + 1] = Brep.CreatePlanarBreps(crv_d, 0.01)[0];
+            breps[(num * 3) + 1].Transform(to_c);
             // Joining with a 0.1 tolerance merges the rings, walls and caps. The first result is
             // taken as the solid.
-            Brep TT = Brep.JoinBreps(array, 0.1, 0.1)[0];
+            Brep solid = Brep.JoinBreps(breps, 0.1, 0.1)[0];
             if (not_centre)
             {
-                ((GeometryBase)TT).Transform(to_d);
+                solid.Transform(to_d);
                 ID_Tools_Class.TransformGeos(fix_a, to_d);
                 ID_Tools_Class.TransformGeos(fix_b, to_d);
             }
 
             if (centre)
             {
-                ((GeometryBase)TT).Transform(to_e);
+                solid.Transform(to_e);
                 ID_Tools_Class.TransformGeos(fix_a, to_e);
                 ID_Tools_Class.TransformGeos(fix_b, to_e);
             }
 
-            ((GeometryBase)TT).Transform(yy);
+            solid.Transform(yy);
             ID_Tools_Class.TransformGeos(fix_a, yy);
             ID_Tools_Class.TransformGeos(fix_b, yy);
 
             crv_listA = fix_a;
             crv_listB = fix_b;
 
-            return TT;
+            return solid;
         }
         /// <summary>
         /// Extrusion with the same fillet at top and bottom. One ring is built and a mirrored copy
@@ -1287,54 +1286,54 @@ namespace ID_Tools
             Curve[] fix_a = Array.ConvertAll(crvs, c => c.DuplicateCurve());
             Curve[] fix_b = Array.ConvertAll(crvs, c => c.DuplicateCurve());
 
-            Brep[] array = new Brep[(num * 3) + 2];
+            Brep[] breps = new Brep[(num * 3) + 2];
             LoftType loft = LoftType.Straight;
-            Curve[] array2 = new Curve[2];
+            Curve[] loft_pair = new Curve[2];
 
             for (int i = 0; i < num; i++)
             {
                 // The input curves are moved in place, so callers see them lifted by the radius.
                 bool is_linear = crvs[i].IsLinear(0.01);
-                ((GeometryBase)crvs[i]).Transform(to_0);
-                ((GeometryBase)crv_b[i]).Transform(to_a);
-                array2[0] = crvs[i];
-                array2[1] = crv_b[i];
+                crvs[i].Transform(to_0);
+                crv_b[i].Transform(to_a);
+                loft_pair[0] = crvs[i];
+                loft_pair[1] = crv_b[i];
                 if (size_pass)
                 {
-                    array[i] = Brep.CreateFromLoft(array2, pu, pu, loft, false)[0];
+                    breps[i] = Brep.CreateFromLoft(loft_pair, pu, pu, loft, false)[0];
                     // The wall is flipped so its normals match the rings before joining.
-                    array[i].Flip();
+                    breps[i].Flip();
                 }
-                int degs = is_linear ? 2 : sectors;
-                Curve[] edges = simple_edges(crv_a[i], crvs[i], bulge, degs);
-                array[num + i] = ID_Tools_Class.edge_srf(crvs[i], crv_a[i], edges, deg, false, 0.001);
-                array[num * 2 + i] = array[num + i].DuplicateBrep();
-                ((GeometryBase)array[num * 2 + i]).Transform(to_d);
-                ((GeometryBase)array[num * 2 + i]).Transform(to_b);
-                ((GeometryBase)fix_b[i]).Transform(to_b);
+                int edge_sectors = is_linear ? 2 : sectors;
+                Curve[] edges = simple_edges(crv_a[i], crvs[i], bulge, edge_sectors);
+                breps[num + i] = ID_Tools_Class.edge_srf(crvs[i], crv_a[i], edges, deg, false, 0.001);
+                breps[num * 2 + i] = breps[num + i].DuplicateBrep();
+                breps[num * 2 + i].Transform(to_d);
+                breps[num * 2 + i].Transform(to_b);
+                fix_b[i].Transform(to_b);
             }
-            array[num * 3] = Brep.CreatePlanarBreps(crv_a, 0.001)[0];
-            array[(num * 3) + 1] = array[num * 3].DuplicateBrep();
-            ((GeometryBase)array[(num * 3) + 1]).Transform(to_b);
+            breps[num * 3] = Brep.CreatePlanarBreps(crv_a, 0.001)[0];
+            breps[(num * 3) + 1] = breps[num * 3].DuplicateBrep();
+            breps[(num * 3) + 1].Transform(to_b);
             // Nulls are removed because the wall slots stay empty when size_pass fails.
-            Brep TT = Brep.JoinBreps(ID_Tools_Class.remove_nulls(array), 0.001, 0.1)[0];
+            Brep solid = Brep.JoinBreps(ID_Tools_Class.remove_nulls(breps), 0.001, 0.1)[0];
             if (not_centre)
             {
-                ((GeometryBase)TT).Transform(to_d);
+                solid.Transform(to_d);
                 ID_Tools_Class.TransformGeos(fix_a, to_d);
                 ID_Tools_Class.TransformGeos(fix_b, to_d);
             }
 
             if (centre)
             {
-                ((GeometryBase)TT).Transform(to_e);
+                solid.Transform(to_e);
                 ID_Tools_Class.TransformGeos(fix_a, to_e);
                 ID_Tools_Class.TransformGeos(fix_b, to_e);
             }
 
             crv_listA = fix_a;
             crv_listB = fix_b;
-            return TT;
+            return solid;
         }
         /// <summary>
         /// Straight extrusion along the curves' plane normal with flat caps. Centring first moves
@@ -1358,24 +1357,24 @@ namespace ID_Tools
             Curve[] fix_b = Array.ConvertAll(crvs, c => c.DuplicateCurve());
 
             ID_Tools_Class.TransformGeos(fix_b, to_a);
-            Brep[] array = new Brep[num + 2];
+            Brep[] breps = new Brep[num + 2];
             LoftType loft = LoftType.Straight;
-            Curve[] array2 = new Curve[2];
+            Curve[] loft_pair = new Curve[2];
             for (int i = 0; i < num; i++)
             {
-                array2[0] = fix_a[i];
-                array2[1] = fix_b[i];
-                array[i + 1] = Brep.CreateFromLoft(array2, pu, pu, loft, false)[0];
+                loft_pair[0] = fix_a[i];
+                loft_pair[1] = fix_b[i];
+                breps[i + 1] = Brep.CreateFromLoft(loft_pair, pu, pu, loft, false)[0];
             }
-            array[0] = Brep.CreatePlanarBreps(crvs, 0.001)[0];
-            array[num + 1] = array[0].DuplicateBrep();
-            ((GeometryBase)array[num + 1]).Transform(to_a);
-            Brep TT = Brep.JoinBreps(array, 0.001, 0.1)[0];
+            breps[0] = Brep.CreatePlanarBreps(crvs, 0.001)[0];
+            breps[num + 1] = breps[0].DuplicateBrep();
+            breps[num + 1].Transform(to_a);
+            Brep solid = Brep.JoinBreps(breps, 0.001, 0.1)[0];
             // Outward orientation is enforced after joining.
-            if (TT.SolidOrientation == BrepSolidOrientation.Inward) { TT.Flip(); }
+            if (solid.SolidOrientation == BrepSolidOrientation.Inward) { solid.Flip(); }
             crv_listA = fix_a;
             crv_listB = fix_b;
-            return TT;
+            return solid;
         }
         /// <summary>
         /// Splits brep_half by the curves and keeps the pieces whose box lies inside the padded
@@ -1406,11 +1405,11 @@ namespace ID_Tools
             {
                 valids[n++] = extrude[i];
             }
-            Brep[] array = Brep.JoinBreps(ID_Tools_Class.remove_nulls(valids), 0.001, 0.1);
+            Brep[] joined = Brep.JoinBreps(ID_Tools_Class.remove_nulls(valids), 0.001, 0.1);
             // The final join is retried with a looser tolerance when it yields several pieces or
             // an open brep. The first piece is returned either way.
-            if (array.Length > 1 || !array[0].IsSolid) { array = Brep.JoinBreps(array, 0.01, 0.1); }
-            return array[0];
+            if (joined.Length > 1 || !joined[0].IsSolid) { joined = Brep.JoinBreps(joined, 0.01, 0.1); }
+            return joined[0];
         }
         private static Brep BuildFinalBrep(Brep brep_halfA, Curve[] curves_A, Brep brep_halfB, Curve[] curves_B, Brep[] final_breps, bool inside = false)
         {
@@ -1445,9 +1444,9 @@ namespace ID_Tools
             {
                 valids[n++] = extrude[i];
             }
-            Brep[] array = Brep.JoinBreps(ID_Tools_Class.remove_nulls(valids), 0.001, 0.1);
-            if (array.Length > 1 || !array[0].IsSolid) { array = Brep.JoinBreps(array, 0.01, 0.1); }
-            return array[0];
+            Brep[] joined = Brep.JoinBreps(ID_Tools_Class.remove_nulls(valids), 0.001, 0.1);
+            if (joined.Length > 1 || !joined[0].IsSolid) { joined = Brep.JoinBreps(joined, 0.01, 0.1); }
+            return joined[0];
         }
         private static void align_crvs(Curve crvA, Curve crvB)
         {
@@ -1483,7 +1482,7 @@ namespace ID_Tools
                 crvB.NormalizedLengthParameter(t, out double b, 0.000001);
                 pts_b[i] = crvB.PointAt(b);
             }
-            Curve[] array = new Curve[sectors];
+            Curve[] edges = new Curve[sectors];
             Vector3d zUp = Vector3d.ZAxis;
             // Bulge 0 gives straight chamfer lines, and a negative bulge gives arcs. The arcs
             // start at pts_b heading -Z and end at pts_a.
@@ -1491,17 +1490,17 @@ namespace ID_Tools
             {
                 for (int i = 0; i < sectors; i++)
                 {
-                    array[i] = new LineCurve(pts_a[i], pts_b[i]);
+                    edges[i] = new LineCurve(pts_a[i], pts_b[i]);
                 }
-                return array;
+                return edges;
             }
             else if (bulge < 0)
             {
                 for (int i = 0; i < sectors; i++)
                 {
-                    array[i] = new ArcCurve(new Arc(pts_b[i], -zUp, pts_a[i]));
+                    edges[i] = new ArcCurve(new Arc(pts_b[i], -zUp, pts_a[i]));
                 }
-                return array;
+                return edges;
             }
             for (int i = 0; i < sectors; i++)
             {
@@ -1511,9 +1510,9 @@ namespace ID_Tools
                 // A unit line coming down onto pts_b and a horizontal line leaving pts_a give the
                 // blend a vertical start and a flat end.
                 Curve line = new LineCurve(new Point3d(pts_b[i].X, pts_b[i].Y, pts_b[i].Z + 1), pts_b[i]);
-                array[i] = Curve.CreateBlendCurve(line, curve_0, BlendContinuity.Curvature, bulge, bulge);
+                edges[i] = Curve.CreateBlendCurve(line, curve_0, BlendContinuity.Curvature, bulge, bulge);
             }
-            return array;
+            return edges;
         }
 
         protected override System.Drawing.Bitmap Icon

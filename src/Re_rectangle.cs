@@ -111,12 +111,12 @@ namespace ID_Tools
             List<double> radii = new List<double>();
             List<double> blends = new List<double>();
             List<bool> keeps = new List<bool>();
-            int test = 0;
+            int match = 0;
             DA.GetDataList(1, offsets);
             bool no_radii = !DA.GetDataList(2, radii);
             bool no_blends = !DA.GetDataList(3, blends);
             bool no_keeps = !DA.GetDataList(4, keeps);
-            bool no_match = !DA.GetData(5, ref test);
+            bool no_match = !DA.GetData(5, ref match);
 
             if (no_blends) blends = new List<double>() { 0.72 };
 
@@ -189,7 +189,7 @@ namespace ID_Tools
             offsets.Insert(0, 0);
             text_size = 2;
             // Match picks one of the four corners; a negative input counts back from corner 3.
-            test = (test % 4 + 4) % 4;
+            match = (match % 4 + 4) % 4;
 
             //display values
             var values_arr = new string[6];
@@ -203,8 +203,8 @@ namespace ID_Tools
                 c_type = corner_type.Chamfer;
             }
 
-            var ll = ID_Tools_Library.ID_Tools_Class.corner_vals(radii);
-            var bb = ID_Tools_Library.ID_Tools_Class.corner_vals(blends);
+            var corner_radii = ID_Tools_Library.ID_Tools_Class.corner_vals(radii);
+            var corner_blends = ID_Tools_Library.ID_Tools_Class.corner_vals(blends);
 
             // The C2 arc option enlarges the radii by half and fixes every blend to 0.72, so it
             // looks like an arc while staying a smooth blend.
@@ -212,12 +212,12 @@ namespace ID_Tools
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    ll[i] *= 1.5;
-                    bb[i] = 0.72;
+                    corner_radii[i] *= 1.5;
+                    corner_blends[i] = 0.72;
                 }
             }
 
-            radii = new List<double>(ll);
+            radii = new List<double>(corner_radii);
 
 
             var bb_main = ID_Tools_Library.ID_Tools_Class.bb_union(geos);
@@ -284,10 +284,10 @@ namespace ID_Tools
                 {
                     radii = new List<double>(4)
                     {
-                        lengths[test],
-                        lengths[test],
-                        lengths[test],
-                        lengths[test]
+                        lengths[match],
+                        lengths[match],
+                        lengths[match],
+                        lengths[match]
                     };
                 }
                 else
@@ -392,7 +392,7 @@ namespace ID_Tools
 
                     var local_rad = new double[] { xxs[i], yys[i], xxs2[i], yys2[i] };
 
-                    var local_rect = super_rectangle(xs[i], ys[i], ref local_rad, c_type, bb);
+                    var local_rect = super_rectangle(xs[i], ys[i], ref local_rad, c_type, corner_blends);
                     ID_Tools_Library.ID_Tools_Class.TransformGeos(local_rect, bkwd);
 
 
