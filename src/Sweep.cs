@@ -98,14 +98,14 @@ namespace ID_Tools
             Point3d Origin = Point3d.Unset;
             int _sectors = 15;
             // As in the other components, true here means the input is missing.
-            bool input1 = !DA.GetDataList(0, unsortedCrvs1);
-            bool input2 = !DA.GetDataList(1, unsortedCrvs2);
-            bool input_origin = !DA.GetData(2, ref Origin);
+            bool no_rails = !DA.GetDataList(0, unsortedCrvs1);
+            bool no_profile = !DA.GetDataList(1, unsortedCrvs2);
+            bool no_origin = !DA.GetData(2, ref Origin);
             DA.GetData(3, ref _sectors);
 
             // Both Rails and Profile are required despite being marked optional; without either,
             // only the notes are output.
-            if (input1 || input2) return;
+            if (no_rails || no_profile) return;
 
             // Negative counts are flipped and anything under 5 becomes 5, so the division on the
             // next lines never hits zero: 15 sectors gives a step of 1/14.
@@ -178,7 +178,7 @@ namespace ID_Tools
             Plane planeB = ID_Tools_Class.curves_plane(Crv_B_exploded, 0.01);                           // get the plane of the input path curve
             // The flag is true when no Origin was given, so this runs only when an Origin was
             // supplied and moves the path plane onto it.
-            if (!input_origin) planeB.Origin = Origin;
+            if (!no_origin) planeB.Origin = Origin;
             // Maps the path plane onto world XY, then scales Z by 0 so the path ends up exactly
             // flat.
             Transform xformA = Transform.Scale(XY_Plane, 1, 1, 0) * Transform.PlaneToPlane(planeB, XY_Plane);     // plane to plane transform to get B into world XY, while flattening it
@@ -188,7 +188,7 @@ namespace ID_Tools
 
             // Without an Origin, the path is shifted so its bounding box's max X, min Y and mid Z
             // sit at the world origin.
-            if (input_origin)
+            if (no_origin)
             {
                 Transform to_path_origin = Transform.Translation(-Crv_B_bb.Max.X, -Crv_B_bb.Min.Y, -Crv_B_bb.Center.Z);
                 ID_Tools_Class.TransformGeos(Crv_B_exploded, to_path_origin);
