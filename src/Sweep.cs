@@ -181,8 +181,8 @@ namespace ID_Tools
             if (!no_origin) planeB.Origin = Origin;
             // Maps the path plane onto world XY, then scales Z by 0 so the path ends up exactly
             // flat.
-            Transform xformA = Transform.Scale(XY_Plane, 1, 1, 0) * Transform.PlaneToPlane(planeB, XY_Plane);     // plane to plane transform to get B into world XY, while flattening it
-            ID_Tools_Class.TransformGeos(Crv_B_exploded, xformA);                                       // transform path curves into world XY
+            Transform xformB = Transform.Scale(XY_Plane, 1, 1, 0) * Transform.PlaneToPlane(planeB, XY_Plane);     // plane to plane transform to get B into world XY, while flattening it
+            ID_Tools_Class.TransformGeos(Crv_B_exploded, xformB);                                       // transform path curves into world XY
             Rhino.Geometry.GeometryBase[] Crv_B_geo = Crv_B_exploded;                            // Cast as geo for bbox utility
             BoundingBox Crv_B_bb = ID_Tools_Class.bb_union(Crv_B_geo);                   // BBox for Path curve
 
