@@ -363,7 +363,7 @@ namespace ID_Tools
                     ds_profiles[j] = new List<Curve>();
                 }
 
-                int halfLen = lenA - 1;
+                int last_edge_ix = lenA - 1;
 
                 // precompute transformations for profiles
                 Transform[][] transforms = new Transform[lenA][];
@@ -468,7 +468,7 @@ namespace ID_Tools
                                 {
                                     start_caps[crv_ix][j] = edge_curves[k];
                                 }
-                                if (edge_ix == halfLen && k == count_minus_one && capRail)
+                                if (edge_ix == last_edge_ix && k == count_minus_one && capRail)
                                 {
                                     end_caps[crv_ix][j] = edge_curves[k];
                                 }
