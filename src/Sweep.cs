@@ -478,7 +478,7 @@ namespace ID_Tools
                             bool isLastSegment = j == subCount - 1;
                             // On a closed rail the last segment reuses the first segment's start
                             // side as its end side, which closes the loop without a gap.
-                            bool can_skip_end_segment = !isLastSegment || !planar_keyB[crv_ix];
+                            bool build_end_side = !isLastSegment || !planar_keyB[crv_ix];
 
                             Curve start_side;
                             if (isFirstSegment)
@@ -493,7 +493,7 @@ namespace ID_Tools
                             }
 
                             Curve end_side;
-                            if (can_skip_end_segment)
+                            if (build_end_side)
                             {
                                 end_side = BuildAndSmoothSide(crv.PointAtEnd, end_pts, count, is_linear, local_start_dir, local_end_dir, local_transforms);
                                 suffixSeamCurve = end_side;
