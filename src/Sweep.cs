@@ -530,9 +530,9 @@ namespace ID_Tools
 
                         // Preview curve showing the rail's outer edge point swept through the
                         // section frames, mapped back onto the profile plane.
-                        Curve cap = BuildAndSmoothSide(edgePt[crv_ix], start_pts, count, is_linear, local_start_dir, local_end_dir, local_transforms);
-                        cap.Transform(xformA_inv);
-                        crv_tree.Add(cap, new GH_Path(crv_ix));
+                        Curve rail_curve = BuildAndSmoothSide(edgePt[crv_ix], start_pts, count, is_linear, local_start_dir, local_end_dir, local_transforms);
+                        rail_curve.Transform(xformA_inv);
+                        crv_tree.Add(rail_curve, new GH_Path(crv_ix));
                     }
                 }
 
