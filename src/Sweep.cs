@@ -295,7 +295,7 @@ namespace ID_Tools
             Curve[] temp_rail_cached = new Curve[2];                                                    // cache temp rails
             Curve[] temp_rail = new Curve[_sectors];
 
-            List<Brep> profiles = new List<Brep>();
+            List<Brep> breps = new List<Brep>();
             for (int i = 0; i < groupCountA; i++)
             {
                 Curve[] Sweep_curvesA = Crv_groupsA[i];                                                 // Each curve within the in input curve array
@@ -592,14 +592,14 @@ namespace ID_Tools
                     {
                         if (united == null) continue;
                         united.Transform(xformA_inv);
-                        profiles.Add(united);
+                        breps.Add(united);
                     }
 
                     ID_Tools_Library.ID_Tools_Class.TransformGeos(ds_profiles[j], xformA_inv);
                     profile_curves.AddRange(ds_profiles[j]);
                 }
             }
-            DA.SetDataList(0, profiles);
+            DA.SetDataList(0, breps);
             DA.SetDataTree(1, crv_tree);
         }
 
