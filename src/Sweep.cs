@@ -126,12 +126,12 @@ namespace ID_Tools
             Vector3d Zvec = Vector3d.ZAxis;
 
             // Evenly spaced normalized length parameters from 0 to 1 inclusive, one per sector.
-            double crv_param_index = 1.0 / (_sectors - 1);
+            double crv_param_step = 1.0 / (_sectors - 1);
             double t = 0;
             double[] crv_param = new double[_sectors];
             for (int i = 0; i < _sectors; i++)
             {
-                crv_param[i] = crv_param_index * i;
+                crv_param[i] = crv_param_step * i;
             }
 
             // Copy geo inputs into arrays
