@@ -95,14 +95,14 @@ namespace ID_Tools
 
             List<Curve> curves_in = new List<Curve>();
             List<Plane> planes = new List<Plane>();
-            Double satin = 0;
+            Double fillet = 0;
             Double blend = 0.65;
             Double gap = 0;
 
 
             Boolean cancel = !DA.GetDataList(0, curves_in);
             cancel |= !DA.GetDataList(1, planes);
-            DA.GetData(2, ref satin);
+            DA.GetData(2, ref fillet);
             DA.GetData(3, ref blend);
             DA.GetData(4, ref gap);
 
@@ -239,12 +239,12 @@ namespace ID_Tools
 
                 for (int j = 0; j < num_intersections; j++)
                 {
-                    // x_dir alternates +1, -1, +1... so even entries move satin towards -X and odd
+                    // x_dir alternates +1, -1, +1... so even entries move fillet towards -X and odd
                     // entries towards +X; consecutive pairs are treated as the two ends of one
                     // opening.
                     double x_dir = 1 - ((j & 1) << 1);
                     Point3d pt = new Point3d(
-                        intersections_point3d[j].X - satin * x_dir,
+                        intersections_point3d[j].X - fillet * x_dir,
                         intersections_point3d[j].Y,
                         intersections_point3d[j].Z);
                     if ((j & 1) == 0)
@@ -262,7 +262,7 @@ namespace ID_Tools
                             pt,
                             new Point3d(pt.X + 1, pt.Y, pt.Z));
                         // With close on, each even/odd pair is joined by a straight segment across
-                        // the opening, e.g. points at X=5 and X=2 with satin 0.5 give a closing
+                        // the opening, e.g. points at X=5 and X=2 with fillet 0.5 give a closing
                         // line from X=4.5 to X=2.5.
                         if (close)
                         {
@@ -308,14 +308,14 @@ namespace ID_Tools
                         {
                             // With a fillet of 0 no blend is made and pieces are kept at full
                             // length.
-                            if (!join_out_conds[k] || satin == 0) continue;
+                            if (!join_out_conds[k] || fillet == 0) continue;
                             if (ID_Tools_Class.IsClose(splits[k].PointAtStart, filtered_pts[j], tol))
                             {
                                 // The stub is reversed so the blend runs from the stub into the
                                 // piece's start; this mutates the cached stub, which trim_fils
                                 // shares.
                                 trim_fil_cache[j].Reverse();
-                                ID_Tools_Class.shorten_curve(ref splits[k], satin, false);
+                                ID_Tools_Class.shorten_curve(ref splits[k], fillet, false);
                                 branches.Add(
                                     Curve.CreateBlendCurve(trim_fil_cache[j], splits[k], blendcont, blend, blend),
                                     path);
@@ -325,7 +325,7 @@ namespace ID_Tools
 
                             if (ID_Tools_Class.IsClose(splits[k].PointAtEnd, filtered_pts[j], tol))
                             {
-                                ID_Tools_Class.shorten_curve(ref splits[k], satin, true);
+                                ID_Tools_Class.shorten_curve(ref splits[k], fillet, true);
                                 branches.Add(
                                     Curve.CreateBlendCurve(splits[k], trim_fil_cache[j], blendcont, blend, blend),
                                     path);
@@ -412,7 +412,7 @@ namespace ID_Tools
                     {
                         double x_dir = 1 - ((j & 1) << 1);
                         Point3d pt = new Point3d(
-                            intersections_point3d[j].X - satin * x_dir,
+                            intersections_point3d[j].X - fillet * x_dir,
                             intersections_point3d[j].Y,
                             intersections_point3d[j].Z);
                         if ((j & 1) == 0)
@@ -462,11 +462,11 @@ namespace ID_Tools
                         {
                             for (int k = 0; k < splits.Length; k++)
                             {
-                                if (!join_out_conds[k] || satin == 0) continue;
+                                if (!join_out_conds[k] || fillet == 0) continue;
                                 if (ID_Tools_Class.IsClose(splits[k].PointAtStart, filtered_pts[j], tol))
                                 {
                                     trim_fil_cache[j].Reverse();
-                                    ID_Tools_Class.shorten_curve(ref splits[k], satin, false);
+                                    ID_Tools_Class.shorten_curve(ref splits[k], fillet, false);
                                     branches.Add(
                                         Curve.CreateBlendCurve(trim_fil_cache[j], splits[k], blendcont, blend, blend),
                                         path);
@@ -475,7 +475,7 @@ namespace ID_Tools
 
                                 if (ID_Tools_Class.IsClose(splits[k].PointAtEnd, filtered_pts[j], tol))
                                 {
-                                    ID_Tools_Class.shorten_curve(ref splits[k], satin, true);
+                                    ID_Tools_Class.shorten_curve(ref splits[k], fillet, true);
                                     branches.Add(
                                         Curve.CreateBlendCurve(splits[k], trim_fil_cache[j], blendcont, blend, blend),
                                         path);
