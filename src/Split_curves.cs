@@ -277,12 +277,12 @@ namespace ID_Tools
                 temp_pts.AddRange(intersections_point3d);
 
 
-                int[] unique_intersections = unique_ints(idxs);
+                int[] unique_idxs = unique_ints(idxs);
                 double tol = 0.001;
 
-                for (int i = 0; i < unique_intersections.Length; i++)
+                for (int i = 0; i < unique_idxs.Length; i++)
                 {
-                    int idx = unique_intersections[i];
+                    int idx = unique_idxs[i];
                     Curve curve = remainder_curves[idx];
                     Point3d[] filtered_pts;
                     // These three extractions use the same idxs filter, so filtered_pts,
@@ -435,12 +435,12 @@ namespace ID_Tools
                     }
 
 
-                    unique_intersections = unique_ints(idxs);
+                    unique_idxs = unique_ints(idxs);
                     tol = 0.001;
 
-                    for (int i = 0; i < unique_intersections.Length; i++)
+                    for (int i = 0; i < unique_idxs.Length; i++)
                     {
-                        int idx = unique_intersections[i];
+                        int idx = unique_idxs[i];
                         Curve curve = remainder_curves[idx];
                         Point3d[] filtered_pts;
                         extract_at_index(intersections_point3d, idxs, idx, out filtered_pts);
