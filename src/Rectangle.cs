@@ -669,13 +669,13 @@ namespace ID_Tools
 
                 my_plane.Transform(Transform.Translation(moves[idx]));
 
-                using Text3d labels = new Text3d(radii_text[idx].ToString(), my_plane, text_size);
+                using Text3d label = new Text3d(radii_text[idx].ToString(), my_plane, text_size);
                 // Left-hand labels are aligned right so the text extends outward from the
                 // rectangle.
                 if (idx == 0 || idx == 1)
-                    labels.HorizontalAlignment = TextHorizontalAlignment.Right;
+                    label.HorizontalAlignment = TextHorizontalAlignment.Right;
 
-                args.Display.Draw3dText(labels, Color.White);
+                args.Display.Draw3dText(label, Color.White);
                 args.Display.DrawPoint(pt_list[idx], Color.White);
             }
         }
