@@ -347,20 +347,20 @@ namespace ID_Tools
                 // Each call works out the control points along one side between its two corners.
                 // Each side's value is the coordinate that side is fixed at, and the sign of that
                 // value tells side_vals which way the side runs.
-                double[] xneg = side_vals(-x, radii_vals[3], radii_vals[0], blend_vals[3], blend_vals[0], out num_pts[0]);
-                double[] yneg = side_vals(y, radii_vals[0], radii_vals[1], blend_vals[0], blend_vals[1], out num_pts[1]);
-                double[] xpos = side_vals(x, radii_vals[1], radii_vals[2], blend_vals[1], blend_vals[2], out num_pts[2]);
-                double[] yneg2 = side_vals(-y, radii_vals[2], radii_vals[3], blend_vals[2], blend_vals[3], out num_pts[3]);
+                double[] bottom_xs = side_vals(-x, radii_vals[3], radii_vals[0], blend_vals[3], blend_vals[0], out num_pts[0]);
+                double[] left_ys = side_vals(y, radii_vals[0], radii_vals[1], blend_vals[0], blend_vals[1], out num_pts[1]);
+                double[] top_xs = side_vals(x, radii_vals[1], radii_vals[2], blend_vals[1], blend_vals[2], out num_pts[2]);
+                double[] right_ys = side_vals(-y, radii_vals[2], radii_vals[3], blend_vals[2], blend_vals[3], out num_pts[3]);
 
                 // Eight values per side, laid out in side order and read as four blocks of 8.
                 Point3d[] curve_pts = new Point3d[8 * 4];
 
                 for (int idx = 0; idx < 8; idx++)
                 {
-                    curve_pts[idx]      = new Point3d(xneg[idx], -y, 0);
-                    curve_pts[8 + idx]  = new Point3d(-x, yneg[idx], 0);
-                    curve_pts[16 + idx] = new Point3d(xpos[idx],  y,  0);
-                    curve_pts[24 + idx] = new Point3d(x, yneg2[idx], 0);
+                    curve_pts[idx]      = new Point3d(bottom_xs[idx], -y, 0);
+                    curve_pts[8 + idx]  = new Point3d(-x, left_ys[idx], 0);
+                    curve_pts[16 + idx] = new Point3d(top_xs[idx],  y,  0);
+                    curve_pts[24 + idx] = new Point3d(x, right_ys[idx], 0);
                 }
 
                 // When no side keeps a straight middle, the whole outline is one closed
