@@ -507,8 +507,8 @@ namespace ID_Tools
             if (simple_centre)
             {
                 nurb_surface.FrameAt(nurb_surface.Domain(0).Mid, nurb_surface.Domain(1).Mid, out center_plane);
-                brep.ClosestPoint(center_plane.Origin, out Point3d b_point, out ComponentIndex ci, out u, out v, 0.01, out Vector3d worry);
-                center_plane = new Plane(b_point, worry);
+                brep.ClosestPoint(center_plane.Origin, out Point3d b_point, out ComponentIndex ci, out u, out v, 0.01, out Vector3d normal);
+                center_plane = new Plane(b_point, normal);
             }
             // The non-simple branch also runs as a fallback when the simple point cannot be
             // projected back onto the face's surface.
