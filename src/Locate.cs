@@ -233,9 +233,9 @@ namespace ID_Tools
             pl.Add(pts[1]);
             pl.DeleteShortSegments(0.001);
 
-            Brep[] breps2 = Brep.CreatePlanarBreps(pl.ToNurbsCurve(), 0.001); // create open breps using corner points
-            if (breps2 == null || breps2.Length == 0) return null;
-            return breps2[0]; // Return the first found brep
+            Brep[] breps = Brep.CreatePlanarBreps(pl.ToNurbsCurve(), 0.001); // create open breps using corner points
+            if (breps == null || breps.Length == 0) return null;
+            return breps[0]; // Return the first found brep
         }
 
         /// <summary>
