@@ -531,17 +531,17 @@ namespace ID_Tools
                 Point3d[] perimeter_points = Array.ConvertAll(adjacent_curves.ToArray(), e => e.PointAt(e.Domain.Mid)); // Mid-point method that uses curve domain.
 
                 // Get the combined center of the points on the perimeter
-                double x2 = 0.0; double y2 = 0.0; current_path_edge_count = 0;
+                double x_sum = 0.0; double y_sum = 0.0; current_path_edge_count = 0;
                 for (int i = 0; i < adjacent_edge_count; i++)
                 {
                     brep.Faces[face].ClosestPoint(perimeter_points[i], out double a, out double b);
-                    x2 += a; y2 += b;
+                    x_sum += a; y_sum += b;
                     current_path_edge_count++;
                 }
                 // A face with no adjacent edges makes the counter 0, and the resulting division by
                 // zero gives NaN parameters.
-                double x_center = x2 / current_path_edge_count;
-                double y_center = y2 / current_path_edge_count;
+                double x_center = x_sum / current_path_edge_count;
+                double y_center = y_sum / current_path_edge_count;
 
                 // Get the plane location of the center UV in our face
                 brep.Faces[face].FrameAt(x_center, y_center, out center_plane);
