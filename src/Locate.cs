@@ -568,8 +568,7 @@ namespace ID_Tools
             Point3d text_min = Point3d.Origin;
             for (int i = 0; i < count; i++)
             {
-                var idx = i;
-                var s = idx.ToString();
+                var s = i.ToString();
 
                 if (i == f)
                 {
