@@ -454,7 +454,7 @@ namespace ID_Tools
         private Curve ExtendAndGetParameter(Curve crv, double startParam, double dist, out double resultParam)
         {
             // Setup Defaults
-            if (Math.Abs(dist) < 2.3283064365386963E-10)
+            if (Math.Abs(dist) < Rhino.RhinoMath.ZeroTolerance)
             {
                 resultParam = startParam;
                 return crv;
