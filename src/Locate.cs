@@ -233,9 +233,9 @@ namespace ID_Tools
             pl.Add(pts[1]);
             pl.DeleteShortSegments(0.001);
 
-            Brep[] breps2 = Brep.CreatePlanarBreps(pl.ToNurbsCurve(), 0.001); // create open breps using corner points
-            if (breps2 == null || breps2.Length == 0) return null;
-            return breps2[0]; // Return the first found brep
+            Brep[] breps = Brep.CreatePlanarBreps(pl.ToNurbsCurve(), 0.001); // create open breps using corner points
+            if (breps == null || breps.Length == 0) return null;
+            return breps[0]; // Return the first found brep
         }
 
         /// <summary>
@@ -454,7 +454,7 @@ namespace ID_Tools
         private Curve ExtendAndGetParameter(Curve crv, double startParam, double dist, out double resultParam)
         {
             // Setup Defaults
-            if (Math.Abs(dist) < 2.3283064365386963E-10)
+            if (Math.Abs(dist) < Rhino.RhinoMath.ZeroTolerance)
             {
                 resultParam = startParam;
                 return crv;
@@ -507,8 +507,8 @@ namespace ID_Tools
             if (simple_centre)
             {
                 nurb_surface.FrameAt(nurb_surface.Domain(0).Mid, nurb_surface.Domain(1).Mid, out center_plane);
-                brep.ClosestPoint(center_plane.Origin, out Point3d b_point, out ComponentIndex ci, out u, out v, 0.01, out Vector3d worry);
-                center_plane = new Plane(b_point, worry);
+                brep.ClosestPoint(center_plane.Origin, out Point3d b_point, out ComponentIndex ci, out u, out v, 0.01, out Vector3d normal);
+                center_plane = new Plane(b_point, normal);
             }
             // The non-simple branch also runs as a fallback when the simple point cannot be
             // projected back onto the face's surface.
@@ -531,17 +531,17 @@ namespace ID_Tools
                 Point3d[] perimeter_points = Array.ConvertAll(adjacent_curves.ToArray(), e => e.PointAt(e.Domain.Mid)); // Mid-point method that uses curve domain.
 
                 // Get the combined center of the points on the perimeter
-                double x2 = 0.0; double y2 = 0.0; current_path_edge_count = 0;
+                double x_sum = 0.0; double y_sum = 0.0; current_path_edge_count = 0;
                 for (int i = 0; i < adjacent_edge_count; i++)
                 {
                     brep.Faces[face].ClosestPoint(perimeter_points[i], out double a, out double b);
-                    x2 += a; y2 += b;
+                    x_sum += a; y_sum += b;
                     current_path_edge_count++;
                 }
                 // A face with no adjacent edges makes the counter 0, and the resulting division by
                 // zero gives NaN parameters.
-                double x_center = x2 / current_path_edge_count;
-                double y_center = y2 / current_path_edge_count;
+                double x_center = x_sum / current_path_edge_count;
+                double y_center = y_sum / current_path_edge_count;
 
                 // Get the plane location of the center UV in our face
                 brep.Faces[face].FrameAt(x_center, y_center, out center_plane);
@@ -568,8 +568,7 @@ namespace ID_Tools
             Point3d text_min = Point3d.Origin;
             for (int i = 0; i < count; i++)
             {
-                var idx = i;
-                var s = idx.ToString();
+                var s = i.ToString();
 
                 if (i == f)
                 {

@@ -98,14 +98,14 @@ namespace ID_Tools
             Point3d Origin = Point3d.Unset;
             int _sectors = 15;
             // As in the other components, true here means the input is missing.
-            bool input1 = !DA.GetDataList(0, unsortedCrvs1);
-            bool input2 = !DA.GetDataList(1, unsortedCrvs2);
-            bool input_origin = !DA.GetData(2, ref Origin);
+            bool no_rails = !DA.GetDataList(0, unsortedCrvs1);
+            bool no_profile = !DA.GetDataList(1, unsortedCrvs2);
+            bool no_origin = !DA.GetData(2, ref Origin);
             DA.GetData(3, ref _sectors);
 
             // Both Rails and Profile are required despite being marked optional; without either,
             // only the notes are output.
-            if (input1 || input2) return;
+            if (no_rails || no_profile) return;
 
             // Negative counts are flipped and anything under 5 becomes 5, so the division on the
             // next lines never hits zero: 15 sectors gives a step of 1/14.
@@ -126,12 +126,12 @@ namespace ID_Tools
             Vector3d Zvec = Vector3d.ZAxis;
 
             // Evenly spaced normalized length parameters from 0 to 1 inclusive, one per sector.
-            double crv_param_index = 1.0 / (_sectors - 1);
+            double crv_param_step = 1.0 / (_sectors - 1);
             double t = 0;
             double[] crv_param = new double[_sectors];
             for (int i = 0; i < _sectors; i++)
             {
-                crv_param[i] = crv_param_index * i;
+                crv_param[i] = crv_param_step * i;
             }
 
             // Copy geo inputs into arrays
@@ -178,17 +178,17 @@ namespace ID_Tools
             Plane planeB = ID_Tools_Class.curves_plane(Crv_B_exploded, 0.01);                           // get the plane of the input path curve
             // The flag is true when no Origin was given, so this runs only when an Origin was
             // supplied and moves the path plane onto it.
-            if (!input_origin) planeB.Origin = Origin;
+            if (!no_origin) planeB.Origin = Origin;
             // Maps the path plane onto world XY, then scales Z by 0 so the path ends up exactly
             // flat.
-            Transform xformA = Transform.Scale(XY_Plane, 1, 1, 0) * Transform.PlaneToPlane(planeB, XY_Plane);     // plane to plane transform to get B into world XY, while flattening it
-            ID_Tools_Class.TransformGeos(Crv_B_exploded, xformA);                                       // transform path curves into world XY
+            Transform xformB = Transform.Scale(XY_Plane, 1, 1, 0) * Transform.PlaneToPlane(planeB, XY_Plane);     // plane to plane transform to get B into world XY, while flattening it
+            ID_Tools_Class.TransformGeos(Crv_B_exploded, xformB);                                       // transform path curves into world XY
             Rhino.Geometry.GeometryBase[] Crv_B_geo = Crv_B_exploded;                            // Cast as geo for bbox utility
             BoundingBox Crv_B_bb = ID_Tools_Class.bb_union(Crv_B_geo);                   // BBox for Path curve
 
             // Without an Origin, the path is shifted so its bounding box's max X, min Y and mid Z
             // sit at the world origin.
-            if (input_origin)
+            if (no_origin)
             {
                 Transform to_path_origin = Transform.Translation(-Crv_B_bb.Max.X, -Crv_B_bb.Min.Y, -Crv_B_bb.Center.Z);
                 ID_Tools_Class.TransformGeos(Crv_B_exploded, to_path_origin);
@@ -295,7 +295,7 @@ namespace ID_Tools
             Curve[] temp_rail_cached = new Curve[2];                                                    // cache temp rails
             Curve[] temp_rail = new Curve[_sectors];
 
-            List<Brep> profiles = new List<Brep>();
+            List<Brep> breps = new List<Brep>();
             for (int i = 0; i < groupCountA; i++)
             {
                 Curve[] Sweep_curvesA = Crv_groupsA[i];                                                 // Each curve within the in input curve array
@@ -363,7 +363,7 @@ namespace ID_Tools
                     ds_profiles[j] = new List<Curve>();
                 }
 
-                int halfLen = lenA - 1;
+                int last_edge_ix = lenA - 1;
 
                 // precompute transformations for profiles
                 Transform[][] transforms = new Transform[lenA][];
@@ -468,7 +468,7 @@ namespace ID_Tools
                                 {
                                     start_caps[crv_ix][j] = edge_curves[k];
                                 }
-                                if (edge_ix == halfLen && k == count_minus_one && capRail)
+                                if (edge_ix == last_edge_ix && k == count_minus_one && capRail)
                                 {
                                     end_caps[crv_ix][j] = edge_curves[k];
                                 }
@@ -478,7 +478,7 @@ namespace ID_Tools
                             bool isLastSegment = j == subCount - 1;
                             // On a closed rail the last segment reuses the first segment's start
                             // side as its end side, which closes the loop without a gap.
-                            bool can_skip_end_segment = !isLastSegment || !planar_keyB[crv_ix];
+                            bool build_end_side = !isLastSegment || !planar_keyB[crv_ix];
 
                             Curve start_side;
                             if (isFirstSegment)
@@ -493,7 +493,7 @@ namespace ID_Tools
                             }
 
                             Curve end_side;
-                            if (can_skip_end_segment)
+                            if (build_end_side)
                             {
                                 end_side = BuildAndSmoothSide(crv.PointAtEnd, end_pts, count, is_linear, local_start_dir, local_end_dir, local_transforms);
                                 suffixSeamCurve = end_side;
@@ -530,9 +530,9 @@ namespace ID_Tools
 
                         // Preview curve showing the rail's outer edge point swept through the
                         // section frames, mapped back onto the profile plane.
-                        Curve cap = BuildAndSmoothSide(edgePt[crv_ix], start_pts, count, is_linear, local_start_dir, local_end_dir, local_transforms);
-                        cap.Transform(xformA_inv);
-                        crv_tree.Add(cap, new GH_Path(crv_ix));
+                        Curve rail_curve = BuildAndSmoothSide(edgePt[crv_ix], start_pts, count, is_linear, local_start_dir, local_end_dir, local_transforms);
+                        rail_curve.Transform(xformA_inv);
+                        crv_tree.Add(rail_curve, new GH_Path(crv_ix));
                     }
                 }
 
@@ -592,14 +592,14 @@ namespace ID_Tools
                     {
                         if (united == null) continue;
                         united.Transform(xformA_inv);
-                        profiles.Add(united);
+                        breps.Add(united);
                     }
 
                     ID_Tools_Library.ID_Tools_Class.TransformGeos(ds_profiles[j], xformA_inv);
                     profile_curves.AddRange(ds_profiles[j]);
                 }
             }
-            DA.SetDataList(0, profiles);
+            DA.SetDataList(0, breps);
             DA.SetDataTree(1, crv_tree);
         }
 
