@@ -118,22 +118,22 @@ namespace ID_Tools
             }
 
 
-            // These flags are true when the input is missing, despite their names: GetData returns
+            // These flags are true when the input is missing: GetData returns
             // false when nothing was supplied.
-            bool input_X = !DA.GetData(1, ref X);
-            bool input_Y = !DA.GetData(2, ref Y);
-            bool input_curves = !DA.GetDataList(3, crv_list);
+            bool no_X = !DA.GetData(1, ref X);
+            bool no_Y = !DA.GetData(2, ref Y);
+            bool no_curves = !DA.GetDataList(3, crv_list);
 
             // With neither size given, default to a 1 x 1 square.
-            if (input_X & input_Y)
+            if (no_X & no_Y)
             {
                 X = 1;
                 Y = 1;
             }
 
-            // input_curves is true when no curves came in, so this branch runs only when curves
+            // no_curves is true when no curves came in, so this branch runs only when curves
             // exist and the X, Y and plane values are ignored.
-            if (!input_curves)
+            if (!no_curves)
             {
                 DA.SetDataList(0, Brep.CreatePlanarBreps(crv_list, 0.01));
                 return;
@@ -142,8 +142,8 @@ namespace ID_Tools
 
             // With only one dimension given, the surface is square: for Y = 3 and no X, X becomes
             // 3.
-            if (input_X) X = Y;
-            else if (input_Y) Y = X;
+            if (no_X) X = Y;
+            else if (no_Y) Y = X;
 
             Console.WriteLine(X.ToString());
 
