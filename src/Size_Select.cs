@@ -109,12 +109,12 @@ namespace ID_Tools
             input.RemoveAll(g => g == null);
             if (input.Count == 0) { return; }
 
-            // Here equal means Biggest; it flips the comparison below.
-            bool equal = size == 0;
-            Message = equal ? "Select Biggest" : "Select Smallest";
+            // biggest flips the comparison below.
+            bool biggest = size == 0;
+            Message = biggest ? "Select Biggest" : "Select Smallest";
 
-            double record = equal ? double.MinValue : double.MaxValue;
-            int newGeo = 0;
+            double record = biggest ? double.MinValue : double.MaxValue;
+            int selected = 0;
 
             for (int i = 0, l = input.Count; i < l; i++)
             {
@@ -161,18 +161,18 @@ namespace ID_Tools
 
                 // XOR flips the test for Smallest: it selects when val is not greater than the
                 // record, so ties go to the later item, while for Biggest the first maximum wins.
-                if ((val > record) ^ !equal)
+                if ((val > record) ^ !biggest)
                 {
                     record = val;
-                    newGeo = i;
+                    selected = i;
                 }
             }
 
             // index 0 is the fallback if nothing beats the starting record; an empty list makes
             // this throw.
-            GeometryBase output = input[newGeo];
+            GeometryBase output = input[selected];
             DA.SetData(0, output);
-            input.RemoveAt(newGeo);
+            input.RemoveAt(selected);
             DA.SetDataList(1, input);
         }
 
