@@ -170,8 +170,7 @@ namespace ID_Tools
 
             // index 0 is the fallback if nothing beats the starting record; an empty list makes
             // this throw.
-            GeometryBase output = input[selected];
-            DA.SetData(0, output);
+            DA.SetData(0, input[selected]);
             input.RemoveAt(selected);
             DA.SetDataList(1, input);
         }
