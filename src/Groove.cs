@@ -99,7 +99,7 @@ namespace ID_Tools
             bool without_blend = f == 0;
             // True for depth of zero or more. Only then is the result mirrored across XY, so depth
             // sign picks the side.
-            bool isFling = d == Math.Abs(d);
+            bool isFlip = d == Math.Abs(d);
              
 
             d = Math.Abs(d);
@@ -191,8 +191,8 @@ namespace ID_Tools
             }
             #endregion
 
-            if (isFling) ID_Tools_Library.ID_Tools_Class.TransformGeos(b, mirror_trans);
-            if (isFling) ID_Tools_Library.ID_Tools_Class.TransformGeos(c_crv, mirror_trans);
+            if (isFlip) ID_Tools_Library.ID_Tools_Class.TransformGeos(b, mirror_trans);
+            if (isFlip) ID_Tools_Library.ID_Tools_Class.TransformGeos(c_crv, mirror_trans);
 
             // Takes only the first joined brep. If the pieces fail to join into one, the other
             // parts are dropped.
