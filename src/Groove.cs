@@ -241,12 +241,11 @@ namespace ID_Tools
                 new Point3d(0, radius, 0),
             };
             points = p;
-            Curve[] c = new ArcCurve[2]
+            return new ArcCurve[2]
             {
                 new ArcCurve(new Arc(p[0], -Vector3d.XAxis, p[1])),
                 new ArcCurve(new Arc(p[1], Vector3d.XAxis, p[0])),
             };
-            return c;
         }
         #endregion WhereBody
 
