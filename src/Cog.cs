@@ -66,12 +66,12 @@ namespace ID_Tools {
 
     protected override void SolveInstance(IGH_DataAccess DA) {
       double r = 10.0;
-      int num = 4;
+      int teeth = 4;
       double angle = 0.0;
       double offset = 2.0;
       double width = 0.5;
       DA.GetData(0, ref r);
-      DA.GetData(1, ref num);
+      DA.GetData(1, ref teeth);
       DA.GetData(2, ref angle);
       DA.GetData(3, ref offset);
       DA.GetData(4, ref width);
@@ -81,23 +81,23 @@ namespace ID_Tools {
       width = Math.Max(0, Math.Min(width, 1)) * 2;
 
       /* ----- internal variables ---- */
-      num = Math.Max(num, 2);
+      teeth = Math.Max(teeth, 2);
       // Angle is limited to ±0.5, so the default branch below tilts the side by at most ±0.25·π
       // radians (45°).
       angle = Math.Max(angle, -0.5);
       angle = Math.Min(angle, 0.5);
-      // Half the angle of one tooth slot; with num = 4, π/8, so one full slot is 4·calcAngle =
+      // Half the angle of one tooth slot; with teeth = 4, π/8, so one full slot is 4·calcAngle =
       // π/2.
-      double calcAngle = Math.PI / (num * 2);
+      double calcAngle = Math.PI / (teeth * 2);
       double calcAngle2 = calcAngle * width;
       double width2 = r * Math.Sin(calcAngle2);
       double height2 = r * Math.Cos(calcAngle2);
-      // trans[1] is used below to find the start of the next tooth, which is why num is forced to
+      // trans[1] is used below to find the start of the next tooth, which is why teeth is forced to
       // at least 2.
-      Transform[] trans = new Transform[num];
+      Transform[] trans = new Transform[teeth];
       // Negative step, so teeth are laid out clockwise from the +Y axis.
       double change = (-calcAngle * 4);
-      for (int i = 0; i < num; ++i) {
+      for (int i = 0; i < teeth; ++i) {
         double rot = change * i;
         trans[i] = Transform.Rotation(rot, Point3d.Origin);
       }
@@ -115,7 +115,7 @@ namespace ID_Tools {
         switch (shape) {
           case 3:
             angledV = Vector3d.YAxis;
-            angledV.Rotate(Math.PI / num, Vector3d.ZAxis);
+            angledV.Rotate(Math.PI / teeth, Vector3d.ZAxis);
             break;
           case 1:
             angledV = Vector3d.YAxis;
@@ -160,18 +160,18 @@ namespace ID_Tools {
         if (width >= 2) groupAmount--;
 
         // Always four control points per tooth, even in branches that use fewer curves, so the
-        // list length is num·4.
-        Point3d[] controlP = new Point3d[num * 4];
-        for (int i = 0; i < num; ++i) {
+        // list length is teeth·4.
+        Point3d[] controlP = new Point3d[teeth * 4];
+        for (int i = 0; i < teeth; ++i) {
           controlP[i * 4] = sP;
           controlP[i * 4 + 1] = eP;
           controlP[i * 4 + 2] = joinArcP;
           controlP[i * 4 + 3] = eP2;
         }
-        Curve[] segments = new Curve[num * groupAmount];
+        Curve[] segments = new Curve[teeth * groupAmount];
         if (eP.X > 0.001) {
           Curve joinerCrv = new ArcCurve(new Arc(joinArcP, joinArcC, eP));
-          for (int i = 0; i < num; i++) {
+          for (int i = 0; i < teeth; i++) {
             if (width >= 2) {
               segments[i * groupAmount] = angledCrvMirror.DuplicateCurve();
               segments[i * groupAmount + 1] = joinerCrv.DuplicateCurve();
@@ -195,7 +195,7 @@ namespace ID_Tools {
             controlP[i * 4 + 3].Transform(trans[i]);
           }
         } else {
-          for (int i = 0; i < num; i++) {
+          for (int i = 0; i < teeth; i++) {
             if (width >= 2) {
               segments[i * groupAmount] = angledCrvMirror.DuplicateCurve();
               segments[i * groupAmount + 1] = angledCrv.DuplicateCurve();
@@ -235,16 +235,16 @@ namespace ID_Tools {
         Curve boundryCrvBase = new ArcCurve(new Arc(pointMirror, arcCen, sP));
         Curve boundryCrvBase2 = new LineCurve(sP, pointMirror2);
 
-        Point3d[] controlP = new Point3d[num * 4];
-        for (int i = 0; i < num; ++i) {
+        Point3d[] controlP = new Point3d[teeth * 4];
+        for (int i = 0; i < teeth; ++i) {
           controlP[i * 4] = sP;
           controlP[i * 4 + 1] = pointMirror;
           controlP[i * 4 + 2] = pointMirror2;
           controlP[i * 4 + 3] = arcCen;
         }
         // Only two pieces per slot here, compared with three or four in the toothed styles.
-        Curve[] segments = new Curve[num * 2];
-        for (int i = 0; i < num; ++i) {
+        Curve[] segments = new Curve[teeth * 2];
+        for (int i = 0; i < teeth; ++i) {
           segments[i * 2] = boundryCrvBase.DuplicateCurve();
           segments[i * 2 + 1] = boundryCrvBase2.DuplicateCurve();
           segments[i * 2].Transform(trans[i]);
