@@ -151,7 +151,7 @@ namespace ID_Tools {
         Point3d eP2 = sP;
         eP2.Transform(Transform.Mirror(Plane.WorldYZ));
         eP2.Transform(trans[1]);
-        Curve boundryCrvBase = new ArcCurve(new Arc(sP, Vector3d.CrossProduct(new Vector3d(sP), Vector3d.ZAxis), eP2));
+        Curve boundaryCrvBase = new ArcCurve(new Arc(sP, Vector3d.CrossProduct(new Vector3d(sP), Vector3d.ZAxis), eP2));
 
         // Pieces per tooth: two sides, plus a top arc only when the tip stays clear of the axis,
         // plus a boundary arc unless width is 2.
@@ -183,7 +183,7 @@ namespace ID_Tools {
               segments[i * groupAmount] = angledCrvMirror.DuplicateCurve();
               segments[i * groupAmount + 1] = joinerCrv.DuplicateCurve();
               segments[i * groupAmount + 2] = angledCrv.DuplicateCurve();
-              segments[i * groupAmount + 3] = boundryCrvBase.DuplicateCurve();
+              segments[i * groupAmount + 3] = boundaryCrvBase.DuplicateCurve();
               segments[i * groupAmount].Transform(trans[i]);
               segments[i * groupAmount + 1].Transform(trans[i]);
               segments[i * groupAmount + 2].Transform(trans[i]);
@@ -204,7 +204,7 @@ namespace ID_Tools {
             } else {
               segments[i * groupAmount] = angledCrvMirror.DuplicateCurve();
               segments[i * groupAmount + 1] = angledCrv.DuplicateCurve();
-              segments[i * groupAmount + 2] = boundryCrvBase.DuplicateCurve();
+              segments[i * groupAmount + 2] = boundaryCrvBase.DuplicateCurve();
               segments[i * groupAmount].Transform(trans[i]);
               segments[i * groupAmount + 1].Transform(trans[i]);
               segments[i * groupAmount + 2].Transform(trans[i]);
@@ -232,8 +232,8 @@ namespace ID_Tools {
         // Arc centre is placed on the outline circle, not at the origin, so the arc bulges around
         // it.
         Point3d arcCen = new(0, r, 0);
-        Curve boundryCrvBase = new ArcCurve(new Arc(pointMirror, arcCen, sP));
-        Curve boundryCrvBase2 = new LineCurve(sP, pointMirror2);
+        Curve boundaryCrvBase = new ArcCurve(new Arc(pointMirror, arcCen, sP));
+        Curve boundaryCrvBase2 = new LineCurve(sP, pointMirror2);
 
         Point3d[] controlP = new Point3d[teeth * 4];
         for (int i = 0; i < teeth; ++i) {
@@ -245,8 +245,8 @@ namespace ID_Tools {
         // Only two pieces per slot here, compared with three or four in the toothed styles.
         Curve[] segments = new Curve[teeth * 2];
         for (int i = 0; i < teeth; ++i) {
-          segments[i * 2] = boundryCrvBase.DuplicateCurve();
-          segments[i * 2 + 1] = boundryCrvBase2.DuplicateCurve();
+          segments[i * 2] = boundaryCrvBase.DuplicateCurve();
+          segments[i * 2 + 1] = boundaryCrvBase2.DuplicateCurve();
           segments[i * 2].Transform(trans[i]);
           segments[i * 2 + 1].Transform(trans[i]);
           controlP[i * 4].Transform(trans[i]);
