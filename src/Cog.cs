@@ -126,10 +126,10 @@ namespace ID_Tools {
         }
 
         Line angledLine = new(sP, angledV, r * 2);
-        Circle innerCircle = new(Plane.WorldXY, r + offset);
+        Circle tipCircle = new(Plane.WorldXY, r + offset);
         // The second intersection point is kept as the tooth tip on the circle of radius r +
         // offset.
-        Intersection.LineCircle(angledLine, innerCircle, out _, out _, out _, out Point3d eP);
+        Intersection.LineCircle(angledLine, tipCircle, out _, out _, out _, out Point3d eP);
         // A tip past the Y axis would cross its mirror image, so it is pulled back to where the
         // side meets the YZ plane.
         if (eP.X < 0) {
