@@ -88,7 +88,7 @@ namespace ID_Tools
             // Fewer than two arms would divide by zero or give no shape, so the count is clamped
             // up to 2 whatever the input.
             arms = Math.Max(2, arms);
-            double quadrant = 3.14159265358979 / Convert.ToDouble(arms);
+            double quadrant = Math.PI / Convert.ToDouble(arms);
             double xDist = radius;
             double yDist = width * 0.5;
             // Distance from the centre at which the two edges of neighbouring arms meet. With
@@ -101,7 +101,7 @@ namespace ID_Tools
             quadrant *= 2;
             // The arm template points along -X; a -90° turn moves the first arm to +Y so it lines
             // up with the control points in p.
-            Transform offsetToCenter = Transform.Rotation(-3.141592653589793 * 0.5, Point3d.Origin);
+            Transform offsetToCenter = Transform.Rotation(-Math.PI * 0.5, Point3d.Origin);
 
             Point3d[] p = new Point3d[arms];
             for (int i = 0; i < arms; i++)
