@@ -109,8 +109,8 @@ namespace ID_Tools
                 // For Round, the control point sits at the arc centre, half a width in from the
                 // tip, not at the tip itself.
                 p[i] = (shape == 2) ? new Point3d(0, xDist - width * 0.5, 0) : new Point3d(0, xDist, 0);
-                Transform flattenAndRotate = Transform.Rotation(-quadrant * i, Point3d.Origin);
-                p[i].Transform(flattenAndRotate);
+                Transform rotation = Transform.Rotation(-quadrant * i, Point3d.Origin);
+                p[i].Transform(rotation);
             }
             DA.SetDataList(2, p);
 
