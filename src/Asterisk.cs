@@ -101,7 +101,7 @@ namespace ID_Tools
             quadrant *= 2;
             // The arm template points along -X; a -90° turn moves the first arm to +Y so it lines
             // up with the control points in p.
-            Transform offsetToCenter = Transform.Rotation(-Math.PI * 0.5, Point3d.Origin);
+            Transform quarterTurn = Transform.Rotation(-Math.PI * 0.5, Point3d.Origin);
 
             Point3d[] p = new Point3d[arms];
             for (int i = 0; i < arms; i++)
@@ -165,9 +165,9 @@ namespace ID_Tools
                     curve[i * 3 + 1].Transform(revolveCurve);
                     curve[i * 3 + 2].Transform(revolveCurve);
 
-                    curve[i * 3 + 0].Transform(offsetToCenter);
-                    curve[i * 3 + 1].Transform(offsetToCenter);
-                    curve[i * 3 + 2].Transform(offsetToCenter);
+                    curve[i * 3 + 0].Transform(quarterTurn);
+                    curve[i * 3 + 1].Transform(quarterTurn);
+                    curve[i * 3 + 2].Transform(quarterTurn);
                 }
 
                 // Segments are appended in arm order, so each arm's last side meets the next arm's
@@ -209,9 +209,9 @@ namespace ID_Tools
                     curve[i * 3 + 1].Transform(revolveCurve);
                     curve[i * 3 + 2].Transform(revolveCurve);
 
-                    curve[i * 3 + 0].Transform(offsetToCenter);
-                    curve[i * 3 + 1].Transform(offsetToCenter);
-                    curve[i * 3 + 2].Transform(offsetToCenter);
+                    curve[i * 3 + 0].Transform(quarterTurn);
+                    curve[i * 3 + 1].Transform(quarterTurn);
+                    curve[i * 3 + 2].Transform(quarterTurn);
                 }
 
                 for (int i = 0; i < c; i++)
@@ -250,9 +250,9 @@ namespace ID_Tools
                     curve[i * 3 + 1].Transform(revolveCurve);
                     curve[i * 3 + 2].Transform(revolveCurve);
 
-                    curve[i * 3 + 0].Transform(offsetToCenter);
-                    curve[i * 3 + 1].Transform(offsetToCenter);
-                    curve[i * 3 + 2].Transform(offsetToCenter);
+                    curve[i * 3 + 0].Transform(quarterTurn);
+                    curve[i * 3 + 1].Transform(quarterTurn);
+                    curve[i * 3 + 2].Transform(quarterTurn);
                 }
 
                 for (int i = 0; i < c; i++)
