@@ -144,7 +144,7 @@ namespace ID_Tools
 
             var union_box       = BoundingBox.Empty;
 
-            var transform       = new Vector3d[count];
+            var moves           = new Vector3d[count];
 
             for (var i = 0; i < count; i++) {
                 // A null item keeps a default box and is skipped when moving. It is left out of
@@ -208,7 +208,7 @@ namespace ID_Tools
                     if (!y_method_none)  vector.Y = refY[y_val] - (y_val == 1 ? boxes[i].Center.Y : (y_val == 0 ? boxes[i].Min.Y : boxes[i].Max.Y));
                     if (!z_method_none)  vector.Z = refZ[z_val] - (z_val == 1 ? boxes[i].Center.Z : (z_val == 0 ? boxes[i].Min.Z : boxes[i].Max.Z));
 
-                    transform[i] = vector;
+                    moves[i] = vector;
                 }
             } else {
                 // One shared vector moves the whole group as a single block, keeping the spacing
@@ -220,15 +220,15 @@ namespace ID_Tools
                 if (!z_method_none) vector.Z = refZ[z_val] - (z_val == 1 ? union_box.Center.Z : (z_val == 0 ? union_box.Min.Z : union_box.Max.Z));
 
                 for (var i = 0; i < count; i++)
-                    transform[i] = vector;
+                    moves[i] = vector;
             }
 
             for (var i = 0; i < count; i++)
                 if (main_geos[i] != null)
-                    main_geos[i].Transform(Transform.Translation(transform[i]));
+                    main_geos[i].Transform(Transform.Translation(moves[i]));
 
             DA.SetDataList(0, main_geos);
-            DA.SetDataList(1, transform);
+            DA.SetDataList(1, moves);
 
             // Build the multi-line message
             var messages = new string[4];
