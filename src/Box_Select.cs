@@ -117,12 +117,12 @@ namespace ID_Tools
             // The single input item is wrapped in a one-element list so the shared list unwrapper
             // can be reused; index 0 is its only result.
             GeometryBase geometry = ID_Tools_Library.ID_Tools_Class.unwrap_geometry(new List<object> { geo })[0];
-            List<object> ts = new List<object>();
+            List<object> boxes = new List<object>();
             // True when no boxes arrive, which sends the geometry straight through untested.
-            bool output = !DA.GetDataList(1, ts);
+            bool no_boxes = !DA.GetDataList(1, boxes);
             DA.GetData(2, ref inflate);
             
-            if (output)
+            if (no_boxes)
             {                
                 DA.SetDataList(1, new List<GeometryBase> { geometry });
                 DA.SetDataList(2, new List<int>());
@@ -130,8 +130,8 @@ namespace ID_Tools
             }
             // Nulls are dropped before unwrapping, so bbs has one box per remaining item, or
             // exactly one box in union mode.
-            ID_Tools_Library.ID_Tools_Class.remove_nulls(ts);           
-            GeometryBase[] id_geo = ID_Tools_Library.ID_Tools_Class.unwrap_geometry(ts);
+            ID_Tools_Library.ID_Tools_Class.remove_nulls(boxes);           
+            GeometryBase[] id_geo = ID_Tools_Library.ID_Tools_Class.unwrap_geometry(boxes);
             BoundingBox[] bbs = union ? new BoundingBox[] { ID_Tools_Library.ID_Tools_Class.bb_union(id_geo, inflate) } :
                                         ID_Tools_Library.ID_Tools_Class.bb_each(id_geo, inflate);
             // fs is the number of selection boxes: one per source, or the single union box.
