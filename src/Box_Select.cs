@@ -134,8 +134,8 @@ namespace ID_Tools
             GeometryBase[] id_geo = ID_Tools_Library.ID_Tools_Class.unwrap_geometry(boxes);
             BoundingBox[] bbs = union ? new BoundingBox[] { ID_Tools_Library.ID_Tools_Class.bb_union(id_geo, inflate) } :
                                         ID_Tools_Library.ID_Tools_Class.bb_each(id_geo, inflate);
-            // fs is the number of selection boxes: one per source, or the single union box.
-            int fs = bbs.Length;          
+            // box_count is the number of selection boxes: one per source, or the single union box.
+            int box_count = bbs.Length;          
             int eu = sel;
             // Face and edge modes need a Brep, so any other geometry falls back to whole-geometry
             // selection whatever the menu says.
@@ -149,7 +149,7 @@ namespace ID_Tools
                 bool t = false;
                 // The first box that passes is enough; stop there because later boxes cannot
                 // change the result.
-                for (int i = 0; i < fs; i++)
+                for (int i = 0; i < box_count; i++)
                 {
                     // The last flag drops the Z test when the 2D option is on.
                     t = ID_Tools_Library.ID_Tools_Class.boxboxinside(bbs[i], whole, strict, true, true, !check_xy);
@@ -180,7 +180,7 @@ namespace ID_Tools
                 {
                     BoundingBox x = q[i];
                     bool t = false;
-                    for (int j = 0; j < fs; j++)
+                    for (int j = 0; j < box_count; j++)
                     {
                         // Face tests always include Z; the 2D option is not applied in this
                         // branch.
@@ -214,7 +214,7 @@ namespace ID_Tools
                 {
                     BoundingBox tb = c[i].GetBoundingBox(true);
                     bool t = false;
-                    for (int j = 0; j < fs; j++)
+                    for (int j = 0; j < box_count; j++)
                     {
                         // Unlike the face test, edges respect the 2D option.
                         t = ID_Tools_Library.ID_Tools_Class.boxboxinside(bbs[j], tb, strict, true, true, !check_xy);
