@@ -136,14 +136,14 @@ namespace ID_Tools
                                         ID_Tools_Library.ID_Tools_Class.bb_each(id_geo, inflate);
             // box_count is the number of selection boxes: one per source, or the single union box.
             int box_count = bbs.Length;          
-            int eu = sel;
+            int mode = sel;
             // Face and edge modes need a Brep, so any other geometry falls back to whole-geometry
             // selection whatever the menu says.
             if (geometry is not Brep && geometry is not Surface) 
-                eu = 0;
-            string type = eu == 0 ? "Geometry Select" : (eu == 1 ? "Faces Select" : "Edges Select");
+                mode = 0;
+            string type = mode == 0 ? "Geometry Select" : (mode == 1 ? "Faces Select" : "Edges Select");
             Message = (strict ? "Strictly Inside" : "Overlapping") + "\n" + type;
-            if (eu == 0)
+            if (mode == 0)
             {                
                 BoundingBox whole = geometry.GetBoundingBox(true);
                 bool t = false;
@@ -162,7 +162,7 @@ namespace ID_Tools
                     DA.SetDataList(1, new List<GeometryBase> { geometry });
                 DA.SetDataList(2, t ? new List<int> { 0 } : new List<int>());
             }
-            else if (eu == 1)
+            else if (mode == 1)
             {
                 // A Surface is turned into a single-face Brep so faces are handled the same way
                 // for both types.
