@@ -167,39 +167,39 @@ namespace ID_Tools
                 // A Surface is turned into a single-face Brep so faces are handled the same way
                 // for both types.
                 Brep bf = geometry is Surface srf ? srf.ToBrep() : (Brep)geometry;
-                int qf = bf.Faces.Count;
-                BoundingBox[] q = new BoundingBox[qf];
-                for (int i = 0; i < qf; i++)
-                    q[i] = bf.DuplicateSubBrep(new int[] { i }).GetBoundingBox(true);
-                // ti and uf are sized for the worst case and filled from the front; vc and vb
-                // count the used slots, and the arrays are trimmed to them below.
-                int[] ti = new int[qf];
-                int[] uf = new int[qf];
-                int vc = 0, vb = 0;
-                for (int i = 0; i < qf; i++)
+                int face_count = bf.Faces.Count;
+                BoundingBox[] face_boxes = new BoundingBox[face_count];
+                for (int i = 0; i < face_count; i++)
+                    face_boxes[i] = bf.DuplicateSubBrep(new int[] { i }).GetBoundingBox(true);
+                // in_faces and out_faces are sized for the worst case and filled from the front;
+                // n_in and n_out count the used slots, and the arrays are trimmed to them below.
+                int[] in_faces = new int[face_count];
+                int[] out_faces = new int[face_count];
+                int n_in = 0, n_out = 0;
+                for (int i = 0; i < face_count; i++)
                 {
-                    BoundingBox x = q[i];
+                    BoundingBox x = face_boxes[i];
                     bool t = false;
                     for (int j = 0; j < box_count; j++)
                     {
                         // Face tests always include Z; the 2D option is not applied in this
                         // branch.
                         t = ID_Tools_Library.ID_Tools_Class.boxboxinside(bbs[j], x, strict, true, true, true);
-                        if (t) { ti[vc++] = i; break; }
+                        if (t) { in_faces[n_in++] = i; break; }
                     }
                     if (!t)
-                        uf[vb++] = i;
+                        out_faces[n_out++] = i;
                 }
-                System.Array.Resize(ref ti, vc);
-                System.Array.Resize(ref uf, vb);
+                System.Array.Resize(ref in_faces, n_in);
+                System.Array.Resize(ref out_faces, n_out);
                 // Inside and outside faces are each joined into one sub-Brep, so each output holds
                 // a single item, not one item per face.
-                Brep[] init = new Brep[] { bf.DuplicateSubBrep(ti) };
-                Brep[] outit = new Brep[] { bf.DuplicateSubBrep(uf) };
+                Brep[] init = new Brep[] { bf.DuplicateSubBrep(in_faces) };
+                Brep[] outit = new Brep[] { bf.DuplicateSubBrep(out_faces) };
                 DA.SetDataList(0, init);
                 DA.SetDataList(1, outit);
                 // Pattern gives the original face indices of the inside faces, in ascending order.
-                DA.SetDataList(2, ti);
+                DA.SetDataList(2, in_faces);
             }
             else
             {
