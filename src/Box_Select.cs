@@ -207,9 +207,9 @@ namespace ID_Tools
                 Curve[] c = (geometry is Surface esrf ? esrf.ToBrep() : (Brep)geometry).DuplicateEdgeCurves();
                 int cs = c.Length;              
                 int[] index = new int[cs];
-                Curve[] il = new Curve[cs];
-                Curve[] oel = new Curve[cs];
-                int vc = 0, vb = 0;
+                Curve[] in_edges = new Curve[cs];
+                Curve[] out_edges = new Curve[cs];
+                int n_in = 0, n_out = 0;
                 for (int i = 0; i < cs; i++)
                 {
                     BoundingBox tb = c[i].GetBoundingBox(true);
@@ -220,24 +220,24 @@ namespace ID_Tools
                         t = ID_Tools_Library.ID_Tools_Class.boxboxinside(bbs[j], tb, strict, true, true, !check_xy);
                         if (t)
                         {
-                            index[vc] = i;
-                            il[vc++] = c[i];
+                            index[n_in] = i;
+                            in_edges[n_in++] = c[i];
                             break;
                         }
                     }
                     if (!t)
-                        oel[vb++] = c[i];
+                        out_edges[n_out++] = c[i];
                 }
-                Array.Resize(ref index, vc);
+                Array.Resize(ref index, n_in);
                 // Copy only the filled slots, so the outputs hold no trailing null entries.
-                Curve[] lout = new Curve[vc];
-                Curve[] oout = new Curve[vb];
-                for (int i = 0; i < vc; i++)
-                    lout[i] = il[i];
-                for (int i = 0; i < vb; i++)
-                    oout[i] = oel[i];
-                DA.SetDataList(0, lout);
-                DA.SetDataList(1, oout);
+                Curve[] inside = new Curve[n_in];
+                Curve[] outside = new Curve[n_out];
+                for (int i = 0; i < n_in; i++)
+                    inside[i] = in_edges[i];
+                for (int i = 0; i < n_out; i++)
+                    outside[i] = out_edges[i];
+                DA.SetDataList(0, inside);
+                DA.SetDataList(1, outside);
                 DA.SetDataList(2, index);
             }
         }
