@@ -99,11 +99,11 @@ namespace ID_Tools
             var cen = Vector3d.CrossProduct(start_vec, norm);
             cen.Unitize();
             cen *= k0;
-            var toRotate = new Point3d(start_pt + cen);
+            var centre = new Point3d(start_pt + cen);
             var rotP = start_pt;
             // Swinging the start point 1 radian about that centre gives the far end of a
             // one-radian arc.
-            rotP.Transform(Rhino.Geometry.Transform.Rotation(1, norm, toRotate));
+            rotP.Transform(Rhino.Geometry.Transform.Rotation(1, norm, centre));
 
             Curve crv0;
 
@@ -126,10 +126,10 @@ namespace ID_Tools
             var cen2 = Vector3d.CrossProduct(end_vec, norm);
             cen2.Unitize();
             cen2 *= k1;
-            var toRotate2 = new Point3d(end_pt + cen2);
+            var centre2 = new Point3d(end_pt + cen2);
             var rotP2 = end_pt;
             // The opposite sign to the start side makes this arc leave end_pt along end_vec.
-            rotP2.Transform(Rhino.Geometry.Transform.Rotation(-1, norm, toRotate2));
+            rotP2.Transform(Rhino.Geometry.Transform.Rotation(-1, norm, centre2));
 
             Curve crv1;
 
