@@ -88,7 +88,7 @@ namespace ID_Tools
             // Fewer than two arms would divide by zero or give no shape, so the count is clamped
             // up to 2 whatever the input.
             arms = Math.Max(2, arms);
-            double quadrant = 3.14159265358979 / Convert.ToDouble(arms);
+            double quadrant = Math.PI / Convert.ToDouble(arms);
             double xDist = radius;
             double yDist = width * 0.5;
             // Distance from the centre at which the two edges of neighbouring arms meet. With
@@ -101,7 +101,7 @@ namespace ID_Tools
             quadrant *= 2;
             // The arm template points along -X; a -90° turn moves the first arm to +Y so it lines
             // up with the control points in p.
-            Transform offsetToCenter = Transform.Rotation(-3.141592653589793 * 0.5, Point3d.Origin);
+            Transform quarterTurn = Transform.Rotation(-Math.PI * 0.5, Point3d.Origin);
 
             Point3d[] p = new Point3d[arms];
             for (int i = 0; i < arms; i++)
@@ -109,8 +109,8 @@ namespace ID_Tools
                 // For Round, the control point sits at the arc centre, half a width in from the
                 // tip, not at the tip itself.
                 p[i] = (shape == 2) ? new Point3d(0, xDist - width * 0.5, 0) : new Point3d(0, xDist, 0);
-                Transform flattenAndRotate = Transform.Rotation(-quadrant * i, Point3d.Origin);
-                p[i].Transform(flattenAndRotate);
+                Transform rotation = Transform.Rotation(-quadrant * i, Point3d.Origin);
+                p[i].Transform(rotation);
             }
             DA.SetDataList(2, p);
 
@@ -165,9 +165,9 @@ namespace ID_Tools
                     curve[i * 3 + 1].Transform(revolveCurve);
                     curve[i * 3 + 2].Transform(revolveCurve);
 
-                    curve[i * 3 + 0].Transform(offsetToCenter);
-                    curve[i * 3 + 1].Transform(offsetToCenter);
-                    curve[i * 3 + 2].Transform(offsetToCenter);
+                    curve[i * 3 + 0].Transform(quarterTurn);
+                    curve[i * 3 + 1].Transform(quarterTurn);
+                    curve[i * 3 + 2].Transform(quarterTurn);
                 }
 
                 // Segments are appended in arm order, so each arm's last side meets the next arm's
@@ -209,9 +209,9 @@ namespace ID_Tools
                     curve[i * 3 + 1].Transform(revolveCurve);
                     curve[i * 3 + 2].Transform(revolveCurve);
 
-                    curve[i * 3 + 0].Transform(offsetToCenter);
-                    curve[i * 3 + 1].Transform(offsetToCenter);
-                    curve[i * 3 + 2].Transform(offsetToCenter);
+                    curve[i * 3 + 0].Transform(quarterTurn);
+                    curve[i * 3 + 1].Transform(quarterTurn);
+                    curve[i * 3 + 2].Transform(quarterTurn);
                 }
 
                 for (int i = 0; i < c; i++)
@@ -250,9 +250,9 @@ namespace ID_Tools
                     curve[i * 3 + 1].Transform(revolveCurve);
                     curve[i * 3 + 2].Transform(revolveCurve);
 
-                    curve[i * 3 + 0].Transform(offsetToCenter);
-                    curve[i * 3 + 1].Transform(offsetToCenter);
-                    curve[i * 3 + 2].Transform(offsetToCenter);
+                    curve[i * 3 + 0].Transform(quarterTurn);
+                    curve[i * 3 + 1].Transform(quarterTurn);
+                    curve[i * 3 + 2].Transform(quarterTurn);
                 }
 
                 for (int i = 0; i < c; i++)

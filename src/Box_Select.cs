@@ -117,12 +117,12 @@ namespace ID_Tools
             // The single input item is wrapped in a one-element list so the shared list unwrapper
             // can be reused; index 0 is its only result.
             GeometryBase geometry = ID_Tools_Library.ID_Tools_Class.unwrap_geometry(new List<object> { geo })[0];
-            List<object> ts = new List<object>();
+            List<object> boxes = new List<object>();
             // True when no boxes arrive, which sends the geometry straight through untested.
-            bool output = !DA.GetDataList(1, ts);
+            bool no_boxes = !DA.GetDataList(1, boxes);
             DA.GetData(2, ref inflate);
             
-            if (output)
+            if (no_boxes)
             {                
                 DA.SetDataList(1, new List<GeometryBase> { geometry });
                 DA.SetDataList(2, new List<int>());
@@ -130,26 +130,26 @@ namespace ID_Tools
             }
             // Nulls are dropped before unwrapping, so bbs has one box per remaining item, or
             // exactly one box in union mode.
-            ID_Tools_Library.ID_Tools_Class.remove_nulls(ts);           
-            GeometryBase[] id_geo = ID_Tools_Library.ID_Tools_Class.unwrap_geometry(ts);
+            ID_Tools_Library.ID_Tools_Class.remove_nulls(boxes);           
+            GeometryBase[] id_geo = ID_Tools_Library.ID_Tools_Class.unwrap_geometry(boxes);
             BoundingBox[] bbs = union ? new BoundingBox[] { ID_Tools_Library.ID_Tools_Class.bb_union(id_geo, inflate) } :
                                         ID_Tools_Library.ID_Tools_Class.bb_each(id_geo, inflate);
-            // fs is the number of selection boxes: one per source, or the single union box.
-            int fs = bbs.Length;          
-            int eu = sel;
+            // box_count is the number of selection boxes: one per source, or the single union box.
+            int box_count = bbs.Length;          
+            int mode = sel;
             // Face and edge modes need a Brep, so any other geometry falls back to whole-geometry
             // selection whatever the menu says.
             if (geometry is not Brep && geometry is not Surface) 
-                eu = 0;
-            string type = eu == 0 ? "Geometry Select" : (eu == 1 ? "Faces Select" : "Edges Select");
+                mode = 0;
+            string type = mode == 0 ? "Geometry Select" : (mode == 1 ? "Faces Select" : "Edges Select");
             Message = (strict ? "Strictly Inside" : "Overlapping") + "\n" + type;
-            if (eu == 0)
+            if (mode == 0)
             {                
                 BoundingBox whole = geometry.GetBoundingBox(true);
                 bool t = false;
                 // The first box that passes is enough; stop there because later boxes cannot
                 // change the result.
-                for (int i = 0; i < fs; i++)
+                for (int i = 0; i < box_count; i++)
                 {
                     // The last flag drops the Z test when the 2D option is on.
                     t = ID_Tools_Library.ID_Tools_Class.boxboxinside(bbs[i], whole, strict, true, true, !check_xy);
@@ -162,44 +162,44 @@ namespace ID_Tools
                     DA.SetDataList(1, new List<GeometryBase> { geometry });
                 DA.SetDataList(2, t ? new List<int> { 0 } : new List<int>());
             }
-            else if (eu == 1)
+            else if (mode == 1)
             {
                 // A Surface is turned into a single-face Brep so faces are handled the same way
                 // for both types.
                 Brep bf = geometry is Surface srf ? srf.ToBrep() : (Brep)geometry;
-                int qf = bf.Faces.Count;
-                BoundingBox[] q = new BoundingBox[qf];
-                for (int i = 0; i < qf; i++)
-                    q[i] = bf.DuplicateSubBrep(new int[] { i }).GetBoundingBox(true);
-                // ti and uf are sized for the worst case and filled from the front; vc and vb
-                // count the used slots, and the arrays are trimmed to them below.
-                int[] ti = new int[qf];
-                int[] uf = new int[qf];
-                int vc = 0, vb = 0;
-                for (int i = 0; i < qf; i++)
+                int face_count = bf.Faces.Count;
+                BoundingBox[] face_boxes = new BoundingBox[face_count];
+                for (int i = 0; i < face_count; i++)
+                    face_boxes[i] = bf.DuplicateSubBrep(new int[] { i }).GetBoundingBox(true);
+                // in_faces and out_faces are sized for the worst case and filled from the front;
+                // n_in and n_out count the used slots, and the arrays are trimmed to them below.
+                int[] in_faces = new int[face_count];
+                int[] out_faces = new int[face_count];
+                int n_in = 0, n_out = 0;
+                for (int i = 0; i < face_count; i++)
                 {
-                    BoundingBox x = q[i];
+                    BoundingBox x = face_boxes[i];
                     bool t = false;
-                    for (int j = 0; j < fs; j++)
+                    for (int j = 0; j < box_count; j++)
                     {
                         // Face tests always include Z; the 2D option is not applied in this
                         // branch.
                         t = ID_Tools_Library.ID_Tools_Class.boxboxinside(bbs[j], x, strict, true, true, true);
-                        if (t) { ti[vc++] = i; break; }
+                        if (t) { in_faces[n_in++] = i; break; }
                     }
                     if (!t)
-                        uf[vb++] = i;
+                        out_faces[n_out++] = i;
                 }
-                System.Array.Resize(ref ti, vc);
-                System.Array.Resize(ref uf, vb);
+                System.Array.Resize(ref in_faces, n_in);
+                System.Array.Resize(ref out_faces, n_out);
                 // Inside and outside faces are each joined into one sub-Brep, so each output holds
                 // a single item, not one item per face.
-                Brep[] init = new Brep[] { bf.DuplicateSubBrep(ti) };
-                Brep[] outit = new Brep[] { bf.DuplicateSubBrep(uf) };
+                Brep[] init = new Brep[] { bf.DuplicateSubBrep(in_faces) };
+                Brep[] outit = new Brep[] { bf.DuplicateSubBrep(out_faces) };
                 DA.SetDataList(0, init);
                 DA.SetDataList(1, outit);
                 // Pattern gives the original face indices of the inside faces, in ascending order.
-                DA.SetDataList(2, ti);
+                DA.SetDataList(2, in_faces);
             }
             else
             {
@@ -207,37 +207,37 @@ namespace ID_Tools
                 Curve[] c = (geometry is Surface esrf ? esrf.ToBrep() : (Brep)geometry).DuplicateEdgeCurves();
                 int cs = c.Length;              
                 int[] index = new int[cs];
-                Curve[] il = new Curve[cs];
-                Curve[] oel = new Curve[cs];
-                int vc = 0, vb = 0;
+                Curve[] in_edges = new Curve[cs];
+                Curve[] out_edges = new Curve[cs];
+                int n_in = 0, n_out = 0;
                 for (int i = 0; i < cs; i++)
                 {
                     BoundingBox tb = c[i].GetBoundingBox(true);
                     bool t = false;
-                    for (int j = 0; j < fs; j++)
+                    for (int j = 0; j < box_count; j++)
                     {
                         // Unlike the face test, edges respect the 2D option.
                         t = ID_Tools_Library.ID_Tools_Class.boxboxinside(bbs[j], tb, strict, true, true, !check_xy);
                         if (t)
                         {
-                            index[vc] = i;
-                            il[vc++] = c[i];
+                            index[n_in] = i;
+                            in_edges[n_in++] = c[i];
                             break;
                         }
                     }
                     if (!t)
-                        oel[vb++] = c[i];
+                        out_edges[n_out++] = c[i];
                 }
-                Array.Resize(ref index, vc);
+                Array.Resize(ref index, n_in);
                 // Copy only the filled slots, so the outputs hold no trailing null entries.
-                Curve[] lout = new Curve[vc];
-                Curve[] oout = new Curve[vb];
-                for (int i = 0; i < vc; i++)
-                    lout[i] = il[i];
-                for (int i = 0; i < vb; i++)
-                    oout[i] = oel[i];
-                DA.SetDataList(0, lout);
-                DA.SetDataList(1, oout);
+                Curve[] inside = new Curve[n_in];
+                Curve[] outside = new Curve[n_out];
+                for (int i = 0; i < n_in; i++)
+                    inside[i] = in_edges[i];
+                for (int i = 0; i < n_out; i++)
+                    outside[i] = out_edges[i];
+                DA.SetDataList(0, inside);
+                DA.SetDataList(1, outside);
                 DA.SetDataList(2, index);
             }
         }
