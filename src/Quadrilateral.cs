@@ -114,8 +114,6 @@ namespace ID_Tools
             DA.GetData(0, ref x);
             DA.GetData(1, ref y);
             
-            // no_insets is true when no insets are given, and no_angles is true when no angles are
-            // given.
             bool no_insets = !DA.GetDataList(2, insets);
             bool no_angles = !DA.GetDataList(3, angles);
 

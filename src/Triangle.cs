@@ -62,8 +62,7 @@ namespace ID_Tools
             DA.GetData(0, ref radius);
             DA.GetData(1, ref orient);
 
-            // This is 120 degrees (2π/3). The vertices sit at 0°, 120° and
-            // -120°.
+            // This is 120 degrees (2π/3). The vertices sit at 0°, 120° and -120°.
             var third_turn = (Math.PI * 2 / 3);
             //define the construction triangle
             Point3d[] pts =

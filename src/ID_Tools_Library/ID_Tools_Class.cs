@@ -2472,8 +2472,8 @@ namespace ID_Tools_Library
 				double step = w * i;
 				for (int j = 0; j < edges_count; j++)
 				{
-					// Inner sections sample each edge at the same fraction of arc length, i / (section_count
-					// - 1).
+					// Inner sections sample each edge at the same fraction of arc length,
+					// i / (section_count - 1).
 					edge_curves[j].NormalizedLengthParameter(step, out edge_params[i, j], 0.000001);
 				}
 			}
